@@ -1,0 +1,103 @@
+namespace RenneBex
+{
+    using RenneBex.Controls;
+    using System;
+    using System.ComponentModel;
+    using System.Runtime.CompilerServices;
+    using System.Threading;
+
+    internal class GUIWaitCallbackWorkItem : BasicWorkItem
+    {
+        private AsyncOperation m_Operation;
+        private EventHandler<GUIWorkItemCompletedEventArgs> an;
+
+        private readonly WaitCallback m_WaitCallBack;
+
+        private readonly object m_Data;
+
+        internal event EventHandler<GUIWorkItemCompletedEventArgs> Completed
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            add { an += value; }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+            remove
+            {
+                an -= value;
+            }
+        }
+
+        public GUIWaitCallbackWorkItem(WaitCallback waitCallBack, object taskData, SynchronizationContext synchronizationContext)
+        {
+            // Installs the given context on the calling thread so that CreateOperation captures
+            // it. This replaces that thread's current context permanently.
+            SynchronizationContext.SetSynchronizationContext(synchronizationContext);
+            // Completion posts go to the context that was current here; a null context sends them
+            // to the thread pool instead of the UI thread.
+            m_Operation = AsyncOperationManager.CreateOperation(null);
+
+            this.WorkDone += new EventHandler(GUIWaitCallbackWorkItem_WorkDone);
+            m_WaitCallBack = waitCallBack;
+            m_Data = taskData;
+        }
+
+        public GUIWaitCallbackWorkItem(WaitCallback waitCallBack, object taskData, int tag, SynchronizationContext synchronizationContext)
+        {
+            SynchronizationContext.SetSynchronizationContext(synchronizationContext);
+            m_Operation = AsyncOperationManager.CreateOperation(null);
+
+            this.WorkDone += new EventHandler(GUIWaitCallbackWorkItem_WorkDone);
+            m_WaitCallBack = waitCallBack;
+            m_Data = taskData;
+            this.Tag = tag;
+        }
+
+        public override void DoWork()
+        {
+            if (this.IsTerminated)
+            {
+                return;
+            }
+
+            // Result becomes the input data object, so the callback must put its output into that
+            // object.
+            m_WaitCallBack(m_Data);
+
+            this.Result = m_Data;
+        }
+
+        private void GUIWaitCallbackWorkItem_WorkDone(object sender, EventArgs e)
+        {
+            PostCompleted(Result);
+        }
+
+        private void PostCompleted(object pResult)
+        {
+            // This instance is discarded; the args actually raised are created in the callback.
+            new GUIWorkItemCompletedEventArgs(pResult);
+            // PostOperationCompleted also ends the operation, so it must be called only once per
+            // item; it runs the callback on the captured context.
+            m_Operation.PostOperationCompleted(new SendOrPostCallback(ao), pResult);
+        }
+
+        protected virtual void OnCompleted(GUIWorkItemCompletedEventArgs e)
+        {
+            // Copying the delegate first avoids a race with a handler being removed between the
+            // null check and the call.
+            var eventHandler = an; 
+            if (eventHandler != null)
+            {
+                eventHandler(this, e);
+            }
+        }
+
+        void ao(object state)
+        {
+            OnCompleted(new GUIWorkItemCompletedEventArgs(state));
+        }
+
+        internal sealed class CursorHolder
+        {
+            internal System.Windows.Forms.Cursor Cursor;
+        }
+    }
+}

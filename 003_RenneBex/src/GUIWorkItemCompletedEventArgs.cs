@@ -1,0 +1,40 @@
+namespace RenneBex
+{
+    using System;
+
+    /// <summary>
+    /// Carries the work item's result to Completed handlers on the thread that created the item.
+    /// </summary>
+    public class GUIWorkItemCompletedEventArgs : EventArgs
+    {
+        public object Result
+        {
+            get
+            {
+                return this.am.Ⴃ; ;
+            }
+            set { this.am.Ⴃ = value; }
+        }
+        
+        /// <summary>
+        /// Initialised before the constructor body so that assigning Result never hits a null
+        /// holder.
+        /// </summary>
+        private Resources.Ⴈ am = new Resources.Ⴈ();
+
+        internal GUIWorkItemCompletedEventArgs(object a)
+        {
+            Result = a;
+        }
+
+        internal sealed class ItemIdListHolder
+        {
+            internal ItemIdList IdList;
+        }
+
+        internal sealed class InterpolationModeHolder
+        {
+            internal System.Drawing.Drawing2D.InterpolationMode Mode;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RenneBex
+{
+    public enum MultipleRoots
+    {
+        SingleRoot = 0,
+        MultipleRoots = 1
+    }
+}

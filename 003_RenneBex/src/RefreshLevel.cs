@@ -1,0 +1,9 @@
+namespace RenneBex
+{
+    public enum RefreshLevel
+    {
+        Full = 0,
+        Smart = 1,
+        Checkboxes = 2
+    }
+}

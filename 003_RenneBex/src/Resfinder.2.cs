@@ -1,0 +1,7 @@
+[ RenneBex.DoNotObfuscate() ]
+internal class Resfinder
+{
+	public Resfinder()
+	{
+	}
+}

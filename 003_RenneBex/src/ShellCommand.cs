@@ -1,0 +1,95 @@
+using System;
+
+namespace RenneBex
+{
+    /// <summary>
+    /// Verb names for standard file actions, with case-insensitive checks, so "Open" and "OPEN"
+    /// both match Open.
+    /// </summary>
+    public static class ShellCommand
+    {
+        public const string Default = "default";
+        public const string Open = "open";
+        public const string Copy = "copy";
+        public const string Cut = "cut";
+        public const string Delete = "delete";
+        public const string Paste = "paste";
+        public const string Rename = "rename";
+        public const string RunAs = "runas";
+        public const string Explore = "explore";
+        public const string Undelete = "undelete";
+        public const string Properties = "properties";
+        /// <summary>
+        /// The verb for emptying the recycle bin is "empty", not the constant's name.
+        /// </summary>
+        public const string EmptyBitBucket = "empty";
+
+        /// <summary>
+        /// Each check compares ordinally ignoring case and returns false for a null command rather
+        /// than throwing.
+        /// </summary>
+        public static bool IsDefault(string command)
+        {
+            return ShellCommand.Default.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsOpen(string command)
+        {
+            return ShellCommand.Open.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsCopy(string command)
+        {
+            return ShellCommand.Copy.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsCut(string command)
+        {
+            return ShellCommand.Cut.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsDelete(string command)
+        {
+            return ShellCommand.Delete.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsUndelete(string command)
+        {
+            return ShellCommand.Undelete.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsPaste(string command)
+        {
+            return ShellCommand.Paste.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsRename(string command)
+        {
+            return ShellCommand.Rename.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// "runas" asks to run the item with elevated rights, so this check must not match any
+        /// other verb.
+        /// </summary>
+        public static bool IsRunAs(string command)
+        {
+            return ShellCommand.RunAs.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsExplore(string command)
+        {
+            return ShellCommand.Explore.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsProperties(string command)
+        {
+            return ShellCommand.Properties.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsEmptyBitBucket(string command)
+        {
+            return ShellCommand.EmptyBitBucket.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

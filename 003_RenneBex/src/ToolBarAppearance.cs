@@ -1,0 +1,8 @@
+namespace RenneBex
+{
+    public enum ToolBarAppearance
+    {
+        Normal = 0,
+        Flat = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace RenneBex
+{
+    public enum ToolBarTextAlign
+    {
+        Underneath = 0,
+        Right = 1
+    }
+}

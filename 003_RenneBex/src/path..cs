@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Security;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+
+namespace RenneBex
+{
+    /// <summary>
+    /// Each value is handed to the system folder view as is, so renumbering a member changes the
+    /// layout shown.
+    /// </summary>
+    public enum FolderViewMode
+    {
+            /// <summary>
+            /// Auto lies outside the positive range and asks for an automatic choice of layout.
+            /// </summary>
+            Auto = -1,
+            Icon = 1,
+            SmallIcon = 3,
+            List = 3,
+            Details = 4,
+            Thumbnail = 5,
+            Tile = 6,
+            Content = 8
+    }
+}
