@@ -33,7 +33,7 @@ public class CustomInstaller : Installer
             foreach (String user in hklm.GetSubKeyNames())
             {
                 // .DEFAULT is skipped; every other hive under HKEY_USERS is processed.
-                if (!user.Equals(".DEFAULT"))
+                if (!user.Equals(".DEFAULT", StringComparison.OrdinalIgnoreCase))
                 {
                     // A SecurityException for one hive skips the rest of that user's cleanup but
                     // lets the loop continue with the next user; other exception types are not

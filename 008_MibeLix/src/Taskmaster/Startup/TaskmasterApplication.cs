@@ -12,26 +12,36 @@ namespace Taskmaster.Startup
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnStartup(StartupEventArgs msg)
         {
+            DispatcherUnhandledException += OnDispatcherUnhandledException;
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException += OnAppDomainUnobservedTaskException;
+            AppDomain.CurrentDomain.UnhandledException += OnAppDomainUnhandledException;
+            base.OnStartup(msg);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnDispatcherUnhandledException(object msg, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs args)
         {
+            args.Handled = HandleException(args.Exception, nameof(OnDispatcherUnhandledException));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAppDomainUnobservedTaskException(object msg, System.Threading.Tasks.UnobservedTaskExceptionEventArgs args)
         {
+            if (HandleException(args.Exception, nameof(OnAppDomainUnobservedTaskException)))
+                args.SetObserved();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnAppDomainUnhandledException(object msg, UnhandledExceptionEventArgs args)
         {
+            // The runtime ends the process after this event; the exception can only be logged.
+            HandleException(args.ExceptionObject as Exception, nameof(OnAppDomainUnhandledException));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool HandleException(Exception exception, string memberName)
         {
+            LibTaskmaster.Ytt.mY("[APP]", memberName, LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("Unhandled exception. " + exception), exception);
             return true;
         }
 
@@ -40,6 +50,8 @@ namespace Taskmaster.Startup
         [System.Diagnostics.DebuggerNonUserCode]
         public void LoadComponents()
         {
+            // The main window's XAML, as the build compiles it.
+            StartupUri = new Uri("src/Taskmaster/Ui/MainWindow.xaml", UriKind.Relative);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -67,6 +67,8 @@ namespace Taskmaster.Ui
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void OnClosed(EventArgs msg)
         {
+            _keepAlive?.Cancel();
+            base.OnClosed(msg);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
