@@ -1175,6 +1175,26 @@ namespace RenneBex
             _dropDownSize = value;
         }
 
+        // The settings as the breadcrumb bar reads and writes them
+        internal ItemIdList RootedAtItem { get { return GetAddress(); } set { SetAddress(value); } }
+        internal ItemIdList RootedAtLocation { get { return GetRootPidl(); } set { SetRootPidl(value); } }
+        internal bool ShowHiddenItems { get { return GetDropDownFlag(); } set { SetDropDownFlag(value); } }
+        internal bool AutoRefresh { get { return IsMonitoring(); } set { SetMonitoring(value); } }
+        internal bool ShowErrorMessages { get; set; }
+        internal int MaxDropDownCount { get { return GetDropDownSize(); } set { SetDropDownSize(value); } }
+        internal bool CanOverflow { get { return GetBreadcrumbsEnabled(); } set { SetBreadcrumbsEnabled(value); } }
+        internal int MinOverflowButtonWidth { get { return GetButtonWidth(); } set { SetButtonWidth(value); } }
+        internal int MinOverflowButtonCount { get { return GetMinVisibleButtons(); } set { SetMinVisibleButtons(value); } }
+        internal int OverflowThreshold { get { return GetReservedWidth(); } set { SetReservedWidth(value); } }
+        internal event EventHandler PathChanged { add { AddAddressChanged(value); } remove { RemoveAddressChanged(value); } }
+        internal void RefreshBreadCrumbs() { RebuildButtons(); }
+        internal void AddBackgroundClickHandler(EventHandler value) { AddAddressBarClicked(value); }
+        internal void AddIconClickHandler(EventHandler value) { AddBreadcrumbClicked(value); }
+
+        // The folder being browsed, and the smallest breadcrumb width
+        internal ItemIdList wm() { return GetAddress(); }
+        internal int wu() { return GetButtonWidth(); }
+
         // Returns the list of hidden breadcrumbs
         internal List<ItemIdList> GetHiddenBreadcrumbs()
         {

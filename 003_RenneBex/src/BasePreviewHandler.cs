@@ -16,7 +16,7 @@ namespace RenneBex
 
         private Guid m_PreviewHandlerGuid;
 
-        private RenneBex.Com.ICommonPreviewHandlerHost m_HostControl;
+        private ICommonPreviewHandlerHost m_HostControl;
 
         protected internal string Path
         {
@@ -36,7 +36,7 @@ namespace RenneBex
             set { m_PreviewHandlerGuid = value; }
         }
 
-        protected internal RenneBex.Com.ICommonPreviewHandlerHost HostControl
+        protected internal ICommonPreviewHandlerHost HostControl
         {
             get
             {
@@ -73,7 +73,7 @@ namespace RenneBex
         /// Stores the host, path and pidl for later Show calls. The base version always succeeds.
         /// Overrides call it before building their own controls.
         /// </summary>
-        public virtual Boolean Load(RenneBex.Com.ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
+        public virtual Boolean Load(ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
         {
             m_HostControl = p_Parent;
 

@@ -77,6 +77,30 @@ namespace RenneBex
 			protected set { m_FolderCount = value; }
 		}
 
+		/// <summary>
+		/// Starts a batch of changes: Change is held back until the matching EndUpdate.
+		/// </summary>
+		public void BeginUpdate()
+		{
+			m_UpdateCounter++;
+		}
+
+		/// <summary>
+		/// Ends a batch of changes; the outermost call raises Change once.
+		/// </summary>
+		public virtual void EndUpdate()
+		{
+			if (m_UpdateCounter > 0)
+				m_UpdateCounter--;
+			if (m_UpdateCounter == 0)
+				OnChanged();
+		}
+
+		public bool IsUpdating()
+		{
+			return m_UpdateCounter > 0;
+		}
+
 		protected string GetListItem(int pIndex)
 		{
 			return base.BaseGet(pIndex).ToString();

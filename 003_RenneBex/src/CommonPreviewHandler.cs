@@ -1,11 +1,7 @@
 using System;
-using RenneBex.Interop.ShellApi;
-using RenneBex.Runtime;
 using System.Runtime.InteropServices;
-using RenneBex.Runtime.InteropServices;
 using Microsoft.Win32;
 using System.IO;
-using RenneBex.Runtime.InteropServices.ComTypes;
 
 namespace RenneBex
 {

@@ -7,13 +7,13 @@ namespace RenneBex
 {
 	internal sealed class ContextMenuWindow : NativeWindow, IContextMenuMessageHandler, IDisposable
 	{
-		private RenneBex.Com.IContextMenu2 contextMenu;
+		private IContextMenu2 contextMenu;
 
-		public ContextMenuWindow(RenneBex.Com.IContextMenu e)
+		public ContextMenuWindow(IContextMenu e)
 		{
 			// The value stays null when the menu does not implement IContextMenu2. Owner-draw
 			// messages are then only passed to the default handling.
-			this.contextMenu = (e as RenneBex.Com.IContextMenu2);
+			this.contextMenu = (e as IContextMenu2);
 			base.CreateHandle(new CreateParams());
 		}
 
@@ -31,7 +31,7 @@ namespace RenneBex
 				// menu so that owner-drawn shell entries render and respond.
 				if (mess == ShellApi.WM.DRAWITEM || mess == ShellApi.WM.MEASUREITEM || mess == ShellApi.WM.INITMENUPOPUP || mess == ShellApi.WM.MENUCHAR)
 				{
-					RenneBex.Com.IContextMenu2 menu = this.contextMenu;
+					IContextMenu2 menu = this.contextMenu;
 					if (menu != null)
 					{
 						menu.HandleMenuMsg(e.Msg, e.WParam.ToInt32(), e.LParam.ToInt32());

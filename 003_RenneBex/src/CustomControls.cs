@@ -3,12 +3,6 @@ using System.Windows.Forms;
 
 namespace RenneBex
 {
-    public class ListItemCheckedEventArgs : ItemCheckedEventArgsGen<ShellListBaseItem>
-    {
-        public ListItemCheckedEventArgs( ShellListBaseItem pItem ) : base( pItem ) {
-        }
-    }
-
     class FileListHost : Form
     {
         class ColumnInitializingFileList : FileList

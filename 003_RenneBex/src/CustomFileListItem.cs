@@ -1,9 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Cysaren.Interop;
-using Cysaren.IO;
-using Cysaren.Windows.Forms;
-using Cysaren.Collections;
 
 namespace RenneBex
 {

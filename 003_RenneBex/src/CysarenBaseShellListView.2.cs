@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Cysaren.Common;
-using Cysaren.Common.Delegates;
-using Cysaren.Core;
-using RenneBex.Columns;
 using WindowNative;
 namespace RenneBex
 {

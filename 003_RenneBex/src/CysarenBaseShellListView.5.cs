@@ -4,10 +4,6 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms;
-using Cysaren.Win32;
-using RenneBex.ShellExtensions;
-using Cysaren.Drawing;
-using Cysaren.Win32.ShellApi;
 namespace RenneBex
 {
 	public partial class CysarenBaseShellListView : SystemListView, IShellControl,

@@ -7,8 +7,6 @@ using Microsoft.Win32;
 using System.Collections.Specialized;
 using System.Drawing;
 using RenneBex.Controls;
-using Cysaren.ShellApi;
-using Cysaren.Tools;
 
 
 namespace RenneBex {
@@ -367,6 +365,14 @@ namespace RenneBex {
 			return this.GetOrCreateSettings(GetFolderKey(folder_id_list));
 		}
 
+		internal ColumnSettings GetState(ItemIdList folder_id_list) {
+			return this.GetSettings(folder_id_list);
+		}
+
+		internal ColumnSettings my(ItemIdList folder_id_list) {
+			return this.GetSettings(folder_id_list);
+		}
+
 		internal bool GetChecked() {
 			// This throws if no entry exists for the current key, which only happens before
 			// EnsureEntry has been called.
@@ -428,6 +434,36 @@ namespace RenneBex {
 
 		public void SetColumnOrder(SHCOLUMNID[] m_ColumnOrder) {
 			this.m_ColumnOrder = m_ColumnOrder;
+		}
+
+		// The names the columns and the list call: ids in display order, widths by shell index, the cache flag and
+		// the sort column.
+		public SHCOLUMNID[] GetColumnIds() {
+			return GetColumnOrder();
+		}
+		public int[] GetColumnWidths() {
+			return GetWidths();
+		}
+		public int[] nm() {
+			return GetWidths();
+		}
+		public bool GetDefaultState() {
+			return IsChecked();
+		}
+		public void SetDefaultState(bool p_DefaultState) {
+			SetChecked(p_DefaultState);
+		}
+		public SHCOLUMNID GetSortColumn() {
+			return GetColumnId();
+		}
+		public void SetSortColumn(SHCOLUMNID p_SortColumn) {
+			SetColumnId(p_SortColumn);
+		}
+		public SHCOLUMNID ng() {
+			return GetColumnId();
+		}
+		public void nh(SHCOLUMNID p_SortColumn) {
+			SetColumnId(p_SortColumn);
 		}
 
 		private SHCOLUMNID m_ColumnId;

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using Cysaren.Native;
 
 namespace RenneBex
 {

@@ -6,10 +6,7 @@ using System.Globalization;
 
 using System.Threading;
 
-using Cysaren.Windows.ShellApi;
 
-using WEC = Cysaren.Windows.ErrorCodes;
-using STGC = System.Runtime.InteropServices.ComTypes.STGC;
 
 
 namespace RenneBex

@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices.ComTypes;
 using System.Timers;
 using System.Windows.Forms;
-using Cysaren.Interop;
-using Cysaren.Windows.Forms.ShellBrowser.Interop;
 namespace RenneBex
 {
   /// <summary>

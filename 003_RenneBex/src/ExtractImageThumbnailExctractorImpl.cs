@@ -27,7 +27,7 @@ namespace RenneBex
 
 					int lResult;
 					int lPriority = 2;
-					int lFlags = (int)(IEIFLAG.IEIFLAG_ASPECT | IEIFLAG.IEIFLAG_SCREEN | IEIFLAG.IEIFLAG_QUALITY);
+					int lFlags = (int)(EIEIFLAG.IEIFLAG_ASPECT | EIEIFLAG.IEIFLAG_SCREEN | EIEIFLAG.IEIFLAG_QUALITY);
 					SIZE lSize = new SIZE(pSize.Width, pSize.Height);
 					System.Text.StringBuilder lLocation = new System.Text.StringBuilder(260);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using RenneBex.IO;
-using Cysaren.Windows.Forms;
 using AlphaFSDirectory = RenneBex.IO.Directory;
 using AlphaFSFile = RenneBex.IO.File;
 using File = System.IO.File;

@@ -7,7 +7,6 @@ using System.Security;
 using System.Security.Permissions;
 using System.Collections.Generic;
 using PropertySystem;
-using RenneBex.Helper;
 using RenneBex.IO;
 using System.Collections;
 
@@ -21,7 +20,7 @@ namespace RenneBex
     [ToolboxBitmap(typeof(ModuleRoot), "RenneBex.Resources.FileList.png"),
     ToolboxItem(true),
     Description("Use the Filelist if you want to search for files or folders within a specific path. You can also display several files residing in different folders, and allow the user to use drag&drop operations to manage the files.")]
-    public class FileList : CustomFileList<FileListItem>, IFileMatcher
+    public partial class FileList : CustomFileList<FileListItem>, IFileMatcher
     {
         #region Private/Static constants, Member-Variables
         //Up to this number of items, shell change notifications still add or remove items of the list:
@@ -149,7 +148,7 @@ namespace RenneBex
                 return 0;
             }
 
-            SHCOLUMNID sortCol = Columns[column].ShellIndex;
+            SHCOLUMNID sortCol = Columns[column].ShellColumnId;
             // Multiplying a comparison by -1 flips it for descending order, e.g. a result of 1
             // becomes -1.
             int sortReverse = Sorting == SortOrder.Ascending ? 1 : -1;

@@ -2,7 +2,7 @@ using System;
 
 namespace RenneBex
 {
-	public class FileMatchEventArgs : EventArgs
+	public partial class FileMatchEventArgs : EventArgs
 	{
 		readonly string _File;
 		bool _FileMatchesSearchCriterion;

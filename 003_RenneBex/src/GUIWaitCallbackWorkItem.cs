@@ -51,6 +51,12 @@ namespace RenneBex
             this.Tag = tag;
         }
 
+        public GUIWaitCallbackWorkItem(object taskData, int tag, SynchronizationContext synchronizationContext, WaitCallback waitCallBack, EventHandler<GUIWorkItemCompletedEventArgs> completedHandler)
+            : this(waitCallBack, taskData, tag, synchronizationContext)
+        {
+            Completed += completedHandler;
+        }
+
         public override void DoWork()
         {
             if (this.IsTerminated)

@@ -17,6 +17,14 @@ namespace RenneBex
         }
         
         /// <summary>
+        /// The state the work item was created with (its result once the work is done).
+        /// </summary>
+        public object State
+        {
+            get { return Result; }
+        }
+
+        /// <summary>
         /// Initialised before the constructor body so that assigning Result never hits a null
         /// holder.
         /// </summary>

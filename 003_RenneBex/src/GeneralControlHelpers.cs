@@ -3,8 +3,6 @@ using System.Threading;
 
 using System.Drawing;
 
-using Cysaren.Windows.ShellApi;
-using Cysaren.ComInterop;
 
 
 namespace RenneBex
@@ -39,8 +37,20 @@ namespace RenneBex
         { }
     }
 
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
+        /// <summary> Returns the paths of a string collection as a PathCollection. </summary>
+        public static PathCollection GetPathCollection( this System.Collections.Specialized.StringCollection pStrings )
+        {
+            return new PathCollection( pStrings );
+        }
+
+        /// <summary> Returns the check state of the item in the selection list. </summary>
+        internal static CheckState CheckState( this PathSelectionList pSelectionList, ItemIdList pItemIdList )
+        {
+            return pSelectionList.GetItemCheckState( pItemIdList );
+        }
+
         /// <summary> Returns a PathCollection object wrapping all file paths supplied by the data format "FileDrop". </summary>
         public static PathCollection GetPaths( this System.Windows.Forms.IDataObject pDataObject )
         {

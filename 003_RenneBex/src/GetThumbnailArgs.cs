@@ -11,6 +11,10 @@ namespace RenneBex
 		public bool IconInstead;
 		public Size DesiredSize;
 		public ThumbnailUnavailableHandler OnThumbnailUnavailable;
+		/// <summary>Only a thumbnail the shell has cached is wanted.</summary>
+		public bool CachedOnly;
+		/// <summary>The item's icon is wanted, not a thumbnail.</summary>
+		public bool IconOnly;
 
 		/// <summary>
 		/// A new struct leaves the handler null, so the icon fallback applies straight away.
@@ -28,6 +32,15 @@ namespace RenneBex
 			DesiredSize = pDesiredSize;
 			IconInstead = pIconInstead;
 			OnThumbnailUnavailable = pThumbnailUnavailable;
+			CachedOnly = false;
+			IconOnly = false;
+		}
+
+		public GetThumbnailArgs(Size pDesiredSize, bool pIconInstead, ThumbnailUnavailableHandler pThumbnailUnavailable, bool pCachedOnly, bool pIconOnly)
+			: this(pDesiredSize, pIconInstead, pThumbnailUnavailable)
+		{
+			CachedOnly = pCachedOnly;
+			IconOnly = pIconOnly;
 		}
 	}
 }

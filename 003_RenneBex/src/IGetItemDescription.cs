@@ -1,4 +1,3 @@
-using RenneBex.Utils;
 
 
 namespace RenneBex

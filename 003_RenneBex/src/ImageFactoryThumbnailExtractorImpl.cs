@@ -6,7 +6,7 @@ namespace RenneBex
 	/// <summary>
 	/// Image-factory route, used on Vista and later.
 	/// </summary>
-	class ImageFactoryThumbnailExtractorImpl : IThumbnailExtractor
+	partial class ImageFactoryThumbnailExtractorImpl : IThumbnailExtractor
 	{
 		public IntPtr GetHBitmap(ItemIdList pItemIdList, Size pSize, bool pIconInstead)
 		{

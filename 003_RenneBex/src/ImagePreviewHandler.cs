@@ -22,7 +22,7 @@ namespace RenneBex
             base.Dispose(disposing);
         }
 
-        public override Boolean Load(RenneBex.Com.ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
+        public override Boolean Load(ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
         {
             Boolean result = false;
 

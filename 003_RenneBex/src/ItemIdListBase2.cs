@@ -3,7 +3,6 @@ using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
 using System.Threading;
-using RenneBex.MS.Win32;
 using RenneBex.IO;
 
 

@@ -4,6 +4,8 @@ namespace RenneBex
 	using System.Collections.Generic;
 	using System.Diagnostics;
 	using System.Runtime.InteropServices;
+	using System.Runtime.InteropServices.ComTypes;
+	using BIND_OPTS = System.Runtime.InteropServices.ComTypes.BIND_OPTS;
 
 	/// <summary>
 	/// Represents an ItemIdList object (Shell Pidl)
@@ -151,7 +153,7 @@ namespace RenneBex
 
 		#region Private Members
 
-		internal IShellItemNative _Native { get; }
+		internal IShellItemNative _Native => NativeShellItem;
 
 		/// <summary>
 		/// Lazily resolved on first use. It tries the Control Panel class id path first and falls
@@ -512,7 +514,7 @@ namespace RenneBex
 		/// </summary>
 		/// <param name="pShellFolders">A <see cref="ShellFolder"/>or array of <see cref="ShellFolder"/>.</param>
 		/// <returns>true if this id list belongs to any of the specified folders.</returns>
-		public bool IsSpecialFolder(ShellFolder[] pShellFolders)
+		public bool IsSpecialFolder(params ShellFolder[] pShellFolders)
 		{
 			foreach (ShellFolder folder in pShellFolders)
 				if (IsSpecialFolder(folder))

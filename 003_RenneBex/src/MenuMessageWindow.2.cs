@@ -15,12 +15,12 @@ namespace RenneBex
         const int WM_INITMENUPOPUP = 0x117;
         const int WM_MENUCHAR = 0x120;
 
-        IMenuMessageHandler menuHandler;
+        IContextMenu2 menuHandler;
         public MenuMessageWindow(ITransparentShellItemContainer c)
         {
             // A container that is not a menu handler leaves this null, and menu messages are then
             // only given to the default procedure.
-            menuHandler = c as IMenuMessageHandler;
+            menuHandler = c as IContextMenu2;
             
             // Default create parameters give a hidden window used only to receive messages.
             CreateHandle(new CreateParams());

@@ -8,7 +8,7 @@ namespace RenneBex
     /// <summary>
     /// Declares the shell's COM file dialog interface and option bits passed to SetOptions.
     /// </summary>
-    internal static class FileDialogNative
+    internal static partial class FileDialogNative
     {
         public const uint OptionBit32 = 32u;
         public const uint OptionBit64 = 64u;

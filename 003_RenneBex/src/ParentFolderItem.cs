@@ -11,7 +11,7 @@ namespace RenneBex
 		: ShellListItem
 	{
 		public ParentFolderItem()
-			: base( ItemIdList.EmptyIdList, Resources.ParentFolderItemText(), true )
+			: base( ItemIdList.EmptyIdList, Resources.GetParentFolder(), true )
 		{ }
 
 		#region Properties (2) 

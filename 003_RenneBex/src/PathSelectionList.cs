@@ -292,6 +292,10 @@ namespace RenneBex {
 			return this.PathSelected(aPath, out IsSubItemOf);
 		}
 		
+		internal CheckState rn(ItemIdList pItemList) {
+			return GetItemCheckState(pItemList);
+		}
+
 		internal CheckState GetItemCheckState(ItemIdList pItemList) {
 			if(pItemList == null) return CheckState.None;
 			
@@ -586,7 +590,7 @@ namespace RenneBex {
 				throw new ArgumentNullException("pExFolder");
 
 			bool b = true;
-			if(pFolder.EndsWith(Path.DirectorySeparatorString, StringComparison.Ordinal))
+			if(pFolder.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
 				pFolder = PathCollection.ExcludeTrailingPathDelimiter(pFolder);
 				
 			if(Directory.Exists(pFolder)) {

@@ -20,7 +20,7 @@ namespace RenneBex
             base.Dispose(disposing);
         }
 
-        public override Boolean Load(RenneBex.Com.ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
+        public override Boolean Load(ICommonPreviewHandlerHost p_Parent, string p_Path, ItemIdList p_AbsolutePidl)
         {
             // An 8-byte pointer means a 64-bit process, where this OCX cannot be hosted.
             if (IntPtr.Size == 8)
@@ -97,12 +97,12 @@ namespace RenneBex
         {
         }
 
-        public IAcroAXDocShim Ocx
+        public RenneBex.Com.IAcroAXDocShim Ocx
         {
             get
             {
                 if (!this.IsHandleCreated) { this.CreateHandle(); }
-                return GetOcx() as IAcroAXDocShim;
+                return GetOcx() as RenneBex.Com.IAcroAXDocShim;
             }
         }
     }

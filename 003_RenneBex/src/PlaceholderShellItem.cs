@@ -1,4 +1,3 @@
-using Cysaren.Windows;
 using System.Windows.Forms;
 
 namespace RenneBex {

@@ -4,6 +4,7 @@ namespace RenneBex
     {
         Full = 0,
         Smart = 1,
-        Checkboxes = 2
+        Checkboxes = 2,
+        SmartFull = 3
     }
 }

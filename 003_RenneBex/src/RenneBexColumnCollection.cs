@@ -170,6 +170,15 @@ namespace RenneBex
             return Show(pShellColumnId, -1);
         }
 
+        /// <summary>
+        /// Returns the column of that id, adding it at pPosition (appended when out of range) if it is not shown.
+        /// </summary>
+        public RenneBexColumnHeader Show(SHCOLUMNID pShellColumnId, int pPosition)
+        {
+            RenneBexColumnHeader retVal = GetColumnBySHColumnID(pShellColumnId);
+            return retVal ?? AddHeader(pPosition, pShellColumnId);
+        }
+
         public RenneBexColumnHeader Add(SHCOLUMNID pShellColumnId)
         {
             // Passing Count puts the column after the last one.

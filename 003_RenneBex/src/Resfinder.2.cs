@@ -5,3 +5,7 @@ internal class Resfinder
 	{
 	}
 }
+
+internal class ModuleRoot
+{
+}

@@ -34,7 +34,7 @@ namespace RenneBex
                     // The fallback keeps the cached value non-empty, so the lookup above runs only
                     // on the first call.
                     if (string.IsNullOrEmpty(m_ResourceNewFolder))
-                        m_ResourceNewFolder = Resources.NewFolder;
+                        m_ResourceNewFolder = Resources.GetNewFolder();
                 }
 
                 return m_ResourceNewFolder;
@@ -50,7 +50,7 @@ namespace RenneBex
                     m_ResourceControlPanel = ShellApi.GetShell32ResourceString(RES_ID_SHELL32.CONTROL_PANEL);
 
                     if (string.IsNullOrEmpty(m_ResourceControlPanel))
-                        m_ResourceControlPanel = Resources.ControlPanel;
+                        m_ResourceControlPanel = Resources.GetControlPanel();
                 }
 
                 return m_ResourceControlPanel;
@@ -68,7 +68,7 @@ namespace RenneBex
                     m_ResourceAllControlPanelElements = ShellApi.GetShell32ResourceString(RES_ID_SHELL32.ALL_CONTROL_PANEL_ITEMS);
 
                     if (string.IsNullOrEmpty(m_ResourceAllControlPanelElements))
-                        m_ResourceAllControlPanelElements = Resources.AllControlPanelItems;
+                        m_ResourceAllControlPanelElements = Resources.GetAllControlPanelItems();
                 }
 
                 return m_ResourceAllControlPanelElements;
@@ -84,7 +84,7 @@ namespace RenneBex
                     m_ResourceNewShortcut = ShellApi.GetShell32ResourceString(RES_ID_SHELL32.NEW_SHORTCUT);
 
                     if (string.IsNullOrEmpty(m_ResourceNewShortcut))
-                        m_ResourceNewShortcut = Resources.NewShortcut;
+                        m_ResourceNewShortcut = Resources.GetNewShortcut();
                 }
 
                 return m_ResourceNewShortcut;

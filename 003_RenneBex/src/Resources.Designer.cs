@@ -3,7 +3,7 @@ namespace RenneBex
 	/// <summary>A strongly-typed resource class, for looking up localized strings, etc.</summary>
 	[System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
 	[System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	internal class Resources
+	internal partial class Resources
 	{
 
 		private static System.Resources.ResourceManager resourceMan;

@@ -130,6 +130,17 @@ public struct SHCOLUMNID
 
    }
 
+   /// <summary>Creates the column ID of a custom (non-shell) column with the given index.</summary>
+   public static SHCOLUMNID CreateCustomColumnID(int index)
+   {
+      return DevicePropertyColumnId(index);
+   }
+
+   /// <summary>
+   /// Location (folder path) property read from a search folder to name the scope it searches.
+   /// </summary>
+   public static readonly SHCOLUMNID SearchScope = new SHCOLUMNID(fmtidParentFolder, 7);
+
    /// <summary>
    /// Returns true if this is an invalid column.
    /// </summary>

@@ -9,8 +9,21 @@ namespace RenneBex
     /// http://msdn.microsoft.com/en-us/library/windows/desktop/aa969393(v=vs.85).aspx
     /// http://social.msdn.microsoft.com/Forums/en-US/vcmfcatl/thread/bab741e5-1abe-4473-a460-3ea58d12f4d3/
     /// </summary>
-    public class SearchFolder
+    public class SearchFolder : ItemIdList
     {
+        /// <summary>
+        /// The search result folder of the query text within the scope (see <see cref="Create"/>).
+        /// </summary>
+        public SearchFolder(string query, ItemIdList searchScope) : this(Create(query, searchScope))
+        {
+        }
+
+        private SearchFolder(ItemIdList created) : base(CopyItemIdList(created))
+        {
+            if (created != null)
+                created.Dispose();
+        }
+
         /// <summary>
         /// Builds a Windows Search result folder for the query text, limited to searchScope, and
         /// returns its item id list. It returns null when the scope is invalid.

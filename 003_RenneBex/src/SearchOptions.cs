@@ -40,6 +40,24 @@ namespace RenneBex
 			this.myFindDataFilter = value;
 		}
 
+		/// <summary>
+		/// The find data of the item being checked by the search, read by the file matcher.
+		/// </summary>
+		internal WIN32_FIND_DATA? GetFindInfo()
+		{
+			return GetFindData();
+		}
+
+		internal WIN32_FIND_DATA CurrentlySearchedItem
+		{
+			set { SetFindData(value); }
+		}
+
+		internal void ajt(WIN32_FIND_DATA value)
+		{
+			SetFindData(value);
+		}
+
 		public long MaxFileSize
 		{
 			get

@@ -10,7 +10,6 @@ namespace RenneBex
     using RenneBex;
     using RenneBex.IO;
 
-    using ShellApi;
 
     internal class SearchWorker
     {

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using Cysaren.Design;
-using Cysaren.PIDLView;
-using Cysaren.Windows.SafeNativeMethods;
 
 namespace RenneBex {
 	/// <summary>
@@ -145,6 +143,9 @@ namespace RenneBex {
 		public   void   OnChangePIDL (NotificationEvents   pEvent, ItemIdList   pItemIdList1, ItemIdList   pItemIdList2)    {
 			if (ChangePIDL!=null)
 			ChangePIDL(this, new ChangeNotificationPidlEventArgs(pEvent, pItemIdList1, pItemIdList2));
+		}
+		internal   void   MessageReceived (ref Message   e)    {
+			HandleWindowMessage(ref e);
 		}
 		internal   void   HandleWindowMessage (ref Message   e)    {
 			// The last argument tells the notifier whether any Change handler is attached at the

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Cysaren.Design;
-using Cysaren.PIDLView;
-using Cysaren.Windows.SafeNativeMethods;
 
 namespace RenneBex {
 	/// <summary>

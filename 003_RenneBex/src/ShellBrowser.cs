@@ -25,7 +25,7 @@ namespace RenneBex
 	[ToolboxItem(true)]
 	[Description("This class is used as a wrapper around the Win32 shell API.")]
 	[ToolboxBitmap(typeof(ModuleRoot), "RenneBex.Resources.ShellBrowser.png")]
-	public class ShellBrowser : ShellBrowserBase
+	public partial class ShellBrowser : ShellBrowserBase, IShellCommandInvokable
 	{
 		// members:
 		private bool	m_ShowShellContextMenuOnTop;

@@ -166,7 +166,7 @@ namespace RenneBex
       public ItemIdList FolderIdList
       {
          get { return myFolderIdList; }
-         private set { SetFolderIdList(value); }
+         internal set { SetFolderIdList(value); }
       }
 
       /// <summary>

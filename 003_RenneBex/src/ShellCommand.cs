@@ -6,8 +6,38 @@ namespace RenneBex
     /// Verb names for standard file actions, with case-insensitive checks, so "Open" and "OPEN"
     /// both match Open.
     /// </summary>
-    public static class ShellCommand
+    public struct ShellCommand
     {
+        private readonly string verb;
+
+        public ShellCommand(string verb)
+        {
+            this.verb = verb;
+        }
+
+        public static implicit operator string(ShellCommand command)
+        {
+            return command.verb;
+        }
+
+        public static implicit operator ShellCommand(string verb)
+        {
+            return new ShellCommand(verb);
+        }
+
+        /// <summary>
+        /// A context menu command becomes the verb of the same name in lower case, e.g. OpenWith is "openwith".
+        /// </summary>
+        public static explicit operator ShellCommand(ShellContextMenuCommand command)
+        {
+            return new ShellCommand(command.ToString().ToLowerInvariant());
+        }
+
+        public override string ToString()
+        {
+            return verb ?? string.Empty;
+        }
+
         public const string Default = "default";
         public const string Open = "open";
         public const string Copy = "copy";
@@ -23,6 +53,7 @@ namespace RenneBex
         /// The verb for emptying the recycle bin is "empty", not the constant's name.
         /// </summary>
         public const string EmptyBitBucket = "empty";
+        public const string PinToHome = "pintohome";
 
         /// <summary>
         /// Each check compares ordinally ignoring case and returns false for a null command rather
@@ -85,6 +116,16 @@ namespace RenneBex
         public static bool IsProperties(string command)
         {
             return ShellCommand.Properties.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsPinToHome(string command)
+        {
+            return ShellCommand.PinToHome.Equals(command, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public static bool IsEmpty(string command)
+        {
+            return string.IsNullOrEmpty(command);
         }
 
         public static bool IsEmptyBitBucket(string command)

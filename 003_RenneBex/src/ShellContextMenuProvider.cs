@@ -93,7 +93,7 @@ namespace RenneBex
 		}
 
 		
-		internal override IContextMenuMessageHandler CreateMessageHandler(RenneBex.Com.IContextMenu contextMenu)
+		internal override IContextMenuMessageHandler CreateMessageHandler(IContextMenu contextMenu)
 		{
 			return new ContextMenuWindow(contextMenu);
 		}

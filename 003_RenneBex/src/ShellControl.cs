@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices.ComTypes;
 using System.Windows.Forms;
 
-using ShellApi = RenneBex.Com.ShellApi;
 using GdiPlusPixelFormat = System.Drawing.Imaging.PixelFormat;
 using System.ComponentModel;
 using RenneBex.Com;

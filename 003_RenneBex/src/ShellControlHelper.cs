@@ -5,7 +5,6 @@ using System.Runtime.InteropServices.ComTypes;
 
 using RenneBex.Com;
 
-using ShellApi = RenneBex.Com.ShellApi;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;

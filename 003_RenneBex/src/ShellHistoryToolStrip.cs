@@ -6,9 +6,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Diagnostics;
 using System.Reflection;
-using RenneBex.Interop;
-using RenneBex.Exceptions;
-using RenneBex.UI;
 using Log = System.Diagnostics.Debug;
 
 namespace RenneBex

@@ -360,6 +360,52 @@ namespace RenneBex
             return false;
         }
 
+        /// <summary>
+        /// Index in this list for a system icon. With a list of custom images given, indices of its images refer
+        /// to them (they are the first images of this list) and are kept as they are.
+        /// </summary>
+        internal int MapImageIndex(int iconIndex, bool forOverlay, ImageList customImages)
+        {
+            if (customImages != null && iconIndex >= 0 && iconIndex < customImages.Images.Count)
+                return iconIndex;
+            return iconIndex < 0 ? GetDefaultImageIndex() : GetIconIndex(iconIndex, forOverlay);
+        }
+
+        /// <summary>
+        /// Index of the closed folder icon, used until a node's own icon is known.
+        /// </summary>
+        internal int GetDefaultImageIndex()
+        {
+            return GetIconIndex(SystemImageList.GetFolderIconNumber(false, GetIconSize()), false);
+        }
+
+        internal void SetOverlayIndex(int iconIndex, int overlayIndex)
+        {
+            GetOverlayIndex(iconIndex, overlayIndex);
+        }
+
+        // The list items' thumbnail helper calls: the image list, the cached icon index, the overlay index and
+        // the replacement of an icon by its thumbnail.
+        internal ImageList bek()
+        {
+            return GetOrCreateImageList();
+        }
+
+        internal int bet(int iconIndex, bool forOverlay, ItemIdList itemIdList)
+        {
+            return GetIconIndex(iconIndex, forOverlay, itemIdList);
+        }
+
+        internal int beu(int iconIndex, int overlayIndex)
+        {
+            return GetOverlayIndex(iconIndex, overlayIndex);
+        }
+
+        internal void bev(int index, Image image)
+        {
+            ReplaceImage(index, image);
+        }
+
         private static Size EmptySize = new Size(0, 0);
     }
 }

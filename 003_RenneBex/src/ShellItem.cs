@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using RenneBex.Com;
-using ShellApi = RenneBex.Com.ShellApi;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using System.Drawing.Design;

@@ -32,6 +32,11 @@ namespace RenneBex
 			set { settings.Browser = value; }
 		}
 
+		internal ShellBrowser ShellBrowser
+		{
+			set { Browser = value; }
+		}
+
 		/// <summary>
 		/// Controls, if files should be included
 		/// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Cysaren.Interop;
 
 using System.ComponentModel;
 using Microsoft.Win32;

@@ -1,5 +1,4 @@
 using System;
-using Cysaren.IO;
 using RenneBex;
 using System.Windows.Forms;
 using System.Diagnostics;
@@ -12,6 +11,11 @@ namespace RenneBex
     [DebuggerDisplay("FullPath={FullPath} IsFolder={IsFolder} Checked={CheckState}")]
     public class ShellListItem : ShellListBaseItem, IShellItem
     {
+        /// <summary>
+        /// True if the overlay icon is set right away rather than loaded in the background.
+        /// </summary>
+        internal virtual bool UpdateOverlayIndexImmediately { get; set; } = true;
+
         /// <summary>
         /// Passes a null absolute id list, which GetItemPidls later derives from the list's folder.
         /// </summary>

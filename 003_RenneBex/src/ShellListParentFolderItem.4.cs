@@ -1,13 +1,12 @@
-using ShellApi;
 
 namespace RenneBex
 {
     /// <summary>
     /// This is the ".." entry. It uses an empty relative id list and is always a folder.
     /// </summary>
-    class ShellListParentFolderItem : ShellListItem
+    partial class ShellListParentFolderItem : ShellListItem
     {
-        public ShellListParentFolderItem() : base(ItemIdList.EmptyIdList, Resources.ParentFolder, true)
+        public ShellListParentFolderItem() : base(ItemIdList.EmptyIdList, Resources.GetParentFolder(), true)
         {
         }
 

@@ -10,7 +10,6 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using System.IO;
-using RenneBex.ListViewColumns;
 using ListViewItem = System.Windows.Forms.ListViewItem;
 
 namespace RenneBex
@@ -1302,7 +1301,7 @@ namespace RenneBex
 						}
 						dragDropHelper = null;
 						if (DropItem != null)
-							DropItem.IsDropTarget = false;
+							((IDropTarget)DropItem).IsDropTarget = false;
 					}
 					else 
 					{

@@ -1900,7 +1900,7 @@ namespace RenneBex
 			if ( ShellCommand.IsCut( ( ShellCommand )sCommand ) )
 			{
 				MarkedCuttedItems();
-				OnOperation( ShellOperation.Cut, new PathCollection( pidls ), null );
+				OnOperation( ShellOperation.Cut, new PathCollection( System.Linq.Enumerable.Select( pidls, p => p.Path ) ), null );
 			}
 			return sCommand;
 		}

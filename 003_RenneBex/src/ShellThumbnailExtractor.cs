@@ -14,6 +14,7 @@ namespace RenneBex
 	{
 		private static ShellThumbnailExtractor m_Instance;
 		private IThumbnailExtractor m_ThumbnailExtractor;
+		private static WorkerThreadPool m_WorkerThreadPool;
 
 		public static ShellThumbnailExtractor Instance
 		{
@@ -236,6 +237,39 @@ namespace RenneBex
 		/// <summary>
 		/// The caller owns the returned handle and must delete it. The size is passed unchecked.
 		/// </summary>
+		/// <summary>
+		/// Extracts the thumbnail on the extractor's own worker pool and passes it (null if there is none) to
+		/// <paramref name="pCallback"/> on <paramref name="pContext"/>. The work is queued under <paramref name="pTag"/>.
+		/// </summary>
+		public void GetThumbnailAsync(System.Threading.SynchronizationContext pContext, ItemIdList pItemIdList, GetThumbnailArgs pArgs, Action<Image> pCallback, int pTag)
+		{
+			if (ItemIdList.IsNullOrInvalid(pItemIdList))
+				throw new ArgumentException("A valid ItemIdList must be supplied");
+
+			// The id list is copied, so the request does not depend on the caller keeping its own.
+			Bitmap[] lResult = new Bitmap[1];
+			GUIWaitCallbackWorkItem lWorkItem = new GUIWaitCallbackWorkItem(new ItemIdList(pItemIdList), pTag, pContext,
+				delegate(object pState)
+				{
+					using (ItemIdList lItemIdList = (ItemIdList)pState)
+						lResult[0] = GetThumbnail(lItemIdList, pArgs);
+				},
+				delegate(object pSender, GUIWorkItemCompletedEventArgs e) { pCallback(lResult[0]); });
+
+			if (m_WorkerThreadPool == null)
+				m_WorkerThreadPool = new WorkerThreadPool(true);
+			m_WorkerThreadPool.AddWorkItem(lWorkItem);
+		}
+
+		/// <summary>
+		/// Stops the queued and running thumbnail requests of the given tag.
+		/// </summary>
+		public static void TerminateWorkItemsForTag(int pTag)
+		{
+			if (m_WorkerThreadPool != null)
+				m_WorkerThreadPool.TerminateWorkItemsForTag(pTag);
+		}
+
 		internal IntPtr GetThumbnailAsHBitmap(ItemIdList pItemIdList, GetThumbnailArgs pArgs)
 		{
 			if (pItemIdList == null)

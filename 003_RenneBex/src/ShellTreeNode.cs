@@ -62,6 +62,23 @@ namespace RenneBex {
 			return false;
 		}
 
+		/// <summary>
+		/// Puts the child nodes in the order of the tree's comparer.
+		/// </summary>
+		internal void Sort() {
+			if(TreeView == null || Nodes.Count < 2) return;
+			TreeNode[] children = new TreeNode[Nodes.Count];
+			Nodes.CopyTo(children, 0);
+			Array.Sort(children, TreeView);
+			TreeView.BeginUpdate();
+			try {
+				Nodes.Clear();
+				Nodes.AddRange(children);
+			} finally {
+				TreeView.EndUpdate();
+			}
+		}
+
 		public void Refresh(bool p_Recursive) {
 			TreeView.RefreshNode(this, p_Recursive);
 		}
@@ -150,7 +167,7 @@ namespace RenneBex {
 			if(!ShellHelpers.DragDropNative.CreateDirectoryOrWarn(Path.Combine(FullPath, p_FolderName), TreeView.ShowErrorMessages)) return false;
 			// A placeholder child makes the expand glyph appear, so the new subfolder gets listed
 			// when the node is expanded.
-			if(Nodes.Count == 0) Nodes.Add(new PlaceholderTreeNode());
+			if(Nodes.Count == 0) Nodes.Add(new DummyHasChildrenTreeNode());
 			return true;
 		}
 
@@ -241,7 +258,7 @@ namespace RenneBex {
 			}
 		}
 
-		internal ShellItemHandle GetShellItem() {
+		internal IDragDropTarget GetShellItem() {
 			if(GetIsDirty() || AbsoluteItemIdList == null || AbsoluteItemIdList.IsInvalid) return null;
 			TreeView.GetTempBrowser().AbsoluteItemIdList = AbsoluteItemIdList;
 			return TreeView.GetTempBrowser().GetDropTarget();
@@ -403,7 +420,7 @@ namespace RenneBex {
 			set {
 				if(value) {
 					if(Nodes.Count != 0) return;
-					Nodes.Add(new PlaceholderTreeNode());
+					Nodes.Add(new DummyHasChildrenTreeNode());
 					if(!IsExpanded) return;
 					Collapse();
 					return;

@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Security.Permissions;
 using System.Threading;
 using System.Windows.Forms;
-using RenneBex.Forms;
 
 namespace RenneBex
 {

@@ -75,7 +75,7 @@ namespace RenneBex
 		{
 			// Nodes that are dirty or already carry flag 32 are never enumerated, which also
 			// covers the empty spacer node that AddRoot adds.
-			if (p_Node == null || p_Node.GetIsDirty() || p_Node.GetFlag((TreeNodeFlags)32))
+			if (p_Node == null || p_Node.GetIsDirty() || p_Node.GetFlag((NodeFlags)32))
 			{
 				return;
 			}
@@ -110,7 +110,7 @@ namespace RenneBex
 						if (result == (ShellBrowserBase.AsyncResult)2)
 						{
 							p_Node.SetIsPopulated(true);
-							p_Node.SetFlag((TreeNodeFlags)32, true);
+							p_Node.SetFlag((NodeFlags)32, true);
 						}
 						else
 						{
@@ -132,7 +132,7 @@ namespace RenneBex
 								{
 									this.pendingNodes.Sort(this);
 								}
-								if (p_Node.Nodes.Count > 0 && p_Node.Nodes[0] is DummyNode)
+								if (p_Node.Nodes.Count > 0 && p_Node.Nodes[0] is DummyHasChildrenTreeNode)
 								{
 									p_Node.Nodes.RemoveAt(0);
 								}

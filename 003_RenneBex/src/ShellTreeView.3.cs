@@ -43,7 +43,7 @@ namespace RenneBex
                 // The placeholder DummyNode at index 0 is removed before the first real child goes
                 // in.
                 if (pParent.Nodes.Count > 0)
-                    if (pParent.Nodes[0] is DummyNode)
+                    if (pParent.Nodes[0] is DummyHasChildrenTreeNode)
                         pParent.Nodes.RemoveAt(0);
 
                 if (TopNode == null) { }
@@ -179,7 +179,7 @@ namespace RenneBex
             }
         }
 
-        internal void NotifyNodeChanged(DummyNode node, bool value)
+        internal void NotifyNodeChanged(DummyHasChildrenTreeNode node, bool value)
         {
         }
 
@@ -190,7 +190,7 @@ namespace RenneBex
         /// <param name="p_Node">The shell node</param>
         /// <param name="p_Recursive">Refresh recursively child nodes</param>
         /// <param name="p_FullRefresh">Full refresh, including the overlay icons</param>
-        protected void RefreshNode(ShellTreeNode p_Node, bool p_Recursive, bool p_FullRefresh)
+        protected internal void RefreshNode(ShellTreeNode p_Node, bool p_Recursive, bool p_FullRefresh = false)
         {
             if (p_Node == null)
             {
@@ -322,7 +322,7 @@ namespace RenneBex
                 Int32 i = 0;
                 while (i < p_Node.Nodes.Count)
                 {
-                    if (p_Node.Nodes[i] == null || p_Node.Nodes[i] is DummyNode)
+                    if (p_Node.Nodes[i] == null || p_Node.Nodes[i] is DummyHasChildrenTreeNode)
                     {
                         i++;
                         continue;

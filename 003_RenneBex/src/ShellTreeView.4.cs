@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Drawing.Design;
 using System.Drawing;
 using RenneBex;
-using RenneBex.Interface;
 using System.ComponentModel.Design;
 namespace RenneBex {
   public partial class ShellTreeView : TreeView, IShellControl, IShellControlConnectorTarget, global::System.ComponentModel.ISupportInitialize, ISupportInitializeNotification, IComparer, IShellCommandInvokable {
@@ -155,7 +154,7 @@ namespace RenneBex {
           // Add needs the nearest parent's children to be loaded already. Check needs the nearest
           // parent to be the target's direct parent.
           if((p_Action == GotoFolderIdListAction.Select)
-            || ((p_Action == GotoFolderIdListAction.Add) && (tNearestParent.GetFlag(TreeNodeFlags.ChildrenLoaded)))
+            || ((p_Action == GotoFolderIdListAction.Add) && (tNearestParent.GetFlag(NodeFlags.ChildrenLoaded)))
             || ((p_Action == GotoFolderIdListAction.Check) && (tNearestParent.AbsoluteItemIdList.Equals(p_ItemIdList.Parent)))
         ) {
             tRecentParent = tNearestParent;

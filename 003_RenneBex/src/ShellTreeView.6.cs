@@ -133,7 +133,7 @@ namespace RenneBex {
 			DrawTreeNodeEventArgs dt = e;
 			// The system draws the node; this method only fills in missing details first.
 			dt.DrawDefault = true;
-			DummyNode dummyNode = e.Node as DummyNode;
+			DummyHasChildrenTreeNode dummyNode = e.Node as DummyHasChildrenTreeNode;
 			if (dummyNode == null) {
 				// Details are loaded lazily: only for nodes with a visible width whose ImageIndex
 				// is still -1.

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 using System.Runtime.Versioning;
 
 using RenneBex.Com;
-using RenneBex.WindowNative;
+using WindowNative;
 using System.Runtime.InteropServices.ComTypes;
 namespace RenneBex
 {
@@ -338,7 +338,7 @@ namespace RenneBex
                 // A DummyNode as the first child is the placeholder for children that are not
                 // loaded yet. The folder is filled only on the first expand, or on the first
                 // expand after a collapse cleared it.
-                if (node.HasChildren && ((node.Nodes[0] is DummyNode)))
+                if (node.HasChildren && ((node.Nodes[0] is DummyHasChildrenTreeNode)))
                     FillFolder(node);
                 if (CheckBoxMode != CheckBoxMode.None)
                     node.RefreshCheckState(ShellTreeNode.RefreshDirection.DESCEND);
@@ -360,7 +360,7 @@ namespace RenneBex
 
             // A removable node drops its browser and its children on collapse. HasChildren stays
             // true so the node still shows as expandable and is filled again on the next expand.
-            if (node.GetFlag(TreeNodeFlags.Removable))
+            if (node.GetFlag(NodeFlags.Removable))
             {
                 node.ReleaseBrowser();
                 node.Nodes.Clear();

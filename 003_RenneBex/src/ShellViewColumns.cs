@@ -82,6 +82,11 @@ namespace RenneBex
             this.m_columnCache = null;
         }
 
+        internal void Reset()
+        {
+            ResetCache();
+        }
+
         internal IList<SHCOLUMNID> GetColumnList(bool pAllColumns)
         {
             CM_ENUM_FLAGS flags = pAllColumns ? CM_ENUM_FLAGS.CM_ENUM_ALL : CM_ENUM_FLAGS.CM_ENUM_VISIBLE;

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices.ComTypes;
 using System;
-using RenneBex.Interop.ShellApi;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.IO;

@@ -13,5 +13,6 @@ namespace RenneBex
         public object State;
         public GetThumbnailCallback Callback;
         public Size Size;
+        public IExtractImage IExtractImage;
     }
 }

@@ -12,6 +12,7 @@ namespace RenneBex
         /// </summary>
         ExtraLargeIcons,
         Thumbnails,
-        LargerIcons
+        LargerIcons,
+        Docked = 8
     }
 }

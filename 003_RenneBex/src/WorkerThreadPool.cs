@@ -12,7 +12,7 @@ namespace RenneBex {
 	/// busy ones in m_BusyQueue, and m_NumberOfWorkerThreads counts both. It is changed only under
 	/// m_Threads.
 	/// </summary>
-	public class WorkerThreadPool : IDisposable {
+	public partial class WorkerThreadPool : IDisposable {
 		public static bool DEBUG = false;
 
 		private static readonly CpuUsage s_CpuUsage = new CpuUsage();

@@ -6,7 +6,6 @@ namespace RenneBex
 	using System.Runtime.InteropServices;
 	using System.Windows.Forms;
 	using WindowNative;
-	using ShellApi;
 
 	internal static class ShellHelpers
 	{

@@ -17,6 +17,10 @@ namespace RenneBex
             /// Auto lies outside the positive range and asks for an automatic choice of layout.
             /// </summary>
             Auto = -1,
+            /// <summary>
+            /// No layout chosen yet.
+            /// </summary>
+            Unknown = 0,
             Icon = 1,
             SmallIcon = 3,
             List = 3,

@@ -3,7 +3,7 @@ namespace RenneBex
 	using System.Threading;
 	using System.Globalization;
 
-	internal static class ExtensionMethods
+	public static partial class ExtensionMethods
 	{
 		internal static string GetDebugInfo(this Thread lThread)
 		{

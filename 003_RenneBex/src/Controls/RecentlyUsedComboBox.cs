@@ -151,6 +151,20 @@ namespace RenneBex.Controls
             return tmpList;
         }
 
+        /// <summary>
+        /// The chosen entry (a recently used path) is opened with its default command.
+        /// </summary>
+        internal override void ActivateSelectedItem(string p_SelItem)
+        {
+            ItemIdList il = ItemIdList.Parse(System.Environment.ExpandEnvironmentVariables(p_SelItem));
+            if (il == null || il.IsInvalid)
+                return;
+
+            using (ShellBrowser browser = new ShellBrowser(il))
+                browser.InvokeContextMenuCommand(ShellCommand.Default);
+            UpdateOverlayTextBox();
+        }
+
         //uses the above method to show results
         public void ApplyFilter()
         {

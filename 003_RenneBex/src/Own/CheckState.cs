@@ -1,0 +1,14 @@
+namespace RenneBex
+{
+    /// <summary>
+    /// Check state of a list item or tree node; the value is the index of its state image.
+    /// </summary>
+    public enum CheckState
+    {
+        None = 0,
+        UnChecked = 1,
+        Checked = 2,
+        Grayed = 3,
+        Disabled = 4
+    }
+}
