@@ -22,7 +22,7 @@ namespace RenneBex
             ChangeNotifier = c;
             // An empty CreateParams gives an invisible window whose handle can be registered as
             // the notification target.
-            this.CreateHandle(new CreateParams());
+            this.CreateHandle(new CreateParams { Caption = "" });
         }
 
         #endregion Constructors 
@@ -53,7 +53,7 @@ namespace RenneBex
             // Set before DestroyHandle, because destroying the handle still delivers messages to
             // WndProc.
             isDisposing = true;
-            base.DestroyHandle();
+            if (OSVersion.IsWindows) base.DestroyHandle(); else base.ReleaseHandle();
         }
 
         #endregion Methods 

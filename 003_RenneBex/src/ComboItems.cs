@@ -84,7 +84,7 @@ sealed class ShellPathItem : ShellComboItem
 }
 
 [ToolboxItem(false)]
-class AddressComboBox : CustomFolderComboBox
+partial class AddressComboBox : CustomFolderComboBox
 {
     private const int WM_PAINT = 15;
     private const int ERROR_PATH_NOT_FOUND = 3;
@@ -272,11 +272,8 @@ class AddressComboBox : CustomFolderComboBox
         m_SuppressSelection = suppressSelection;
     }
 
-    internal static class ComboBoxNativeMethods
+    internal static partial class ComboBoxNativeMethods
     {
-        [DllImport("user32.dll", EntryPoint = "SendMessageW", CharSet = CharSet.Unicode)] static extern nint SendMessageW(
-                                                    nint hWnd, int msg, nint wParam, out ComboBoxInfo lParam);
-
         [StructLayout(LayoutKind.Sequential)]
         public struct ComboBoxInfo
         {

@@ -26,7 +26,8 @@ namespace RenneBex
             PreviewHandlerGuid = p_PreviewHandlerGUID;
 
             // Passing true makes an unregistered CLSID throw here rather than give a null Type.
-            Type _Type = Type.GetTypeFromCLSID(this.PreviewHandlerGuid, true);
+            // Off Windows no COM class is registered (REGDB_E_CLASSNOTREG).
+            Type _Type = OSVersion.IsWindows ? Type.GetTypeFromCLSID(this.PreviewHandlerGuid, true) : throw new COMException(null, unchecked((int)0x80040154));
             Log.LogDebugMessage(string.Format("Type: {0}", Log.GetNameForGuid(this.PreviewHandlerGuid)));
 
             // These handlers are created explicitly out of process through CoCreateInstance with

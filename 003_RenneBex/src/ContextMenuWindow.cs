@@ -14,12 +14,12 @@ namespace RenneBex
 			// The value stays null when the menu does not implement IContextMenu2. Owner-draw
 			// messages are then only passed to the default handling.
 			this.contextMenu = (e as IContextMenu2);
-			base.CreateHandle(new CreateParams());
+			base.CreateHandle(new CreateParams { Caption = "" });
 		}
 
 		public void Dispose()
 		{
-			base.DestroyHandle();
+			if (OSVersion.IsWindows) base.DestroyHandle(); else base.ReleaseHandle();
 		}
 
 		protected override void WndProc(ref Message e)

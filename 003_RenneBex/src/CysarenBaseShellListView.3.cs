@@ -405,7 +405,7 @@ namespace RenneBex
 				else SmallImageList = GetThumbnailHelper().GetOrCreateImageList();
 			}
 
-			TileSize = TileSize.Scale(factor);
+			if (!TileSize.IsEmpty) TileSize = TileSize.Scale(factor);
 
 			if (Columns != null && Columns.Count > 0)
 			{

@@ -331,8 +331,8 @@ namespace RenneBex
             m_DroppedDataObject = e.Data as System.Runtime.InteropServices.ComTypes.IDataObject;
             if (m_DropTargetHelper == null) {
                 // The drag helper is created only once and reused. If it fails, the field is set
-                // back to null and drops continue without drag images.
-                object obj2 = Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true));
+                // back to null and drops continue without drag images (as they do off Windows).
+                object obj2 = OSVersion.IsWindows ? Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true)) : null;
 
                 if (obj2 != null) {
                     m_DropTargetHelper = obj2 as IDragDropHelper;

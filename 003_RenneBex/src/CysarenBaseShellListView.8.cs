@@ -439,7 +439,7 @@ namespace RenneBex {
 		// The names the columns and the list call: ids in display order, widths by shell index, the cache flag and
 		// the sort column.
 		public SHCOLUMNID[] GetColumnIds() {
-			return GetColumnOrder();
+			return GetColumnOrder() ?? new SHCOLUMNID[0];
 		}
 		public int[] GetColumnWidths() {
 			return GetWidths();

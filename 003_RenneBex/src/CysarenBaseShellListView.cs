@@ -108,9 +108,9 @@ namespace RenneBex
             this.FastFolderThumbnails = true;
             // Replaces the item collection that the base ListView created in its own constructor,
             // so item access goes through the type given by GetItemCollectionType. The field is
-            // looked up by its private name; if the framework has no field of that name the lookup
-            // yields null and the base collection stays in place.
-            FieldInfo field = typeof(System.Windows.Forms.ListView).GetField("listItemCollection", BindingFlags.NonPublic | BindingFlags.Instance);
+            // looked up by its private name (the .NET Framework's, then Mono's); if the framework has
+            // no field of either name the lookup yields null and the base collection stays in place.
+            FieldInfo field = typeof(System.Windows.Forms.ListView).GetField("listItemCollection", BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(System.Windows.Forms.ListView).GetField("items", BindingFlags.NonPublic | BindingFlags.Instance);
             if (field != null)
             {
                 // The collection type must have a public constructor taking this control as its
@@ -120,7 +120,7 @@ namespace RenneBex
             }
             // Same replacement for the selected-items collection; the type from
             // GetSelectedItemCollectionType needs a constructor taking this control.
-            FieldInfo info2 = typeof(System.Windows.Forms.ListView).GetField("selectedListViewItemCollection", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo info2 = typeof(System.Windows.Forms.ListView).GetField("selectedListViewItemCollection", BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(System.Windows.Forms.ListView).GetField("selected_items", BindingFlags.NonPublic | BindingFlags.Instance);
             if (info2 != null)
             {
                 info2.SetValue(this, Activator.CreateInstance(this.GetSelectedItemCollectionType(), new object[] { this }));
@@ -128,7 +128,7 @@ namespace RenneBex
             // Same replacement for the column collection. Columns and InternalColumns cast
             // base.Columns and return null when this replacement did not happen or the type from
             // GetColumnHeaderCollectionType is not a RenneBexColumnCollection.
-            FieldInfo info3 = typeof(System.Windows.Forms.ListView).GetField("columnHeaderCollection", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo info3 = typeof(System.Windows.Forms.ListView).GetField("columnHeaderCollection", BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(System.Windows.Forms.ListView).GetField("columns", BindingFlags.NonPublic | BindingFlags.Instance);
             if (info3 != null)
             {
                 info3.SetValue(this, Activator.CreateInstance(this.GetColumnHeaderCollectionType(), new object[] { this }));

@@ -53,7 +53,7 @@ namespace RenneBex
 				finally
 				{
 					// The COM object is released on every path, including the early return.
-					if (lExtractImage != null)
+					if (lExtractImage != null && Marshal.IsComObject(lExtractImage))
 						Marshal.ReleaseComObject(lExtractImage);
 				}
 			}

@@ -220,10 +220,10 @@ namespace RenneBex
 		/// <param name="disposing">true to release both managed and unmanaged resources; false to release only unmanaged resources.</param>
 		protected override void Dispose(bool disposing)
 		{
-			if (_NativeItem != null)
+			if (_NativeItem != null && Marshal.IsComObject(_NativeItem))
 				Marshal.ReleaseComObject(_NativeItem);
 
-			if (_FolderObject != null)
+			if (_FolderObject != null && Marshal.IsComObject(_FolderObject))
 				Marshal.ReleaseComObject(_FolderObject);
 
 			base.Dispose(disposing);
@@ -368,7 +368,7 @@ namespace RenneBex
 			}
 			else if (ShellApi.Succeeded(_Native.GetDisplayName(sigdnName, out ptr)) && ptr != IntPtr.Zero)
 			{
-				ret = Marshal.PtrToStringAuto(ptr);
+				ret = Marshal.PtrToStringUni(ptr);
 				Marshal.FreeCoTaskMem(ptr);
 				ptr = IntPtr.Zero;
 

@@ -23,7 +23,7 @@ namespace RenneBex
             menuHandler = c as IContextMenu2;
             
             // Default create parameters give a hidden window used only to receive messages.
-            CreateHandle(new CreateParams());
+            CreateHandle(new CreateParams { Caption = "" });
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace RenneBex
         /// </summary>
         public void Dispose()
         {
-            DestroyHandle();
+            if (OSVersion.IsWindows) DestroyHandle(); else ReleaseHandle();
         }
 
         /// <summary>

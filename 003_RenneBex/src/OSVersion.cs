@@ -22,6 +22,12 @@ namespace RenneBex
         
         private static Version version;
 
+        /// <summary>Checks if OS is Windows; the version checks below are false on any other OS.</summary>
+        internal static bool IsWindows
+        {
+            get { return Environment.OSVersion.Platform == PlatformID.Win32NT; }
+        }
+
         /// <summary>
         /// Checks if OS is Windows XP or later.
         /// </summary>
@@ -29,7 +35,7 @@ namespace RenneBex
         {
             // Version comparison includes build and revision, so 5.1 matches XP and anything
             // newer.
-            get { return (Environment.OSVersion.Version >= new Version(5, 1)); }
+            get { return IsWindows && (Environment.OSVersion.Version >= new Version(5, 1)); }
         }
 
         /// <summary>
@@ -39,7 +45,7 @@ namespace RenneBex
         {
             // Major version 6 covers Vista and Server 2008; every later release has a higher
             // number.
-            get { return (Environment.OSVersion.Version.Major >= 6); }
+            get { return IsWindows && (Environment.OSVersion.Version.Major >= 6); }
         }
 
         /// <summary>
@@ -47,7 +53,7 @@ namespace RenneBex
         /// </summary>
         public static bool IsWindows7OrLater
         {
-            get { return (Environment.OSVersion.Version >= new Version(6, 1)); }
+            get { return IsWindows && (Environment.OSVersion.Version >= new Version(6, 1)); }
         }
 
         /// <summary>
@@ -55,7 +61,7 @@ namespace RenneBex
         /// </summary>
         public static bool IsWindows8OrLater
         {
-            get { return (Environment.OSVersion.Version >= new Version(6, 2)); }
+            get { return IsWindows && (Environment.OSVersion.Version >= new Version(6, 2)); }
         }
 
         /// <summary>
@@ -87,7 +93,7 @@ namespace RenneBex
                     }
                 }
 
-                return (version >= new Version(10, 0));
+                return IsWindows && (version >= new Version(10, 0));
             }
         }
     }

@@ -38,8 +38,8 @@ namespace RenneBex
 
             IQueryParserManager queryParserManager = null;
             // Type.GetTypeFromCLSID with true throws if the class is not registered, so a missing
-            // search component surfaces as an exception here.
-            queryParserManager = Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_IQueryParserManager, true)) as IQueryParserManager;
+            // search component surfaces as an exception here (off Windows: REGDB_E_CLASSNOTREG).
+            queryParserManager = OSVersion.IsWindows ? Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_IQueryParserManager, true)) as IQueryParserManager : throw new System.Runtime.InteropServices.COMException(null, unchecked((int)0x80040154));
 
             IQueryParser queryParser2 = null;
             queryParserManager.CreateLoadedParser("SystemIndex", 1024 /* LOCALE_USER_DEFAULT */, ref ShellApi.IID_IQueryParser, out queryParser2);

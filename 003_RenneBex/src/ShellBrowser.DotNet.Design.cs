@@ -378,7 +378,7 @@ namespace RenneBex {
 		public   ShellMessageWindow (ShellChangeNotifier   pOwner)    {
 			owner=pOwner;
 			// An empty CreateParams gives a hidden window that exists only to receive messages.
-			CreateHandle(new CreateParams());
+			CreateHandle(new CreateParams { Caption = "" });
 		}
 		private   ShellChangeNotifier   owner;
 		private   bool   released;
@@ -402,7 +402,7 @@ namespace RenneBex {
 			// The flag is set before DestroyHandle, so messages sent during destruction are
 			// ignored.
 			released=true;
-			DestroyHandle();
+			if (OSVersion.IsWindows) DestroyHandle(); else ReleaseHandle();
 		}
 	}
 }

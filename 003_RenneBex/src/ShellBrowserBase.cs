@@ -362,12 +362,12 @@ namespace RenneBex
          get { return this.FolderIdList.SpecialFolder; } // get ()
          set
          {
-            // The Desktop has no parent, so it cannot be set. Unknown is ignored so that a default
-            // value can be assigned without effect.
+            // The Desktop has no parent, so it cannot be the active object: it becomes the active
+            // folder instead. Unknown is ignored so that a default value can be assigned without effect.
             if ((value == ShellFolder.Desktop))
             {
-               throw new InvalidOperationException(
-                 "The Desktop cannot be the active object as it is the root of the shell namespace and has no parent.");
+               this.FolderIdList = new ItemIdList(value);
+               return;
             }
 
             if ((value == ShellFolder.Unknown))
@@ -940,7 +940,7 @@ namespace RenneBex
                break;
             }
 
-            System.Runtime.InteropServices.Marshal.ReleaseComObject(this.myEnumIdList);
+            if (System.Runtime.InteropServices.Marshal.IsComObject(this.myEnumIdList)) System.Runtime.InteropServices.Marshal.ReleaseComObject(this.myEnumIdList);
             this.myEnumIdList = (IEnumIDList)null;
             break;
          } // while()

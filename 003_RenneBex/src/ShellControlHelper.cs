@@ -65,8 +65,8 @@ namespace RenneBex
 
 			object pDragSourceHelper = null;
 
-			// Create a DragSourceHelper instance.
-			pDragSourceHelper = Activator.CreateInstance(System.Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true));
+			// Create a DragSourceHelper instance (there is none off Windows).
+			pDragSourceHelper = OSVersion.IsWindows ? Activator.CreateInstance(System.Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true)) : null;
 
 			if (pDragSourceHelper != null)
 			{

@@ -1505,6 +1505,52 @@ namespace RenneBex
 		}
 
 		/// <summary>
+		/// Re-retrieves the folder: its columns, the parent folder item and all items.
+		/// </summary>
+		[Description("Re-retrieves the items of the folder.")]
+		public override void FullRefresh()
+		{
+			// Before initialization and creation nothing is filled; EndInit and OnCreateControl refresh then.
+			if (!IsInitialized || !IsHandleCreated || IsRefreshing() || FolderIdList == null)
+				return;
+
+			OnBeforeFullRefresh();
+			SetRefreshing(true);
+			BeginUpdate();
+			try
+			{
+				Items.Clear();
+				// The columns the user arranged for this kind of folder, else the shell's default columns.
+				ClearColumns();
+				if (!CheckWhetherCurrentFolderHasBeenManipulated() || Columns.Count == 0)
+				{
+					ClearColumns();
+					HandleCustomColumns();
+				}
+				AddParentFolderItem();
+				ShellBrowserBase.AsyncResult rc = InsertItems();
+				try
+				{
+					Items.AddRange(itemList.ToArray());
+				}
+				finally
+				{
+					itemList.Clear();
+				}
+				if (rc != ShellBrowserBase.AsyncResult.Free && ShowErrorMessages)
+					MessageBox.Show(FolderIdList.DisplayPath, Resources.GetLocationUnavailable(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+				Sort();
+				RestoreState();
+			}
+			finally
+			{
+				EndUpdate();
+				SetRefreshing(false);
+			}
+			OnPopulated();
+		}
+
+		/// <summary>
 		/// Performs a quick refresh of the contents
 		/// </summary>
 		[Description("Performs a quick refresh of the contents of the ShellListView.")]

@@ -360,7 +360,7 @@ namespace RenneBex
             // on drag leave, and it is created again on the next drag enter.
             if (this.dragDropHelper == null)
             {
-                object obj = Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true));
+                object obj = OSVersion.IsWindows ? Activator.CreateInstance(Type.GetTypeFromCLSID(ShellApi.CLSID_DragDropHelper, true)) : null;
                 if (obj != null)
                 {
                     this.dragDropHelper = (obj as IDragDropHelper);

@@ -30,7 +30,7 @@ namespace RenneBex
 			{
 				// The factory is released after the callback returns, so the callback must not
 				// hold on to it.
-				if ( thumbFactory != null ) Marshal.ReleaseComObject( thumbFactory );
+				if ( thumbFactory != null && Marshal.IsComObject( thumbFactory ) ) Marshal.ReleaseComObject( thumbFactory );
 			}
 		}
 
@@ -198,7 +198,7 @@ namespace RenneBex
 					ShellApi.NativeMethods.DeleteObject(hbmp);
 				}
 
-				if(pIExtractImage != null)
+				if(pIExtractImage != null && Marshal.IsComObject(pIExtractImage))
 				{
 					Marshal.ReleaseComObject(pIExtractImage);
 				}

@@ -7,7 +7,7 @@ namespace RenneBex
 	using System.Windows.Forms;
 	using WindowNative;
 
-	internal static class ShellHelpers
+	internal static partial class ShellHelpers
 	{
 		private const int ScrollMargin = 22;
 		private static int lastScrollTick;
@@ -203,23 +203,8 @@ namespace RenneBex
 			return retValue;
 		}
 
-		internal static class DragDropNative
+		internal static partial class DragDropNative
 		{
-			[DllImport("shell32.dll", EntryPoint = "SHDoDragDrop")]
-			[STAThread]
-			public static extern int DoDragDrop(
-				IntPtr hwnd,
-				System.Runtime.InteropServices.ComTypes.IDataObject pDataObject,
-				RenneBex.Com.DropSource pDropSource,
-				int dwOKEffects,
-				out int pdwEffect);
-
-			[DllImport("ole32.dll", EntryPoint = "RegisterDragDrop", CharSet = CharSet.Auto)]
-			internal static extern int RegisterDragDrop(IntPtr hWnd, IDragDropTarget dropTarget);
-
-			[DllImport("ole32.dll", EntryPoint = "RevokeDragDrop", CharSet = CharSet.Auto)]
-			internal static extern int RevokeDragDrop(IntPtr hWnd);
-
 			internal static bool CreateDirectoryOrWarn(string e, bool m)
 			{
 				try

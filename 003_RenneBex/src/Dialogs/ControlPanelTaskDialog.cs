@@ -54,7 +54,7 @@ namespace RenneBex.Dialogs
 			pidl = ItemIdList.Parse(string.Format(CultureInfo.InvariantCulture, "shell:::{0:B}", m_GuidItem));
 			// A string that does not parse as a shell path makes RunDialog report false without
 			// showing anything.
-			if (pidl.IsInvalid)
+			if (ItemIdList.IsNullOrInvalid(pidl))
 				return false;
 			
 			// run the dialog

@@ -3,7 +3,7 @@ using System.Reflection;
 namespace RenneBex.IO
 {
 	// Attempts to load AlphaFS (see http://alphafs.codeplex.com/ "A C#/.NET wrapper library for handling files larger than 260 characters paths")
-	// if it's not present it falls back to Systems IO
+	// if it's not present (or off Windows, where it cannot work) it falls back to Systems IO
 	// Depending on result returns different objects.
 
 	internal class IOFactory
@@ -16,7 +16,7 @@ namespace RenneBex.IO
 		/// </summary>
 		static internal bool AlphaFSLoaded()
 		{
-			if (!m_CheckedAlphaFS)
+			if (!m_CheckedAlphaFS && OSVersion.IsWindows)
 			{
 				try
 				{
