@@ -193,15 +193,15 @@ namespace RenneBex
 
             if ( regKey != null )
             {
-                // Convert.ToString gives an empty string for a missing value, so progId is never
-                // null once the extension key exists.
+                // Convert.ToString gives an empty string for a missing value: such a name is not
+                // looked up (a key path that starts with a backslash is refused, by Mono's registry with an exception).
                 progId = Convert.ToString(regKey.GetValue(null));
                 perceivedType = Convert.ToString(regKey.GetValue("PerceivedType"));
             }
 
             regKeyShellEx = null;
 
-            if ( progId != null )
+            if ( !string.IsNullOrEmpty(progId) )
             {
                 regKeyShellEx = FindKeyInCuorCr(string.Format("{0}\\shellex\\{1}", progId, ShellExKeyForPreview));
             }
@@ -217,7 +217,7 @@ namespace RenneBex
 
                 if ( regKeyShellEx == null )
                 {
-                    if ( perceivedType != null )
+                    if ( !string.IsNullOrEmpty(perceivedType) )
                     {
                         regKeyShellEx = FindKeyInCuorCr(string.Format("SystemFileAssociations\\{0}\\shellex\\{1}", perceivedType, ShellExKeyForPreview));
                     }

@@ -76,7 +76,8 @@ namespace RenneBex
             // add remaining items to cache and check for
             // duplicates as well
             int index = 0;
-            foreach (T t in Items)
+            // Over a copy: Mono's item enumerator reads the live list, so a removal would skip the next item.
+            foreach (T t in Items.Cast<T>().ToArray())
             {
               if (t == null)
                 continue;

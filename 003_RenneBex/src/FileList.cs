@@ -580,6 +580,13 @@ namespace RenneBex
                         fileMatches = p_SearchOptions.IncludeHidden || !isHidden;
                     }
 
+                    //A file matches only within the size range of the options
+                    if (fileMatches && !isDirectory)
+                    {
+                        long size = ((long)fd.nFileSizeHigh << 32) | fd.nFileSizeLow;
+                        fileMatches = size >= p_SearchOptions.MinFileSize && size <= p_SearchOptions.MaxFileSize;
+                    }
+
                     //Check if the fd.ft* times match with the given criteria
                     if (fileMatches && p_SearchOptions.CreationInterval != null)
                     {

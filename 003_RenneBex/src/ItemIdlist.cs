@@ -710,8 +710,8 @@ namespace RenneBex
 			IShellItem2Native item;
 
 			// Returns an empty PropVariant when the system predates Vista or the item does not
-			// support property access.
-			if (ShellBrowserBase.IsVistaOrLater && _Native is IShellItem2Native)
+			// support property access. Off Windows the shell stand-in has the property system.
+			if ((ShellBrowserBase.IsVistaOrLater || !OSVersion.IsWindows) && _Native is IShellItem2Native)
 			{
 				item = _Native as IShellItem2Native;
 				item.GetProperty(ref pStorage, out ret);
@@ -730,7 +730,7 @@ namespace RenneBex
 			object ret = null;
 
 			// Returns null before Vista.
-			if (ShellBrowserBase.IsVistaOrLater)
+			if (ShellBrowserBase.IsVistaOrLater || !OSVersion.IsWindows)
 			{
 				var variant = GetPropertyValue(pShellColumnID);
 

@@ -556,10 +556,10 @@ namespace RenneBex
             if (pPath.StartsWith("{", StringComparison.Ordinal))
                 return false;
 
-            if (!pPath.StartsWith(@"\", StringComparison.Ordinal))
+            if (!pPath.StartsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal))
             {
-                // Apart from paths starting with "\", only strings that begin with an ASCII letter
-                // can be drives.
+                // Apart from paths starting with "\" ("/" off Windows), only strings that begin with
+                // an ASCII letter can be drives.
                 if ((pPath[0] < 'A') || (pPath[0] > 'Z'))
                 {
                     if ((pPath[0] < 'a') || (pPath[0] > 'z'))

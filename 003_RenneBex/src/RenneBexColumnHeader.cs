@@ -29,11 +29,10 @@ namespace RenneBex {
 				CysarenBaseShellListView curList = m_ListView;
 				while (curList == null) {
 					PropertyInfo OwnerListviewProp = typeof(ColumnHeader).GetProperty("OwnerListview", BindingFlags.NonPublic | BindingFlags.Instance);
-					if (OwnerListviewProp != null) {
-						object ownerListView = OwnerListviewProp.GetValue(this, null);
-						if (ownerListView is CysarenBaseShellListView) {
-							m_ListView = (CysarenBaseShellListView)ownerListView;
-						}
+					// Mono has no OwnerListview property: its public ListView gives the owner.
+					object ownerListView = OwnerListviewProp != null ? OwnerListviewProp.GetValue(this, null) : ListView;
+					if (ownerListView is CysarenBaseShellListView) {
+						m_ListView = (CysarenBaseShellListView)ownerListView;
 					}
 					break;
 				}

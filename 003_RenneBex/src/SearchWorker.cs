@@ -109,7 +109,8 @@ namespace RenneBex
 
             for (int i = 0; i < searchDirs.Length; ++i)
             {
-                ots.Add(new KeyValuePair<int, string>(0, searchDirs[i]));
+                // With its trailing delimiter, as subfolders are queued, so that "di + cFileName" forms the child path.
+                ots.Add(new KeyValuePair<int, string>(0, PathCollection.IncludeTrailingPathDelimiter(searchDirs[i])));
             }
 
             while (ots.Count > 0 && false == cancelled)

@@ -136,6 +136,10 @@ namespace RenneBex
          if (this.FolderInterface == null)
             return AsyncResult.ErrorFolderNotFound;
 
+         // A new enumeration makes the notifier watch the folder enumerated.
+         if (notifier != null && myEnumIdList == null)
+            notifier.SetPIDL(new ItemIdList(this.FolderIdList));
+
          try
          {
             return this.Next() ? AsyncResult.Normal : AsyncResult.Free;

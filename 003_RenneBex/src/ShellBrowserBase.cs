@@ -362,20 +362,13 @@ namespace RenneBex
          get { return this.FolderIdList.SpecialFolder; } // get ()
          set
          {
-            // The Desktop has no parent, so it cannot be the active object: it becomes the active
-            // folder instead. Unknown is ignored so that a default value can be assigned without effect.
-            if ((value == ShellFolder.Desktop))
-            {
-               this.FolderIdList = new ItemIdList(value);
-               return;
-            }
-
+            // Unknown is ignored so that a default value can be assigned without effect.
             if ((value == ShellFolder.Unknown))
             {
                return;
             }
 
-            this.AbsoluteItemIdList = new ItemIdList(value);
+            this.FolderIdList = new ItemIdList(value);
          }
       } // public ShellFolder SpecialFolder
 

@@ -99,7 +99,7 @@ namespace RenneBex
                 // The connector is switched only when the browser's design-time check allows it.
                 // This unregisters from the old connector before registering with the new one, so
                 // the control is never registered twice.
-                if( m_ShellBrowser.CheckDesignTimeUsage( DesignMode ) )
+                if( !m_ShellBrowser.CheckDesignTimeUsage( DesignMode ) )
                 {
                     if( m_ShellControlConnector != null )
                         m_ShellControlConnector.DeregisterShellControl( this );

@@ -101,6 +101,9 @@ namespace RenneBex
                 imageList = new ImageList();
                 imageList.ColorDepth = ColorDepth.Depth32Bit;
                 imageList.ImageSize = imageSize.Value;
+                // The handle is made at once: without one, Mono's list keeps the added images by reference,
+                // and they are disposed right after they are added.
+                IntPtr handle = imageList.Handle;
             }
             // Source images go in first, so their positions equal their positions in sourceImages;
             // IsIndexInRange depends on this.

@@ -318,8 +318,8 @@ namespace RenneBex
 
 		protected void AddParentFolderItem()
 		{
-			if (ShellControlConnector != null 
-				&& ShellControlConnector.ShowParentfolderItem == false)
+			if (!showParentfolderItem || (ShellControlConnector != null 
+				&& ShellControlConnector.ShowParentfolderItem == false))
 				return;
 
 			if (FolderIdList.Count <= 0)
@@ -1562,8 +1562,7 @@ namespace RenneBex
 			if (ShouldIgnoreChanges())
 				return;
 
-			// Refresh continues only while GetSuppressCheckChanges returns true.
-			if (GetSuppressCheckChanges() == false)
+			if (GetSuppressCheckChanges())
 				return;
 
 			if (IsRefreshing() || FolderIdList == null || FolderIdList.IsSearchFolder)

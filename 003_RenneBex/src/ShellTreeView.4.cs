@@ -66,8 +66,8 @@ namespace RenneBex {
       if(!!pStartNode.AbsoluteItemIdList.IsParentOf(pItemIdList) || pItemIdList.SpecialFolder == ShellFolder.Desktop && pStartNode.SpecialFolder == ShellFolder.MyComputer) {
         pNearestParent = pStartNode;
         // True when real children are already loaded, that is, the first child is not a
-        // DefaultTreeNode placeholder.
-        bool e = pStartNode.HasChildren && !(pStartNode.Nodes[0] is DefaultTreeNode);
+        // DummyHasChildrenTreeNode placeholder.
+        bool e = pStartNode.HasChildren && !(pStartNode.Nodes[0] is DummyHasChildrenTreeNode);
         // A collapsed node whose children are unloaded is only expanded if it is populated or
         // expansion is forced. The node is still reported as the nearest parent.
         if(!pStartNode.IsExpanded && !e && !(pStartNode.GetIsPopulated() || pForceExpand)) {
@@ -79,7 +79,7 @@ namespace RenneBex {
         }
         foreach(TreeNode m in pStartNode.Nodes) {
           // A placeholder marks the end of the loaded children.
-          if(m is DefaultTreeNode) {
+          if(m is DummyHasChildrenTreeNode) {
             break;
           }
           ShellTreeNode p = this.FindNode((ShellTreeNode)m, pItemIdList, pForceExpand, ref pNearestParent);

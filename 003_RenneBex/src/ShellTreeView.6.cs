@@ -133,6 +133,9 @@ namespace RenneBex {
 			DrawTreeNodeEventArgs dt = e;
 			// The system draws the node; this method only fills in missing details first.
 			dt.DrawDefault = true;
+			// Mono draws no selection for an owner-drawn node.
+			if (!OSVersion.IsWindows && e.Node.IsSelected)
+				e.Graphics.FillRectangle(Focused ? SystemBrushes.Highlight : SystemBrushes.Control, e.Bounds);
 			DummyHasChildrenTreeNode dummyNode = e.Node as DummyHasChildrenTreeNode;
 			if (dummyNode == null) {
 				// Details are loaded lazily: only for nodes with a visible width whose ImageIndex
@@ -570,8 +573,8 @@ namespace RenneBex {
 					rootPath = string.Empty;
 				}
 				ReloadRoots();
-				// Leave SpecialFolder unchanged if we have a valid selection.
-				if (SelectedNode == null) {
+				// Leave SpecialFolder unchanged if we have a valid selection or one is pending.
+				if (SelectedNode == null && pendingFolderIdList == null) {
 					SpecialFolder = value;
 				}
 			}

@@ -637,7 +637,7 @@ namespace RenneBex
 				// Siblings are ordered by their shell folder's CompareIDs on their last ID parts,
 				// so they follow the shell's own order. Nodes that are not siblings fall back to
 				// comparing absolute ID lists.
-				return nodeX.Parent.AbsoluteItemIdList.NativeShellFolder.CompareIDs(0, nodeX.GetLastPart().Win32Ptr, nodeY.GetLastPart().Win32Ptr);
+				return (short)(nodeX.Parent.AbsoluteItemIdList.NativeShellFolder.CompareIDs(0, nodeX.GetLastPart().Win32Ptr, nodeY.GetLastPart().Win32Ptr) & 0xFFFF);
 			}
 
 			return nodeX.AbsoluteItemIdList.CompareTo(nodeY.AbsoluteItemIdList);

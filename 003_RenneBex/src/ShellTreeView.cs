@@ -128,7 +128,9 @@ namespace RenneBex
             changeNotifier.BeginInit();
             changeNotifier.Enabled = true;
 
-            DrawMode = TreeViewDrawMode.OwnerDrawAll;
+            // Mono draws only the text of an OwnerDrawAll node, even with DrawDefault; with OwnerDrawText it draws the
+            // expand glyphs and icons as Windows does.
+            base.DrawMode = OSVersion.IsWindows ? TreeViewDrawMode.OwnerDrawAll : TreeViewDrawMode.OwnerDrawText;
             UseSystemFont = true;
             ShellDragDrop = true;
             iconCache = new ShellImageListHelper(SystemImageListSize.SmallIcons);

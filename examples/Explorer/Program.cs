@@ -46,6 +46,9 @@ namespace Explorer
             preview.ShellControlConnector = connector;
             history.ShellControlConnector = connector;
             list.Path = folder;
+            // The tree opens at the folder too: it tells the connector, which the list, combo and history follow.
+            tree.SelectedPath = folder;
+            pathBox.Button.Text = "...";
 
             var search = new Button { Text = "Search", Dock = DockStyle.Right };
             search.Click += (s, e) => { found.SearchOptions.Filter = pattern.Text; found.Search(list.Path); };
@@ -55,18 +58,18 @@ namespace Explorer
             pathBox.PropertyChanged += (s, e) => { if (e.PropertyName == "Path" && Directory.Exists(pathBox.Path)) list.Path = pathBox.Path; };
             connector.FolderChanged += (s, e) => pathBox.Path = list.Path;
 
-            var left = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 400 };
+            var left = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             left.Panel1.Controls.Add(tree);
             left.Panel2.Controls.Add(drives);
-            var right = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 500 };
+            var right = new SplitContainer { Dock = DockStyle.Fill };
             right.Panel1.Controls.Add(list);
             right.Panel2.Controls.Add(preview);
-            var bottom = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 420 };
+            var bottom = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             bottom.Panel1.Controls.Add(right);
             bottom.Panel1.Controls.Add(combo);
             bottom.Panel2.Controls.Add(found);
             bottom.Panel2.Controls.Add(searchBar);
-            var main = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 280 };
+            var main = new SplitContainer { Dock = DockStyle.Fill };
             main.Panel1.Controls.Add(left);
             main.Panel2.Controls.Add(bottom);
             Controls.Add(main);
@@ -75,6 +78,15 @@ namespace Explorer
 
             foreach (Control c in new Control[] { tree, combo, list, history })
                 ((ISupportInitialize)c).EndInit();
+            // The splitters are placed once the containers have their size.
+            Load += (s, e) =>
+            {
+                main.SplitterDistance = 280;
+                left.SplitterDistance = 400;
+                bottom.SplitterDistance = 420;
+                right.SplitterDistance = 500;
+            };
+            Shown += (s, e) => tree.SelectedNode?.EnsureVisible();
         }
     }
 }

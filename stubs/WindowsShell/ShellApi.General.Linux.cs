@@ -33,7 +33,6 @@ namespace RenneBex
             private const int E_NOINTERFACE = unchecked((int)0x80004002);
             private const int E_INVALIDARG = unchecked((int)0x80070057);
             private const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
-            private const int TYPE_E_ELEMENTNOTFOUND = unchecked((int)0x8002802B);
             private const int DISP_E_TYPEMISMATCH = unchecked((int)0x80020005);
             private const uint GMEM_ZEROINIT = 0x0040;
             private const long FileTimeEpochTicks = 504911232000000000; // 1601-01-01 UTC
@@ -484,11 +483,11 @@ namespace RenneBex
                 return truncate ? Math.Truncate(value * scale) / scale : Math.Round(value, decimals, MidpointRounding.AwayFromZero);
             }
 
-            /// <summary>There is no property schema here: no key has a description.</summary>
+            /// <summary>Every key has a description that formats its values for display.</summary>
             public static int PSGetPropertyDescription(ref SHCOLUMNID propkey, ref Guid riid, out IPropertyDescription ppv)
             {
-                ppv = null;
-                return TYPE_E_ELEMENTNOTFOUND;
+                ppv = new LinuxShell.PropertyDescription(propkey);
+                return 0;
             }
 
             /// <summary>

@@ -1,6 +1,6 @@
 // Linux stand-in for the Windows shell's folder objects (IShellFolder, IShellFolder2 of the desktop, of Computer
 // and of file system folders) and their enumerator (IEnumIDList), over System.IO. Renaming (SetNameOf) renames on
-// disk; the context menu comes from ShellVerbMenu.
+// disk; the context menu comes from ShellVerbMenu, a folder's drop target from FolderDropTarget.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,8 +61,9 @@ namespace RenneBex.LinuxShell
 			List<PidlItem> item = Child(pidl);
 			if (riid != ShellApi.IID_IShellFolder && riid != IID_IShellFolder2)
 				return E_NOINTERFACE;
-			if (!IsFolder(item))
-				return Pidl.ToPath(item) != null && File.Exists(Pidl.ToPath(item)) ? E_NOINTERFACE : E_FILENOTFOUND;
+			// As the shell binds an id list without the disk, a folder that is gone still binds (its enumeration fails).
+			if (!IsFolder(item) && File.Exists(Pidl.ToPath(item)))
+				return E_NOINTERFACE;
 			ppv = new ShellFolderObject(item);
 			return S_OK;
 		}
@@ -154,6 +155,8 @@ namespace RenneBex.LinuxShell
 			}
 			else if (riid == ShellApi.IID_IExtractImage && paths.Length == 1 && IsImage(paths[0]))
 				ppv = new ImageExtractor(paths[0]);
+			else if (riid == ShellApi.IID_IDropTarget && paths.Length == 1 && Directory.Exists(paths[0]))
+				ppv = new FolderDropTarget(paths[0]);
 			return ppv == null ? E_NOINTERFACE : S_OK;
 		}
 

@@ -2,9 +2,11 @@
 // IShellFolder.GetUIObjectOf gives): the verbs open, cut, copy, paste, delete, rename and newfolder, done on System.IO
 // and the WinForms clipboard (FileDrop + "Preferred DropEffect").
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
@@ -191,6 +193,15 @@ namespace RenneBex.LinuxShell
 			StringCollection files = Clipboard.GetFileDropList();
 			MemoryStream effect = Clipboard.GetData(PreferredDropEffect) as MemoryStream;
 			bool move = effect != null && effect.Length >= 4 && (BitConverter.ToInt32(effect.ToArray(), 0) & DROPEFFECT_MOVE) != 0;
+			Transfer(files.Cast<string>(), pFolder, move);
+			// Cut files are on the clipboard once: after they were moved it is emptied.
+			if (move)
+				Clipboard.Clear();
+		}
+
+		/// <summary>Copies or moves the files and folders into the folder (a paste, or a drop on the folder).</summary>
+		internal static void Transfer(IEnumerable<string> files, string pFolder, bool move)
+		{
 			string folder = Path.GetFullPath(pFolder).TrimEnd('/');
 			foreach (string file in files)
 			{
@@ -230,9 +241,6 @@ namespace RenneBex.LinuxShell
 				if (move)
 					Directory.Delete(source, true);
 			}
-			// Cut files are on the clipboard once: after they were moved it is emptied.
-			if (move)
-				Clipboard.Clear();
 		}
 
 		private static void CopyFolder(string pSource, string pTarget)

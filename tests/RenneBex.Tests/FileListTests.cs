@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace RenneBex.Tests
+{
+    public class FileListTests
+    {
+        // The paths the list shows, in order.
+        private static string[] Paths(FileList list) => list.Items.Cast<FileListItem>().Select(i => i.Path).OrderBy(p => p, StringComparer.Ordinal).ToArray();
+
+        // Runs a search of the folder and pumps until it completes.
+        private static SearchCompletedEventArgs Search(FileList list, string root)
+        {
+            SearchCompletedEventArgs done = null;
+            EventHandler<SearchCompletedEventArgs> completed = (s, e) => done = e;
+            list.SearchCompleted += completed;
+            list.Search(root);
+            Assert.True(Ui.Pump(() => done != null, 10000));
+            list.SearchCompleted -= completed;
+            return done;
+        }
+
+        // The paths (relative to the folder) a search of the folder with the options finds.
+        private static string[] Found(FileList list, string root, Action<SearchOptions> options)
+        {
+            list.Clear();
+            list.SearchOptions = new SearchOptions();
+            options(list.SearchOptions);
+            SearchCompletedEventArgs done = Search(list, root);
+            Assert.Null(done.Error);
+            return Paths(list).Select(p => p.Substring(root.Length + 1)).ToArray();
+        }
+
+        [Fact]
+        public void AddCheckRemove()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt", "c/");
+            string a = Path.Combine(root, "a.txt"), b = Path.Combine(root, "b.txt"), c = Path.Combine(root, "c");
+            var connector = new ShellControlConnector();
+            var list = new FileList { Dock = DockStyle.Fill, CheckBoxes = true, ShellControlConnector = connector };
+            using (Ui.Show(list))
+            {
+                list.Add(a);
+                list.AddStrings(new[] { b, c });
+                Assert.Equal(new[] { a, b, c }, Paths(list));
+
+                list.CheckAll();
+                Assert.All(list.Items.Cast<FileListItem>(), i => Assert.True(i.Checked));
+                Assert.Equal(CheckState.Checked, connector.SelectionList.IsPathSelected(b));
+                list.UnCheckAll();
+                list.ReturnItemInList(b).Checked = true;
+                Assert.Equal(new[] { b }, list.Items.Cast<FileListItem>().Where(i => i.Checked).Select(i => i.Path));
+                Assert.Equal(CheckState.UnChecked, connector.SelectionList.IsPathSelected(a));
+
+                Assert.Same(list.ReturnItemInList(b), list.Remove(b));
+                Assert.Null(list.Remove(b));
+                Assert.Equal(new[] { a, c }, Paths(list));
+            }
+        }
+
+        [Fact]
+        public void Duplicates()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt");
+            string a = Path.Combine(root, "a.txt"), b = Path.Combine(root, "b.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                // Allowed by default.
+                list.AddStrings(new[] { a, a, b });
+                Assert.Equal(3, list.Items.Count);
+                // Turning them off keeps the first of each path.
+                list.AllowDuplicates = false;
+                Assert.Equal(new[] { a, b }, Paths(list));
+                list.AddStrings(new[] { a, b, a });
+                Assert.Equal(new[] { a, b }, Paths(list));
+                FileListItem first = list.ReturnItemInList(a);
+                Assert.Same(first, list.Add(a));
+                Assert.Equal(new[] { a, b }, Paths(list));
+            }
+        }
+
+        [Fact]
+        public void MissingFileIsRemoved()
+        {
+            string root = Ui.NewFolder("a.txt", "gone.txt");
+            string a = Path.Combine(root, "a.txt"), gone = Path.Combine(root, "gone.txt");
+            var list = new FileList { Dock = DockStyle.Fill, CheckIfExists = true };
+            using (Ui.Show(list))
+            {
+                File.Delete(gone);
+                list.Add(a);
+                list.Add(gone);
+                Assert.True(Ui.Pump(() => list.Items.Count == 1));
+                Assert.Equal(new[] { a }, Paths(list));
+            }
+        }
+
+        [Fact]
+        public void FoundFileDeletedIsRemoved()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            // As the designer does: EndInit starts the change notifier.
+            ((System.ComponentModel.ISupportInitialize)list).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)list).EndInit();
+            using (Ui.Show(list))
+            {
+                Search(list, root);
+                Assert.Equal(2, list.Items.Count);
+                // The searched folder is watched: a found file that is deleted leaves the list.
+                File.Delete(Path.Combine(root, "b.txt"));
+                Assert.True(Ui.Pump(() => list.Items.Count == 1));
+                Assert.Equal(new[] { Path.Combine(root, "a.txt") }, Paths(list));
+            }
+        }
+
+        [Fact]
+        public void SearchByName()
+        {
+            string root = Ui.NewFolder("a.txt", "b.log", "sub/c.txt", "sub/D.TXT");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                list.SearchOptions.Filter = "*.txt";
+                SearchCompletedEventArgs done = Search(list, root);
+                Assert.False(done.Cancelled);
+                Assert.Equal(new[] { "a.txt", "sub/D.TXT", "sub/c.txt" }, Paths(list).Select(p => p.Substring(root.Length + 1)));
+            }
+        }
+
+        [Fact]
+        public void SearchCriteria()
+        {
+            string root = Ui.NewFolder("old.txt", "new.txt", "big.bin", ".hidden", "sub/deep.txt");
+            File.SetLastWriteTime(Path.Combine(root, "old.txt"), new DateTime(2001, 1, 1));
+            File.WriteAllBytes(Path.Combine(root, "big.bin"), new byte[5000]);
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                // Without a pattern every name matches; hidden entries only when asked for.
+                Assert.Equal(new[] { "big.bin", "new.txt", "old.txt", "sub", "sub/deep.txt" }, Found(list, root, o => o.Filter = ""));
+                Assert.Contains(".hidden", Found(list, root, o => o.IncludeHidden = true));
+                Assert.Equal(new[] { "big.bin", "new.txt", "old.txt", "sub/deep.txt" }, Found(list, root, o => o.FilesOnly = true));
+                Assert.Equal(new[] { "big.bin", "new.txt", "old.txt", "sub" }, Found(list, root, o => o.RecursiveSearch = false));
+                Assert.Equal(new[] { "old.txt" }, Found(list, root, o => { o.Filter = "*.txt"; o.LastWriteInterval = new DateTimeInterval(new DateTime(2010, 1, 1), false); }));
+                Assert.Equal(new[] { "new.txt", "sub/deep.txt" }, Found(list, root, o => { o.Filter = "*.txt"; o.LastWriteInterval = new DateTimeInterval(DateTime.Now.AddDays(-1), true); }));
+                Assert.Equal(new[] { "big.bin" }, Found(list, root, o => { o.FilesOnly = true; o.MinFileSize = 1000; }));
+                Assert.Equal(new[] { "new.txt", "old.txt", "sub/deep.txt" }, Found(list, root, o => { o.FilesOnly = true; o.MaxFileSize = 1000; }));
+                Assert.Throws<ArgumentException>(() => list.Search(Path.Combine(root, "none")));
+            }
+        }
+
+        [Fact]
+        public void SearchProgressAndCancel()
+        {
+            string root = Ui.NewFolder(Enumerable.Range(0, 20).Select(i => "f" + i + ".txt").ToArray());
+            var list = new FileList { Dock = DockStyle.Fill };
+            // Each file is slow to rate, so the search runs long enough to report its progress.
+            list.SearchFileMatches += (s, e) => System.Threading.Thread.Sleep(100);
+            var progress = new List<SearchProgressChangedEventArgs>();
+            list.SearchProgressChanged += (s, e) => { progress.Add(e); list.SearchCancel(); };
+            using (Ui.Show(list))
+            {
+                SearchCompletedEventArgs done = Search(list, root);
+                Assert.True(done.Cancelled);
+                Assert.Single(progress);
+                Assert.Equal(root, progress[0].CurrentFolder.TrimEnd('/'));
+                Assert.True(progress[0].MatchCount > 0);
+                // The matches reported with the progress are listed; the later ones are dropped.
+                Assert.Equal(progress[0].MatchCount, list.Items.Count);
+            }
+        }
+    }
+}

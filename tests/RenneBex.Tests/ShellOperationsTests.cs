@@ -1,0 +1,253 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace RenneBex.Tests
+{
+    public class ShellOperationsTests
+    {
+        // A picture of one colour, saved in the format.
+        private static string Picture(string folder, string name, Color color, ImageFormat format)
+        {
+            string path = Path.Combine(folder, name);
+            using (var bitmap = new Bitmap(40, 30))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                    g.Clear(color);
+                bitmap.Save(path, format);
+            }
+            return path;
+        }
+
+        // Whether the image is of the colour (at its centre).
+        private static bool IsOf(Image image, Color color)
+        {
+            return image != null && ((Bitmap)image).GetPixel(image.Width / 2, image.Height / 2).ToArgb() == color.ToArgb();
+        }
+
+        // The list view showing the folder, initialized as the designer (and examples/Explorer) does.
+        private static T List<T>(T list, string folder, ShellControlConnector connector = null, DockStyle dock = DockStyle.Fill) where T : ShellListView
+        {
+            list.Dock = dock;
+            ((System.ComponentModel.ISupportInitialize)list).BeginInit();
+            list.ShellControlConnector = connector;
+            list.Path = folder;
+            ((System.ComponentModel.ISupportInitialize)list).EndInit();
+            return list;
+        }
+
+        // The list's item of the file, null while the list doesn't show it.
+        private static ShellListItem Item(ShellListView list, string name)
+        {
+            return list.Items.Cast<ShellListItem>().FirstOrDefault(i => i.Text == name || System.IO.Path.GetFileName(i.FullPath) == name);
+        }
+
+        // The thumbnail the preview pane shows, null when it shows none.
+        private static ThumbnailImage Shown(ShellFilePreview preview)
+        {
+            return preview.Controls.OfType<ThumbnailImage>().FirstOrDefault(c => c.Visible);
+        }
+
+        // Selects the item of the file alone.
+        private static void Select(ShellListView list, string name)
+        {
+            foreach (ShellListItem item in list.Items)
+                item.Selected = item == Item(list, name);
+        }
+
+        // Sends keys to the form's window with xdotool, as a user's typing.
+        private static void Keys(Form form, params string[] commands)
+        {
+            Func<string, string> run = arguments =>
+            {
+                using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    return output.Trim();
+                }
+            };
+            if (!form.Text.StartsWith("keys-"))
+                form.Text = "keys-" + Guid.NewGuid().ToString("N");
+            string window = null;
+            Assert.True(Ui.Pump(() => (window = run("search --name " + form.Text)).Length > 0));
+            foreach (string command in commands)
+                run(command.Replace("WINDOW", window));
+        }
+
+        [Fact]
+        public void PreviewShowsSelectedPicture()
+        {
+            string root = Ui.NewFolder();
+            Picture(root, "red.png", Color.Red, ImageFormat.Png);
+            Picture(root, "blue.bmp", Color.Blue, ImageFormat.Bmp);
+            var connector = new ShellControlConnector();
+            ShellListView list = List(new ShellListView(), root, connector, DockStyle.Left);
+            var preview = new ShellFilePreview { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            using (Ui.Show(preview, list))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "blue.bmp") != null));
+                Select(list, "red.png");
+                Assert.True(Ui.Pump(() => IsOf(Shown(preview)?.Image, Color.Red)));
+                Select(list, "blue.bmp");
+                Assert.True(Ui.Pump(() => IsOf(Shown(preview)?.Image, Color.Blue)));
+            }
+        }
+
+        [Fact]
+        public void PreviewWithoutItsHandlerFallsBack()
+        {
+            // The PDF control and COM preview handlers exist on Windows only: the pane takes the thumbnail handler
+            // instead, which has no picture for these files and hides itself.
+            string root = Ui.NewFolder("notes.pdf", "page.t3x");
+            string key = @".t3x\shellex\{8895b1c6-b41f-4c1c-a562-0d564250836f}";
+            using (Microsoft.Win32.RegistryKey handler = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(key))
+                handler.SetValue(null, Guid.NewGuid().ToString("B"));
+            try
+            {
+                var preview = new ShellFilePreview { Dock = DockStyle.Fill };
+                int loaded = 0;
+                preview.AfterPreviewLoaded += (s, e) => loaded++;
+                using (Ui.Show(preview))
+                {
+                    foreach (string name in new[] { "notes.pdf", "page.t3x" })
+                    {
+                        loaded = 0;
+                        preview.ItemIdList = ItemIdList.Parse(Path.Combine(root, name));
+                        Assert.True(Ui.Pump(() => loaded > 0));
+                        Assert.Equal(Path.Combine(root, name), preview.ItemIdList.Path);
+                        Assert.Null(Shown(preview));
+                    }
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(".t3x");
+            }
+        }
+
+        [Fact]
+        public void ListShowsThumbnails()
+        {
+            string root = Ui.NewFolder("text.txt");
+            Picture(root, "red.png", Color.Red, ImageFormat.Png);
+            ShellListView list = List(new ShellListView(), root);
+            using (Ui.Show(list))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "red.png") != null));
+                list.ViewState = ViewState.Thumbnails;
+                Assert.True(Ui.Pump(() =>
+                {
+                    ShellListItem item = Item(list, "red.png");
+                    return item != null && item.ImageIndex >= 0 && list.LargeImageList != null && item.ImageIndex < list.LargeImageList.Images.Count
+                        && IsOf(list.LargeImageList.Images[item.ImageIndex], Color.Red);
+                }));
+                Assert.Equal(list.ThumbnailSize, list.LargeImageList.ImageSize);
+            }
+        }
+
+        [Fact]
+        public void CopyCutPasteDeleteNewFolder()
+        {
+            string root = Ui.NewFolder("src/a.txt", "src/b.txt", "src/c.txt", "dst/");
+            string src = Path.Combine(root, "src"), dst = Path.Combine(root, "dst");
+            ShellListView list = List(new ShellListView(), src, null, DockStyle.Left);
+            ShellListView target = List(new ShellListView(), dst);
+            using (Ui.Show(target, list))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "c.txt") != null));
+                Select(list, "a.txt");
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Copy));
+                Assert.True(target.InvokeCommandOnFolder(ShellCommand.Paste));
+                Assert.True(File.Exists(Path.Combine(src, "a.txt")) && File.Exists(Path.Combine(dst, "a.txt")));
+                Assert.True(Ui.Pump(() => Item(target, "a.txt") != null));
+
+                Select(list, "b.txt");
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Cut));
+                Assert.True(target.InvokeCommandOnFolder(ShellCommand.Paste));
+                Assert.True(!File.Exists(Path.Combine(src, "b.txt")) && File.Exists(Path.Combine(dst, "b.txt")));
+                Assert.True(Ui.Pump(() => Item(list, "b.txt") == null && Item(target, "b.txt") != null));
+
+                Select(list, "c.txt");
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Delete));
+                Assert.False(File.Exists(Path.Combine(src, "c.txt")));
+                Assert.True(Ui.Pump(() => Item(list, "c.txt") == null));
+
+                Assert.True(target.InvokeCommandOnFolder("newfolder"));
+                Assert.True(Directory.Exists(Path.Combine(dst, "New folder")));
+                Assert.True(Ui.Pump(() => Item(target, "New folder") != null));
+            }
+        }
+
+        [Fact]
+        public void RenameByLabelEdit()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt");
+            ShellListView list = List(new ShellListView(), root);
+            list.LabelEdit = true;
+            using (Form form = Ui.Show(list))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "b.txt") != null));
+                Select(list, "a.txt");
+                // The rename verb opens the label editor; the new name is typed and Enter pressed.
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Rename));
+                Keys(form, "type --window WINDOW c.txt", "key --window WINDOW Return");
+                Assert.True(Ui.Pump(() => File.Exists(Path.Combine(root, "c.txt"))));
+                Assert.False(File.Exists(Path.Combine(root, "a.txt")));
+                Assert.True(Ui.Pump(() => Item(list, "c.txt") != null && Item(list, "a.txt") == null));
+
+                // A name that is taken is refused: both files keep their names and contents (the editor opens again).
+                int edits = 0;
+                list.AfterLabelEdit += (s, e) => edits++;
+                Select(list, "b.txt");
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Rename));
+                Keys(form, "type --window WINDOW c.txt", "key --window WINDOW Return");
+                Assert.True(Ui.Pump(() => edits > 0));
+                Assert.Equal("content of b.txt", File.ReadAllText(Path.Combine(root, "b.txt")));
+                Assert.Equal("content of a.txt", File.ReadAllText(Path.Combine(root, "c.txt")));
+                Assert.NotNull(Item(list, "b.txt"));
+            }
+        }
+
+        // The list with its drag events open to the test, which raises them as WinForms does during a drag.
+        private sealed class DropList : ShellListView
+        {
+            public DragDropEffects Drag(string[] files, DragDropEffects allowed)
+            {
+                var data = new DataObject(DataFormats.FileDrop, files);
+                // A point over the list's background (off the edges, where a drag scrolls), in screen coordinates.
+                Point point = PointToScreen(new Point(ClientSize.Width / 2, ClientSize.Height - 40));
+                var e = new DragEventArgs(data, 0, point.X, point.Y, allowed, DragDropEffects.None);
+                OnDragEnter(e);
+                OnDragOver(e);
+                // The effect offered over the list; the drop itself reports none, as the folder did the work.
+                DragDropEffects offered = e.Effect;
+                if (offered != DragDropEffects.None)
+                    OnDragDrop(e);
+                else
+                    OnDragLeave(EventArgs.Empty);
+                return offered;
+            }
+        }
+
+        [Fact]
+        public void DropFilesOntoList()
+        {
+            string root = Ui.NewFolder("src/a.txt", "src/b.txt", "dst/");
+            string src = Path.Combine(root, "src"), dst = Path.Combine(root, "dst");
+            DropList list = List(new DropList(), dst);
+            using (Ui.Show(list))
+            {
+                Assert.Equal(DragDropEffects.Copy, list.Drag(new[] { Path.Combine(src, "a.txt") }, DragDropEffects.Copy));
+                Assert.True(File.Exists(Path.Combine(src, "a.txt")) && File.Exists(Path.Combine(dst, "a.txt")));
+                Assert.Equal(DragDropEffects.Move, list.Drag(new[] { Path.Combine(src, "b.txt") }, DragDropEffects.Move));
+                Assert.True(!File.Exists(Path.Combine(src, "b.txt")) && File.Exists(Path.Combine(dst, "b.txt")));
+                Assert.True(Ui.Pump(() => Item(list, "a.txt") != null && Item(list, "b.txt") != null));
+            }
+        }
+    }
+}
