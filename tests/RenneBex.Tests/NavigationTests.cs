@@ -140,8 +140,9 @@ namespace RenneBex.Tests
             {
                 form.Activate();
                 pathBox.Focus();
-                Ui.Pump(() => false, 200);
-                Process.Start("xdotool", "type --delay 5 " + Path.Combine(root, "A")).WaitForExit();
+                Ui.Pump(() => pathBox.TextBox.Focused);
+                Ui.Pump(() => false, 300);
+                Process.Start("xdotool", "type --delay 20 " + Path.Combine(root, "A")).WaitForExit();
                 Assert.True(Ui.Pump(() => pathBox.Path == Path.Combine(root, "A")), pathBox.Path);
                 Assert.True(pathBox.IsValidPath);
 
