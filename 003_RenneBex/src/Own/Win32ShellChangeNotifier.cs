@@ -120,6 +120,9 @@ namespace RenneBex
 			get { return m_PIDL; }
 			set
 			{
+				// The same folder again keeps its registration (every enumeration of a list sets it).
+				if (value != null && value.Equals(m_PIDL, ItemIdListComparison.AbsolutePath))
+					return;
 				m_PIDL = value;
 				RestartIfRunning();
 			}
