@@ -65,6 +65,8 @@ namespace SevenZip
                 }
                 Extracting?.Invoke(this, new ProgressEventArgs((byte)((n + 1) * 100 / wanted.Count)));
             }
+            // The archive is released first, so that a handler can delete it.
+            _archive.Dispose();
             ExtractionFinished?.Invoke(this, EventArgs.Empty);
         }
 
