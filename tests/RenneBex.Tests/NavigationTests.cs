@@ -142,8 +142,15 @@ namespace RenneBex.Tests
                 pathBox.Focus();
                 Ui.Pump(() => pathBox.TextBox.Focused);
                 Ui.Pump(() => false, 300);
-                Process.Start("xdotool", "type --delay 20 " + Path.Combine(root, "A")).WaitForExit();
-                Assert.True(Ui.Pump(() => pathBox.Path == Path.Combine(root, "A")), pathBox.Path);
+                // The keys are handled while they are typed; on a slow machine they come late, not never: the wait
+                // goes on as long as the text still grows.
+                string typed = Path.Combine(root, "A"), seen;
+                Process typing = Process.Start("xdotool", "type --delay 20 " + typed);
+                Ui.Pump(() => typing.HasExited, 60000);
+                do
+                    seen = pathBox.Path;
+                while (Ui.Pump(() => pathBox.Path == typed || pathBox.Path != seen) && pathBox.Path != typed);
+                Assert.Equal(typed, pathBox.Path);
                 Assert.True(pathBox.IsValidPath);
 
                 // The picker opens at B (off Windows the folder dialog of WinForms); its OK takes B.
