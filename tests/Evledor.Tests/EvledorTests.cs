@@ -89,18 +89,27 @@ namespace Evledor.Tests
         {
             Host.OnUiThread(() =>
             {
-                Host.NewCompany(out _);
-                Partner partner = Host.NewPartner("N01", EPartnerType.Customer, false);
+                ParameterExtension parameters = Host.NewCompany(out string root);
+                Directory.CreateDirectory(parameters.CompanyParameter.TemplatePath);
+                File.WriteAllText(Path.Combine(parameters.CompanyParameter.TemplatePath, "Devis.txt"), "");
+                Partner partner = Host.NewPartner("", EPartnerType.Customer, false);
                 PartnerViewModelExtension vm = Host.LoadPartner(partner);
                 using (Form form = Host.OpenPartnerScreen(vm, out XtraTabControl tabs))
                 {
                     XtraTabPage cfm = (XtraTabPage)tabs.TabPages["CFM"];
                     Assert.False(cfm.PageEnabled);
 
+                    // The code is typed on the screen, then the partner is saved.
+                    partner.Code = "N01";
                     ((PUnitOfWork)partner.Session).CommitChanges();
                     vm.OnEntitySaved();
 
                     Assert.True(cfm.PageEnabled);
+                    tabs.SelectedTab = cfm;
+                    ShellListView list = Host.Find<ShellListView>(form);
+                    ((ToolStripDropDownButton)Host.Find<ToolStrip>(form).Items["btnTemplates"]).DropDownItems[0].PerformClick();
+                    Assert.True(File.Exists(Path.Combine(root, "customers", "N01", "Devis.txt")));
+                    Assert.True(Host.WaitFor(() => list.Items.Cast<ListViewItem>().Any(i => i.Text.StartsWith("Devis"))));
                 }
             });
         }

@@ -17,8 +17,13 @@ namespace Rennovel.Framework.Controls
     {
     }
 
+    /// <summary>A label that sizes itself to its text, as the host's label control does.</summary>
     public class PLabelControl : Label
     {
+        public PLabelControl()
+        {
+            AutoSize = true;
+        }
     }
 
     /// <summary>A settings page; its bindings are made when it loads.</summary>

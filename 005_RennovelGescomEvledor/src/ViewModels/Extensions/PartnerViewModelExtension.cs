@@ -26,7 +26,8 @@ namespace Rennovel.Gescom.Evledor.ViewModels.Extensions
         private string _partnerDirPath;
 
         /// <summary>
-        /// Never set to true here, so OnEntitySaved never recomputes the folder path.
+        /// Set when a new partner is loaded, so OnEntitySaved works out its folder once it is saved
+        /// (its code may be typed after loading).
         /// </summary>
         private bool _resetCustomerDir = false;
 
@@ -68,6 +69,7 @@ namespace Rennovel.Gescom.Evledor.ViewModels.Extensions
         {
             base.OnAfterEntityLoaded();
             bool isNew = ViewModel.IsNew();
+            _resetCustomerDir = isNew;
             SetPartnerDirPath();
             LoadTemplates();
         }
@@ -141,18 +143,21 @@ namespace Rennovel.Gescom.Evledor.ViewModels.Extensions
             string code = Partner.Code;
             if (!string.IsNullOrEmpty(code))
             {
+                string path;
                 if (Partner.Type.Equals(EPartnerType.Supplier))
-                    PartnerDirPath = System.IO.Path.Combine(Evledor.ParametersExtensions.CompanyParameter.SupplierRootDirPath, code);
+                    path = System.IO.Path.Combine(Evledor.ParametersExtensions.CompanyParameter.SupplierRootDirPath, code);
                 else
-                    PartnerDirPath = System.IO.Path.Combine(Evledor.ParametersExtensions.CompanyParameter.CustomerRootDirPath, code);
+                    path = System.IO.Path.Combine(Evledor.ParametersExtensions.CompanyParameter.CustomerRootDirPath, code);
                 // Folder creation errors are swallowed, so an unreachable root still yields a path
                 // for the view, but no folder.
                 try
                 {
-                    if (!System.IO.Directory.Exists(_partnerDirPath))
-                        System.IO.Directory.CreateDirectory(_partnerDirPath);
+                    if (!System.IO.Directory.Exists(path))
+                        System.IO.Directory.CreateDirectory(path);
                 }
                 catch { }
+                // Set once the folder is made, so a view bound to the path finds it.
+                PartnerDirPath = path;
             }
         }
     }
