@@ -965,9 +965,9 @@ namespace RenneBex
 
          // A wildcard filter becomes an anchored, case-insensitive regular expression. For
          // example, "*.txt;*.log" becomes ^(?:.*\.txt|.*\.log)$, and "a?.doc" becomes ^a.\.doc$.
-         object expression = value.Replace(".", "\\.");
-         expression = (expression as String).Replace("*", ".*");
-                  expression = (expression as String).Replace('?', '.');
+         object expression = Regex.Escape(value);
+         expression = (expression as String).Replace("\\*", ".*");
+                  expression = (expression as String).Replace("\\?", ".");
          if ((expression as String).Contains(";"))
             expression = new Regex("^(?:" + (expression as String).Replace(';', '|') + ")$", regexOptions);
          else

@@ -84,8 +84,8 @@ namespace RenneBex
                 cysarenThumbnailImage.Visible = false;
                 cysarenThumbnailImage.Enabled = false;
             }
-            // The flag passed on is true when no image was loaded.
-            this.myShellPanel.OnAfterPreviewLoaded(new AfterLoadedPreviewEventArgs(this.ItemIdList.DisplayPath, cysarenThumbnailImage.Image == null));
+            // The flag passed on is true when an image was loaded.
+            this.myShellPanel.OnAfterPreviewLoaded(new AfterLoadedPreviewEventArgs(this.ItemIdList.DisplayPath, cysarenThumbnailImage.Image != null));
         }
 
         private void cysarenThumbnailImage_Click(object sender, EventArgs e)

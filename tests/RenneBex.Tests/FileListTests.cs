@@ -134,6 +134,18 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void SearchPatternMatchesOtherCharactersAsThemselves()
+        {
+            string root = Ui.NewFolder("report(1).txt", "report1.txt", "c++.txt", "c.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                Assert.Equal(new[] { "report(1).txt" }, Found(list, root, o => o.Filter = "report(1)*"));
+                Assert.Equal(new[] { "c++.txt" }, Found(list, root, o => o.Filter = "c++*"));
+            }
+        }
+
+        [Fact]
         public void SearchCriteria()
         {
             string root = Ui.NewFolder("old.txt", "new.txt", "big.bin", ".hidden", "sub/deep.txt");

@@ -88,11 +88,16 @@ namespace RenneBex.Tests
             var connector = new ShellControlConnector();
             ShellListView list = List(new ShellListView(), root, connector, DockStyle.Left);
             var preview = new ShellFilePreview { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            AfterLoadedPreviewEventArgs loaded = null;
+            preview.AfterPreviewLoaded += (s, e) => loaded = (AfterLoadedPreviewEventArgs)e;
             using (Ui.Show(preview, list))
             {
                 Assert.True(Ui.Pump(() => Item(list, "blue.bmp") != null));
                 Select(list, "red.png");
                 Assert.True(Ui.Pump(() => IsOf(Shown(preview)?.Image, Color.Red)));
+                // The pane tells that the picture it shows has loaded.
+                Assert.True(Ui.Pump(() => loaded != null && loaded.Path == Path.Combine(root, "red.png")));
+                Assert.True(loaded.Succeeded);
                 Select(list, "blue.bmp");
                 Assert.True(Ui.Pump(() => IsOf(Shown(preview)?.Image, Color.Blue)));
             }
