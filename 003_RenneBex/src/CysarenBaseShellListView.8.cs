@@ -373,6 +373,10 @@ namespace RenneBex {
 			return this.GetSettings(folder_id_list);
 		}
 
+		internal ColumnSettings this[ItemIdList folder_id_list] {
+			get { return this.GetSettings(folder_id_list); }
+		}
+
 		internal bool GetChecked() {
 			// This throws if no entry exists for the current key, which only happens before
 			// EnsureEntry has been called.
@@ -443,6 +447,12 @@ namespace RenneBex {
 		}
 		public int[] GetColumnWidths() {
 			return GetWidths();
+		}
+		public SHCOLUMNID[] VisibleColumns {
+			get { return GetColumnIds(); }
+		}
+		public int[] ColumnWidths {
+			get { return GetWidths(); }
 		}
 		public int[] nm() {
 			return GetWidths();

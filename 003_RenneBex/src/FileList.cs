@@ -42,6 +42,18 @@ namespace RenneBex
 
         //Position in the header context menu for the item that represents the SHCOLUMNID.PARENTFOLDER.
         private int m_Column_IN_FOLDER = 1;
+        //Set while InitColumns builds the columns:
+        private bool m_Updating;
+        //The cache flag of the list's folder (its columns are built), and the column order and widths kept per folder:
+        private bool m_ColumnsInitialized
+        {
+            get { return IsCacheFlagSet(); }
+            set { SetCacheFlag(value); }
+        }
+        private ColumnPropertiesCache HardCodedFolderSpecialConfigs
+        {
+            get { return GetColumnPropertiesCache(); }
+        }
 
         #endregion
         #region Destructor
@@ -672,6 +684,95 @@ namespace RenneBex
             return true;
         }
 
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            // The columns are built once the list has its handle.
+            InitColumns();
+        }
+
+		#region InitColumns
+		/// <summary>
+		/// Creates the colums for the in the upper part of the listview in relation to the viewmode.
+		/// </summary>
+		protected override void InitColumns()
+		{
+			// Columns are built only once, in Details or Tile view, outside the designer, and only
+			// when the browser can be placed on a valid folder.
+			if( this.IsInitializing || this.DesignMode )
+				return;
+
+			if( this.ViewState != ViewState.Details && this.ViewState != ViewState.Tile )
+				return;
+
+			if( Columns.Count > 0 )
+				return;
+
+			if( !this.Reset() )
+				return;
+
+			this.BeginUpdate();
+
+			this.m_Updating = true;
+
+			try
+			{
+				if( !this.m_ColumnsInitialized )
+				{
+				    // Every shell column index below 290 is probed and those visible by default
+				    // are added with their default width.
+				    for( int _colIndex = 0; _colIndex < 290; _colIndex++ )
+				    {
+						int width;
+
+						if( IsColumnVisibleByDefault( _colIndex, out width ) )
+							InternalColumns.AddHeader( _colIndex ).Width = width;
+				    }
+
+					// The parent folder column is pinned at index 1 and the cached index is then
+					// updated to match.
+					InternalColumns.AddHeader( 1, SHCOLUMNID.ShellColumnParentFolder ).FixedPosition = true;
+
+					UpdateInFolderColumnIndex(); 
+				}
+				else
+				{
+					this.ClearColumns();
+
+					SHCOLUMNID[] _visibleColumns = HardCodedFolderSpecialConfigs[ this.ShellBrowser.FolderIdList ].VisibleColumns;
+
+					for( int _index = 0; _index < _visibleColumns.Length; _index++ )
+					{
+						SHCOLUMNID _columnId = _visibleColumns[ _index ];
+
+						if( _columnId.IsCustomId() ) // not supported
+							continue;
+
+						RenneBexColumnHeader _currentColumn = InternalColumns.AddHeader( _columnId ) as RenneBexColumnHeader;
+						_currentColumn.Width = HardCodedFolderSpecialConfigs[ this.ShellBrowser.FolderIdList ].ColumnWidths[ _currentColumn.ShellIndex ];
+
+						if( _currentColumn.ShellColumnId == SHCOLUMNID.ShellColumnParentFolder )
+						{
+							_currentColumn.FixedPosition = true;
+						}
+					}
+				}
+			}
+			finally
+			{
+				// Runs even if building fails, so the initialized flag reflects what was really
+				// added and updating always ends.
+				this.m_ColumnsInitialized = this.Columns.Count > 0;
+				this.DoAutoSizeColumn();
+				this.EndUpdate();
+				this.m_Updating = false;
+			}
+
+			OnCreateColumns();
+		}
+
+		#endregion
+
         protected override int ShowColumn(SHCOLUMNID pShellColumnId)
         {
             const int lastKnownColumnsCount = -1;
@@ -1092,6 +1193,12 @@ namespace RenneBex
         public long InFolderColumnIndex
         {
             get { return m_Column_IN_FOLDER; }
+        }
+
+        //The "In Folder" entry of the header context menu goes where the parent folder column stands.
+        private void UpdateInFolderColumnIndex()
+        {
+            m_Column_IN_FOLDER = GetIndexOfShColumnId(SHCOLUMNID.ShellColumnParentFolder);
         }
         #endregion
         #region private Methods

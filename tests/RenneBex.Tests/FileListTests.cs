@@ -134,6 +134,22 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void FoundFilesShowInColumns()
+        {
+            string root = Ui.NewFolder("a.txt", "sub/c.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                Search(list, root);
+                // The shell's default columns, with "In Folder" second: each found file shows its name, folder, size and type.
+                Assert.Equal(new[] { SHCOLUMNID.ShellColumnName, SHCOLUMNID.ShellColumnParentFolder, SHCOLUMNID.ShellColumnSize }, list.Columns.Cast<RenneBexColumnHeader>().Take(3).Select(c => c.ShellColumnId));
+                FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
+                Assert.True(Ui.Pump(() => c.SubItems.Count > 3 && c.SubItems[1].Text != ""));
+                Assert.Equal(new[] { "c.txt", Path.Combine(root, "sub") + "/", "1 KB", "Text Document" }, c.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
+            }
+        }
+
+        [Fact]
         public void SearchPatternMatchesOtherCharactersAsThemselves()
         {
             string root = Ui.NewFolder("report(1).txt", "report1.txt", "c++.txt", "c.txt");
