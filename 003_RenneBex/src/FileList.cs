@@ -441,10 +441,13 @@ namespace RenneBex
                 case NotificationEvents.SHCNE_RENAMEITEM:
                 case NotificationEvents.SHCNE_RENAMEFOLDER:
                     // A renamed item is only added under its new path if the old path was in the
-                    // list and the new path still matches the search options.
+                    // list and the new path still matches the search options (its name and its own find data).
                     if (Remove(e.Path1) != null)
                     {
-                        if (!s.FileMatches(m_SearchOptions, e.Path2))
+                        WIN32_FIND_DATA fd;
+                        ShellApi.NativeMethods.FindClose(PathCollection.FindFirstFile(e.Path2, out fd));
+                        m_SearchOptions.CurrentlySearchedItem = fd;
+                        if (!m_SearchOptions.FilterMatches(RenneBex.IO.Path.GetFileName(e.Path2)) || !s.FileMatches(m_SearchOptions, e.Path2))
                         {
                             break;
                         }

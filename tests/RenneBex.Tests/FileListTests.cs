@@ -120,6 +120,31 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void RenamedFoundFileComesBackOnlyIfItMatches()
+        {
+            string root = Ui.NewFolder("notes.txt", "todo.txt", "plan.txt", "zz.bin");
+            string later = Path.Combine(root, "later.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            ((System.ComponentModel.ISupportInitialize)list).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)list).EndInit();
+            using (Ui.Show(list))
+            {
+                list.SearchOptions.Filter = "*.txt";
+                Search(list, root);
+                // A program renames the found files and tells the shell: only the new name that is still a visible *.txt
+                // comes back. (The notice is handled once the loop runs: after the move, before Mono's watcher reports it.)
+                foreach (string[] rename in new[] { new[] { "notes.txt", "notes.doc" }, new[] { "todo.txt", ".todo.txt" }, new[] { "plan.txt", "later.txt" } })
+                {
+                    ShellChangeNotifier.SendChangeNotify(NotificationEvents.SHCNE_RENAMEITEM, Path.Combine(root, rename[0]), Path.Combine(root, rename[1]));
+                    File.Move(Path.Combine(root, rename[0]), Path.Combine(root, rename[1]));
+                }
+                Assert.True(Ui.Pump(() => Paths(list).Contains(later)));
+                Ui.Pump(() => false, 300);
+                Assert.Equal(new[] { later }, Paths(list));
+            }
+        }
+
+        [Fact]
         public void SearchByName()
         {
             string root = Ui.NewFolder("a.txt", "b.log", "sub/c.txt", "sub/D.TXT");
