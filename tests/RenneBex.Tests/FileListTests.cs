@@ -120,6 +120,31 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void RenamedFoundFileComesBackOnlyIfItMatches()
+        {
+            string root = Ui.NewFolder("notes.txt", "todo.txt", "plan.txt", "zz.bin");
+            string later = Path.Combine(root, "later.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            ((System.ComponentModel.ISupportInitialize)list).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)list).EndInit();
+            using (Ui.Show(list))
+            {
+                list.SearchOptions.Filter = "*.txt";
+                Search(list, root);
+                // A program renames the found files and tells the shell: only the new name that is still a visible *.txt
+                // comes back. (The notice is handled once the loop runs: after the move, before Mono's watcher reports it.)
+                foreach (string[] rename in new[] { new[] { "notes.txt", "notes.doc" }, new[] { "todo.txt", ".todo.txt" }, new[] { "plan.txt", "later.txt" } })
+                {
+                    ShellChangeNotifier.SendChangeNotify(NotificationEvents.SHCNE_RENAMEITEM, Path.Combine(root, rename[0]), Path.Combine(root, rename[1]));
+                    File.Move(Path.Combine(root, rename[0]), Path.Combine(root, rename[1]));
+                }
+                Assert.True(Ui.Pump(() => Paths(list).Contains(later)));
+                Ui.Pump(() => false, 300);
+                Assert.Equal(new[] { later }, Paths(list));
+            }
+        }
+
+        [Fact]
         public void SearchByName()
         {
             string root = Ui.NewFolder("a.txt", "b.log", "sub/c.txt", "sub/D.TXT");
@@ -130,6 +155,34 @@ namespace RenneBex.Tests
                 SearchCompletedEventArgs done = Search(list, root);
                 Assert.False(done.Cancelled);
                 Assert.Equal(new[] { "a.txt", "sub/D.TXT", "sub/c.txt" }, Paths(list).Select(p => p.Substring(root.Length + 1)));
+            }
+        }
+
+        [Fact]
+        public void FoundFilesShowInColumns()
+        {
+            string root = Ui.NewFolder("a.txt", "sub/c.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                Search(list, root);
+                // The shell's default columns, with "In Folder" second: each found file shows its name, folder, size and type.
+                Assert.Equal(new[] { SHCOLUMNID.ShellColumnName, SHCOLUMNID.ShellColumnParentFolder, SHCOLUMNID.ShellColumnSize }, list.Columns.Cast<RenneBexColumnHeader>().Take(3).Select(c => c.ShellColumnId));
+                FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
+                Assert.True(Ui.Pump(() => c.SubItems.Count > 3 && c.SubItems[1].Text != ""));
+                Assert.Equal(new[] { "c.txt", Path.Combine(root, "sub") + "/", "1 KB", "Text Document" }, c.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
+            }
+        }
+
+        [Fact]
+        public void SearchPatternMatchesOtherCharactersAsThemselves()
+        {
+            string root = Ui.NewFolder("report(1).txt", "report1.txt", "c++.txt", "c.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            using (Ui.Show(list))
+            {
+                Assert.Equal(new[] { "report(1).txt" }, Found(list, root, o => o.Filter = "report(1)*"));
+                Assert.Equal(new[] { "c++.txt" }, Found(list, root, o => o.Filter = "c++*"));
             }
         }
 
