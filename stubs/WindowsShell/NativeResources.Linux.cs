@@ -1,6 +1,7 @@
 // Linux stand-in for the Windows kernel32/user32 functions of NativeResources.Win32.cs (LoadLibraryEx,
-// FreeLibrary, LoadString, LoadImage): there are no Windows DLLs with resource tables here, so no module
-// loads and the callers fall back to the library's own strings.
+// FreeLibrary, LoadString, LoadImage): there are no Windows DLLs with resource tables here. shell32.dll stands
+// as a module whose string table holds only the title of the parent folder column ("In Folder", which the
+// list's search results show); for every other module and string the callers fall back to their own.
 using System;
 using System.Text;
 
@@ -10,8 +11,12 @@ namespace RenneBex
     {
         private const int ERROR_MOD_NOT_FOUND = 126;
 
+        private static readonly IntPtr s_Shell32 = new IntPtr(0x32);
+
         private static IntPtr LoadLibraryEx(string lpFileName, IntPtr hFile, uint dwFlags)
         {
+            if (string.Equals(lpFileName, "shell32.dll", StringComparison.OrdinalIgnoreCase))
+                return s_Shell32;
             ShellApi.NativeMethods.SetLastError(ERROR_MOD_NOT_FOUND);
             return IntPtr.Zero;
         }
@@ -23,6 +28,11 @@ namespace RenneBex
 
         private static int LoadString(IntPtr hInstance, uint uID, StringBuilder lpBuffer, int nBufferMax)
         {
+            if (hInstance == s_Shell32 && uID == (uint)RES_ID_SHELL32.IDS_COLUMN_NAME)
+            {
+                lpBuffer.Append("In Folder");
+                return lpBuffer.Length;
+            }
             return 0;
         }
 

@@ -168,6 +168,7 @@ namespace RenneBex.Tests
                 Search(list, root);
                 // The shell's default columns, with "In Folder" second: each found file shows its name, folder, size and type.
                 Assert.Equal(new[] { SHCOLUMNID.ShellColumnName, SHCOLUMNID.ShellColumnParentFolder, SHCOLUMNID.ShellColumnSize }, list.Columns.Cast<RenneBexColumnHeader>().Take(3).Select(c => c.ShellColumnId));
+                Assert.Equal("In Folder", list.Columns[1].Text);
                 FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
                 Assert.True(Ui.Pump(() => c.SubItems.Count > 3 && c.SubItems[1].Text != ""));
                 Assert.Equal(new[] { "c.txt", Path.Combine(root, "sub") + "/", "1 KB", "Text Document" }, c.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
