@@ -75,8 +75,9 @@ namespace RenneBex.LinuxShell
 		}
 
 		/// <summary>
-		/// Compares two id lists relative to this folder item by item; the first items that differ decide, in the
-		/// order of the column (low 16 bits of lParam) for items of this folder and by name below it.
+		/// Compares two id lists relative to this folder item by item; the first items that differ decide, folders
+		/// before files, then in the order of the column (low 16 bits of lParam) for items of this folder and by name
+		/// below it.
 		/// </summary>
 		public int CompareIDs(int lParam, IntPtr pidl1, IntPtr pidl2)
 		{
@@ -96,6 +97,9 @@ namespace RenneBex.LinuxShell
 			if (item1.Kind != item2.Kind)
 				return item1.Kind - item2.Kind;
 			List<PidlItem> abs1 = folder.Concat(new[] { item1 }).ToList(), abs2 = folder.Concat(new[] { item2 }).ToList();
+			bool folder1 = IsFolder(abs1), folder2 = IsFolder(abs2);
+			if (folder1 != folder2)
+				return folder1 ? -1 : 1;
 			Column[] columns = ColumnsOf(folder);
 			if (column > 0 && column < columns.Length)
 			{
@@ -104,9 +108,6 @@ namespace RenneBex.LinuxShell
 				if (order != 0)
 					return order;
 			}
-			bool folder1 = IsFolder(abs1), folder2 = IsFolder(abs2);
-			if (folder1 != folder2)
-				return folder1 ? -1 : 1;
 			int byName = ShellApi.NativeMethods.StrCmpLogicalW(DisplayName(abs1), DisplayName(abs2));
 			return byName != 0 ? byName : string.CompareOrdinal(item1.Name, item2.Name);
 		}

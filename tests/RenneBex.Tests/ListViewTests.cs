@@ -47,19 +47,22 @@ namespace RenneBex.Tests
         [Fact]
         public void SortsByTheChosenColumnAscendingThenDescending()
         {
-            string root = Ui.NewFolder("d/", "small.txt", "big.txt", "mid.txt");
+            string root = Ui.NewFolder("d/", "small.txt", "big.txt", "mid.bmp");
             File.WriteAllText(Path.Combine(root, "big.txt"), new string('x', 3000));
-            File.WriteAllText(Path.Combine(root, "mid.txt"), new string('x', 2000));
+            File.WriteAllText(Path.Combine(root, "mid.bmp"), new string('x', 2000));
             var list = new ShellListView { Dock = DockStyle.Fill, Path = root };
             using (Ui.Show(list))
             {
                 Assert.True(Ui.Pump(() => Names(list).Length == 4));
                 // What a click on the "Size" header does.
                 list.SortColumn = 1;
-                Assert.Equal(new[] { "d", "small.txt", "mid.txt", "big.txt" }, Names(list));
+                Assert.Equal(new[] { "d", "small.txt", "mid.bmp", "big.txt" }, Names(list));
                 list.SortColumn = 1;
                 Assert.Equal(SortOrder.Descending, list.Sorting);
-                Assert.Equal(new[] { "big.txt", "mid.txt", "small.txt", "d" }, Names(list));
+                Assert.Equal(new[] { "big.txt", "mid.bmp", "small.txt", "d" }, Names(list));
+                // By "Type" the folder stays before the files whatever its type name.
+                list.SortColumn = 2;
+                Assert.Equal(new[] { "d", "mid.bmp", "big.txt", "small.txt" }, Names(list));
             }
         }
 
