@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using RenneBex.Controls;
 using Xunit;
 
 namespace RenneBex.Tests
@@ -87,6 +90,45 @@ namespace RenneBex.Tests
                 // Choosing an entry.
                 combo.SelectedItem = chain[chain.Length - 2];
                 Assert.Equal(Path.Combine(root, "a"), Trim(list.Path));
+            }
+        }
+
+        [Fact]
+        public void RecentlyUsedComboShowsTheEntryOfTheRegistry()
+        {
+            string file = Path.Combine(Ui.NewFolder("used.txt"), "used.txt");
+            byte[] bytes;
+            using (var pidl = new ItemIdList(file))
+            {
+                int size = 2;
+                while (Marshal.ReadInt16(pidl.Win32Ptr, size - 2) != 0)
+                    size += Marshal.ReadInt16(pidl.Win32Ptr, size - 2);
+                bytes = new byte[size];
+                Marshal.Copy(pidl.Win32Ptr, bytes, 0, size);
+            }
+
+            // One entry in the user's list of recently opened files; what the test makes there is taken away.
+            string key = @"Software\Microsoft\Windows\CurrentVersion\Explorer\ComDlg32\OpenSavePidlMRU\*";
+            string[] parts = key.Split('\\');
+            string made = Enumerable.Range(1, parts.Length).Select(n => string.Join(@"\", parts.Take(n))).FirstOrDefault(k => Registry.CurrentUser.OpenSubKey(k) == null);
+            using (RegistryKey mru = Registry.CurrentUser.CreateSubKey(key))
+                mru.SetValue("rennebex-test", bytes);
+            try
+            {
+                var combo = new RecentlyUsedComboBox { Dock = DockStyle.Top };
+                using (Ui.Show(combo))
+                {
+                    combo.Filter = "*";
+                    Assert.Contains(file, combo.Items.Cast<object>());
+                }
+            }
+            finally
+            {
+                if (made != null)
+                    Registry.CurrentUser.DeleteSubKeyTree(made);
+                else
+                    using (RegistryKey mru = Registry.CurrentUser.OpenSubKey(key, true))
+                        mru.DeleteValue("rennebex-test");
             }
         }
 

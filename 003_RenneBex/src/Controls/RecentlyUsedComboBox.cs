@@ -104,16 +104,15 @@ namespace RenneBex.Controls
                                 byte[] arPidl = (byte[])o;
 
                                 // The byte value is copied into unmanaged memory because
-                                // ItemIdList is built from a pointer.
-                                System.IntPtr weeIntPtr = Marshal.AllocHGlobal(arPidl.Length);
+                                // ItemIdList is built from a pointer; it owns the memory and
+                                // frees it with the COM task allocator.
+                                System.IntPtr weeIntPtr = Marshal.AllocCoTaskMem(arPidl.Length);
 
                                 Marshal.Copy(arPidl, 0, weeIntPtr, arPidl.Length);
 
                                 ItemIdList pidl = new ItemIdList(weeIntPtr);
 
                                 tmpList.Add(pidl);
-
-                                Marshal.Release(weeIntPtr);
                             }
                         }
                     }
@@ -134,15 +133,13 @@ namespace RenneBex.Controls
 
                             byte[] arPidl = (byte[])o;
 
-                            System.IntPtr weeIntPtr = Marshal.AllocHGlobal(arPidl.Length);
+                            System.IntPtr weeIntPtr = Marshal.AllocCoTaskMem(arPidl.Length);
 
                             Marshal.Copy(arPidl, 0, weeIntPtr, arPidl.Length);
 
                             ItemIdList pidl = new ItemIdList(weeIntPtr);
 
                             tmpList.Add(pidl);
-
-                            Marshal.Release(weeIntPtr);
                         }
                     }
                 }
