@@ -151,11 +151,11 @@ namespace RenneBex
 					oSB.SpecialFolder = ShellFolder.Drives;
 					try
 					{
-						// Only entries whose path is a drive are added. An
-						// UnauthorizedAccessException ends the enumeration quietly and keeps the
-						// drives added up to that point.
+						// Only entries whose path is a drive are added (off Windows every entry,
+						// each a mount root). An UnauthorizedAccessException ends the enumeration
+						// quietly and keeps the drives added up to that point.
 						while (oSB.Next())
-							if (PathCollection.IsDrive(oSB.AbsoluteItemIdList.Path))
+							if (!OSVersion.IsWindows || PathCollection.IsDrive(oSB.AbsoluteItemIdList.Path))
 								Add(oSB.AbsoluteItemIdList.Path);
 					}
 					catch (UnauthorizedAccessException)

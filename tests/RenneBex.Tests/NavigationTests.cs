@@ -135,17 +135,34 @@ namespace RenneBex.Tests
         [Fact]
         public void DriveListShowsTheMountRootsWithCapacityAndFreeSpace()
         {
-            var drives = new DriveList { Dock = DockStyle.Fill };
-            using (Ui.Show(drives))
+            // A second mount root, a folder bound onto itself (mounting needs root); Computer lists it once the
+            // namespace has read the mounts again.
+            string second = Ui.NewFolder();
+            Process.Start("mount", "--bind " + second + " " + second).WaitForExit();
+            try
             {
-                Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
-                DriveListItem rootDrive = null;
-                Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
-                var info = new DriveInfo("/");
-                Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
-                Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
-                Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
-                Assert.NotEqual("", rootDrive.SubItems[1].Text);
+                Assert.True(Ui.Pump(() => new ItemIdList(second).Count == 2, 6000), "no mount root " + second);
+                var drives = new DriveList { Dock = DockStyle.Fill };
+                using (Ui.Show(drives))
+                {
+                    Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                    DriveListItem rootDrive = null;
+                    Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
+                    var info = new DriveInfo("/");
+                    Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
+                    Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
+                    Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
+                    Assert.NotEqual("", rootDrive.SubItems[1].Text);
+
+                    // Every mount root is shown with its size; those of no capacity are dropped.
+                    string roots = string.Join(",", DriveInfo.GetDrives().Where(d => d.IsReady && d.TotalSize > 0).OrderBy(d => d.Name).Select(d => d.Name + "=" + d.TotalSize));
+                    Func<string> shown = () => string.Join(",", drives.Items.Cast<DriveListItem>().OrderBy(i => i.Path).Select(i => i.Path + "=" + i.TotalBytes));
+                    Assert.True(Ui.Pump(() => shown() == roots), shown() + " / " + roots);
+                }
+            }
+            finally
+            {
+                Process.Start("umount", second).WaitForExit();
             }
         }
 
