@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,6 +23,7 @@ namespace RenneBex.LinuxShell
 		private const int SHCNE_RENAMEFOLDER = 0x00020000;
 		private const uint SHCNF_TYPE = 0x00FF;
 		private const uint SHCNF_IDLIST = 0x0000;
+		private const NotifyFilters FileFilters = NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.Size;
 
 		private sealed class Registration
 		{
@@ -38,11 +40,17 @@ namespace RenneBex.LinuxShell
 		/// <summary>Notifications delivered and not yet unlocked (their blocks are freed by Unlock).</summary>
 		private static readonly HashSet<IntPtr> s_Pending = new HashSet<IntPtr>();
 		private static readonly IntPtr s_ProcessId = new IntPtr(Process.GetCurrentProcess().Id);
+		/// <summary>
+		/// Folders enumerated below a recursive registration that no watcher follows as a whole (a virtual folder, or
+		/// "/" watched one level deep), each watched one level deep for every such registration (see Extends).
+		/// </summary>
+		private static readonly Dictionary<string, FileSystemWatcher[]> s_Enumerated = new Dictionary<string, FileSystemWatcher[]>();
 		private static uint s_LastId;
 
 		/// <summary>
 		/// Registers the window for the events of the first entry's folder (its children, and with fRecursive
-		/// the whole tree). A virtual folder (desktop root, Computer) gets no watcher, only SHChangeNotify's events.
+		/// the whole tree). A virtual folder (desktop root, Computer) gets no watcher, only SHChangeNotify's events and
+		/// with fRecursive those of the folders enumerated below it (see Enumerated).
 		/// </summary>
 		public static uint Register(IntPtr hwnd, int fEvents, uint wMsg, int cEntries, SHChangeNotifyEntry[] pshcne)
 		{
@@ -60,7 +68,7 @@ namespace RenneBex.LinuxShell
 			if (registration.Path != null && Directory.Exists(registration.Path))
 			{
 				// Files and folders are watched apart, so a deleted item is known to be a file or a folder.
-				Watch(registration, NotifyFilters.FileName | NotifyFilters.LastWrite | NotifyFilters.Size, false);
+				Watch(registration, FileFilters, false);
 				Watch(registration, NotifyFilters.DirectoryName, true);
 			}
 			lock (s_Registrations)
@@ -72,22 +80,62 @@ namespace RenneBex.LinuxShell
 
 		private static void Watch(Registration pRegistration, NotifyFilters pFilter, bool pFolders)
 		{
-			FileSystemWatcher watcher = new FileSystemWatcher(pRegistration.Path) { NotifyFilter = pFilter, IncludeSubdirectories = pRegistration.Recursive };
-			watcher.Created += (sender, e) => Post(pRegistration, pFolders ? SHCNE_MKDIR : SHCNE_CREATE, e.FullPath, null);
-			watcher.Deleted += (sender, e) => Post(pRegistration, pFolders ? SHCNE_RMDIR : SHCNE_DELETE, e.FullPath, null);
-			watcher.Changed += (sender, e) => Post(pRegistration, SHCNE_UPDATEITEM, e.FullPath, null);
-			watcher.Renamed += (sender, e) => Post(pRegistration, pFolders ? SHCNE_RENAMEFOLDER : SHCNE_RENAMEITEM, e.OldFullPath, e.FullPath);
+			pRegistration.Watchers.Add(Watch(pRegistration.Path, pRegistration.Recursive, pFilter, pFolders, (pEvent, pPath1, pPath2) => Post(pRegistration, pEvent, pPath1, pPath2)));
+		}
+
+		private static FileSystemWatcher Watch(string pPath, bool pRecursive, NotifyFilters pFilter, bool pFolders, Action<int, string, string> pPost)
+		{
+			FileSystemWatcher watcher = new FileSystemWatcher(pPath) { NotifyFilter = pFilter, IncludeSubdirectories = pRecursive };
+			watcher.Created += (sender, e) => pPost(pFolders ? SHCNE_MKDIR : SHCNE_CREATE, e.FullPath, null);
+			watcher.Deleted += (sender, e) => pPost(pFolders ? SHCNE_RMDIR : SHCNE_DELETE, e.FullPath, null);
+			watcher.Changed += (sender, e) => pPost(SHCNE_UPDATEITEM, e.FullPath, null);
+			watcher.Renamed += (sender, e) => pPost(pFolders ? SHCNE_RENAMEFOLDER : SHCNE_RENAMEITEM, e.OldFullPath, e.FullPath);
 			try
 			{
 				watcher.EnableRaisingEvents = true;
 			}
 			catch (Exception)
 			{
-				// A tree that can't be watched as a whole (e.g. "/" with /proc) is watched one level deep.
+				// A tree that can't be watched as a whole (e.g. "/" with /proc) is watched one level deep, and the folders
+				// enumerated below it one by one (see Enumerated).
 				watcher.IncludeSubdirectories = false;
 				watcher.EnableRaisingEvents = true;
 			}
-			pRegistration.Watchers.Add(watcher);
+			return watcher;
+		}
+
+		/// <summary>The enumeration of a file system folder watches it (again) when a registration extends to it.</summary>
+		public static void Enumerated(string pPath)
+		{
+			FileSystemWatcher[] watchers;
+			lock (s_Registrations)
+			{
+				if (s_Enumerated.TryGetValue(pPath, out watchers))
+					s_Enumerated.Remove(pPath);
+				Action<int, string, string> post = (pEvent, pPath1, pPath2) => PostExtended(pPath, pEvent, pPath1, pPath2);
+				if (s_Registrations.Values.Any(registration => Extends(registration, pPath)))
+					s_Enumerated.Add(pPath, new[] { Watch(pPath, false, FileFilters, false, post), Watch(pPath, false, NotifyFilters.DirectoryName, true, post) });
+			}
+			if (watchers != null)
+				Array.ForEach(watchers, watcher => watcher.Dispose());
+		}
+
+		/// <summary>A recursive registration extends to a folder below it that its own watchers don't follow.</summary>
+		private static bool Extends(Registration pRegistration, string pFolder)
+		{
+			if (!pRegistration.Recursive || !Covers(pRegistration, pFolder))
+				return false;
+			return pRegistration.Path == null || pRegistration.Watchers.Count > 0 && !pRegistration.Watchers[0].IncludeSubdirectories
+				&& pFolder.TrimEnd('/') != pRegistration.Path.TrimEnd('/');
+		}
+
+		private static void PostExtended(string pFolder, int pEvent, string pPath1, string pPath2)
+		{
+			List<Registration> registrations;
+			lock (s_Registrations)
+				registrations = s_Registrations.Values.Where(registration => Extends(registration, pFolder)).ToList();
+			foreach (Registration registration in registrations)
+				Post(registration, pEvent, pPath1, pPath2);
 		}
 
 		public static bool Deregister(uint ulID)

@@ -52,6 +52,8 @@ namespace RenneBex.LinuxShell
 			List<PidlItem> children;
 			int hr = Children(Items, grfFlags, out children);
 			ppenumIDList = hr == S_OK ? new IdListEnumerator(children, 0) : null;
+			if (hr == S_OK && Pidl.ToPath(Items) != null)
+				ChangeNotify.Enumerated(Pidl.ToPath(Items));
 			return hr;
 		}
 

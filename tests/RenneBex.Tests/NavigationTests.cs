@@ -61,6 +61,23 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void TreeShowsAFolderMadeUnderAnExpandedOneAfterTheSelectionMoved()
+        {
+            string root = Ui.NewFolder("a/x/", "b/y/");
+            var tree = new ShellTreeView { Dock = DockStyle.Fill, SelectedPath = root };
+            using (Ui.Show(tree))
+            {
+                tree.SelectedNode.Expand();
+                ShellTreeNode a = (ShellTreeNode)tree.SelectedNode.Nodes[0], b = (ShellTreeNode)tree.SelectedNode.Nodes[1];
+                a.Expand();
+                tree.SelectedNode = b;
+                b.Expand();
+                Directory.CreateDirectory(Path.Combine(root, "a", "made"));
+                Assert.True(Ui.Pump(() => Texts(a).SequenceEqual(new[] { "made", "x" })), string.Join(",", Texts(a)));
+            }
+        }
+
+        [Fact]
         public void ComboShowsTheFolderWithItsAncestorsAndTheDrivesAndNavigatesTheList()
         {
             string root = Ui.NewFolder("a/x/");
