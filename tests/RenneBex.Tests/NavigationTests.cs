@@ -2,7 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Microsoft.Win32;
+using RenneBex.Controls;
 using Xunit;
 
 namespace RenneBex.Tests
@@ -58,6 +61,23 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void TreeShowsAFolderMadeUnderAnExpandedOneAfterTheSelectionMoved()
+        {
+            string root = Ui.NewFolder("a/x/", "b/y/");
+            var tree = new ShellTreeView { Dock = DockStyle.Fill, SelectedPath = root };
+            using (Ui.Show(tree))
+            {
+                tree.SelectedNode.Expand();
+                ShellTreeNode a = (ShellTreeNode)tree.SelectedNode.Nodes[0], b = (ShellTreeNode)tree.SelectedNode.Nodes[1];
+                a.Expand();
+                tree.SelectedNode = b;
+                b.Expand();
+                Directory.CreateDirectory(Path.Combine(root, "a", "made"));
+                Assert.True(Ui.Pump(() => Texts(a).SequenceEqual(new[] { "made", "x" })), string.Join(",", Texts(a)));
+            }
+        }
+
+        [Fact]
         public void ComboShowsTheFolderWithItsAncestorsAndTheDrivesAndNavigatesTheList()
         {
             string root = Ui.NewFolder("a/x/");
@@ -91,19 +111,75 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void RecentlyUsedComboShowsTheEntryOfTheRegistry()
+        {
+            string file = Path.Combine(Ui.NewFolder("used.txt"), "used.txt");
+            byte[] bytes;
+            using (var pidl = new ItemIdList(file))
+            {
+                int size = 2;
+                while (Marshal.ReadInt16(pidl.Win32Ptr, size - 2) != 0)
+                    size += Marshal.ReadInt16(pidl.Win32Ptr, size - 2);
+                bytes = new byte[size];
+                Marshal.Copy(pidl.Win32Ptr, bytes, 0, size);
+            }
+
+            // One entry in the user's list of recently opened files; what the test makes there is taken away.
+            string key = @"Software\Microsoft\Windows\CurrentVersion\Explorer\ComDlg32\OpenSavePidlMRU\*";
+            string[] parts = key.Split('\\');
+            string made = Enumerable.Range(1, parts.Length).Select(n => string.Join(@"\", parts.Take(n))).FirstOrDefault(k => Registry.CurrentUser.OpenSubKey(k) == null);
+            using (RegistryKey mru = Registry.CurrentUser.CreateSubKey(key))
+                mru.SetValue("rennebex-test", bytes);
+            try
+            {
+                var combo = new RecentlyUsedComboBox { Dock = DockStyle.Top };
+                using (Ui.Show(combo))
+                {
+                    combo.Filter = "*";
+                    Assert.Contains(file, combo.Items.Cast<object>());
+                }
+            }
+            finally
+            {
+                if (made != null)
+                    Registry.CurrentUser.DeleteSubKeyTree(made);
+                else
+                    using (RegistryKey mru = Registry.CurrentUser.OpenSubKey(key, true))
+                        mru.DeleteValue("rennebex-test");
+            }
+        }
+
+        [Fact]
         public void DriveListShowsTheMountRootsWithCapacityAndFreeSpace()
         {
-            var drives = new DriveList { Dock = DockStyle.Fill };
-            using (Ui.Show(drives))
+            // A second mount root, a folder bound onto itself (mounting needs root); Computer lists it once the
+            // namespace has read the mounts again.
+            string second = Ui.NewFolder();
+            Process.Start("mount", "--bind " + second + " " + second).WaitForExit();
+            try
             {
-                Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
-                DriveListItem rootDrive = null;
-                Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
-                var info = new DriveInfo("/");
-                Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
-                Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
-                Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
-                Assert.NotEqual("", rootDrive.SubItems[1].Text);
+                Assert.True(Ui.Pump(() => new ItemIdList(second).Count == 2, 6000), "no mount root " + second);
+                var drives = new DriveList { Dock = DockStyle.Fill };
+                using (Ui.Show(drives))
+                {
+                    Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                    DriveListItem rootDrive = null;
+                    Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
+                    var info = new DriveInfo("/");
+                    Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
+                    Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
+                    Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
+                    Assert.NotEqual("", rootDrive.SubItems[1].Text);
+
+                    // Every mount root is shown with its size; those of no capacity are dropped.
+                    string roots = string.Join(",", DriveInfo.GetDrives().Where(d => d.IsReady && d.TotalSize > 0).OrderBy(d => d.Name).Select(d => d.Name + "=" + d.TotalSize));
+                    Func<string> shown = () => string.Join(",", drives.Items.Cast<DriveListItem>().OrderBy(i => i.Path).Select(i => i.Path + "=" + i.TotalBytes));
+                    Assert.True(Ui.Pump(() => shown() == roots), shown() + " / " + roots);
+                }
+            }
+            finally
+            {
+                Process.Start("umount", second).WaitForExit();
             }
         }
 
