@@ -490,6 +490,9 @@ namespace RenneBex
         {
             ShellComboItem sci;
             int i = 0;
+            // Removing an entry may change the selected index: that is no choice of the user.
+            bool shellExecute = m_ShellExecute;
+            m_ShellExecute = true;
             while( i < Items.Count )
             {
                 sci = Items[i] as ShellComboItem;
@@ -500,6 +503,7 @@ namespace RenneBex
 				}
                 Items.RemoveAt( i );
             }
+            m_ShellExecute = shellExecute;
         }
 
 		/// <summary>

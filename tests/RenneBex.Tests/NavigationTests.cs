@@ -91,6 +91,34 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void ComboFollowsTheTreeAndLeadsTreeAndList()
+        {
+            string root = Ui.NewFolder("a/x/", "b/");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector };
+            var combo = new ShellComboBox { Dock = DockStyle.Top, ShellControlConnector = connector };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            tree.SelectedPath = root;
+            using (Ui.Show(list, combo, tree))
+            {
+                // A click in the tree.
+                tree.SelectedNode.Expand();
+                tree.SelectedNode = (ShellTreeNode)tree.SelectedNode.Nodes[0];
+                string a = Path.Combine(root, "a");
+                Assert.True(Ui.Pump(() => Trim(list.Path) == a));
+                Assert.Equal(a, combo.SelectedPath);
+
+                // The drop-down opens and the parent is chosen.
+                combo.DroppedDown = true;
+                combo.DroppedDown = false;
+                combo.SelectedItem = combo.Items.Cast<ShellComboItem>().Single(i => i.PIDL.Path == root);
+                Assert.True(Ui.Pump(() => Trim(list.Path) == root));
+                Assert.Equal(root, tree.SelectedPath);
+                Assert.Equal(root, combo.SelectedPath);
+            }
+        }
+
+        [Fact]
         public void DriveListShowsTheMountRootsWithCapacityAndFreeSpace()
         {
             var drives = new DriveList { Dock = DockStyle.Fill };
