@@ -55,7 +55,7 @@ namespace Explorer
             var searchBar = new Panel { Dock = DockStyle.Top, Height = search.Height };
             searchBar.Controls.Add(pattern);
             searchBar.Controls.Add(search);
-            pathBox.PropertyChanged += (s, e) => { if (e.PropertyName == "Path" && Directory.Exists(pathBox.Path)) list.Path = pathBox.Path; };
+            pathBox.PropertyChanged += (s, e) => { if (e.PropertyName == "Path" && pathBox.Path != list.Path && Directory.Exists(pathBox.Path)) list.Path = pathBox.Path; };
             connector.FolderChanged += (s, e) => pathBox.Path = list.Path;
 
             var left = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
