@@ -213,6 +213,25 @@ namespace RenneBex.Tests
             }
         }
 
+        [Fact]
+        public void OpeningAFolderShowsItInTheListAndTheTree()
+        {
+            string root = Ui.NewFolder("sub/x.txt", "c.txt");
+            var connector = new ShellControlConnector();
+            ShellListView list = List(new ShellListView(), root, connector);
+            var tree = new ShellTreeView { Dock = DockStyle.Left, ShellControlConnector = connector, SelectedPath = root };
+            using (Ui.Show(list, tree))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "c.txt") != null));
+                Select(list, "sub");
+                // What a double-click or Enter on the folder does.
+                Assert.True(list.InvokeCommandOnSelected(ShellCommand.Default));
+                Assert.Equal(Path.Combine(root, "sub") + "/", list.Path);
+                Assert.True(Ui.Pump(() => Item(list, "x.txt") != null));
+                Assert.Equal(Path.Combine(root, "sub"), tree.SelectedPath);
+            }
+        }
+
         // The list with its drag events open to the test, which raises them as WinForms does during a drag.
         private sealed class DropList : ShellListView
         {

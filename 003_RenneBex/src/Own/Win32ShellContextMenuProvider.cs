@@ -248,6 +248,7 @@ namespace RenneBex
 				return;
 
 			BeforeShellCommandEventArgs before = new BeforeShellCommandEventArgs(pVerb, paths);
+			before.Items.AddRange(m_Items);
 			if (BeforeCommandExecute != null)
 				BeforeCommandExecute(this, before);
 			if (!before.ExecuteShellCommand)
