@@ -1163,8 +1163,9 @@ namespace RenneBex
 		/// <param name="pPosition">Position where the contextmenu will be shown at.</param>
 		/// <param name="pContextMenuStrip">given context menu strip</param>
 		/// <param name="target">receives the notifications before and after a command is executed</param>
+		/// <param name="pOptions">options added to those of the keyboard state, e.g. Background</param>
 		/// <returns>The command that was executed or String.Empty is was canceled.</returns>
-		internal string ShowContextMenuCore(Point pPosition, ContextMenuStrip pContextMenuStrip, IShellCommandInvokable target) {
+		internal string ShowContextMenuCore(Point pPosition, ContextMenuStrip pContextMenuStrip, IShellCommandInvokable target, ShellContextMenuOptions pOptions = 0) {
 			string	selectedMenuItem			= string.Empty;
 			ChangeErrorMode errorMode			= new ChangeErrorMode(ErrorModes.SEM_FAILCRITICALERRORS);
 			try {
@@ -1189,7 +1190,7 @@ namespace RenneBex
 							}
 						};
 						provider.AttachMenuStrip(pContextMenuStrip);
-						aOptions				= 0;
+						aOptions				= pOptions;
 						// Holding Shift while the menu opens requests the extended verbs.
 						if((Control.ModifierKeys & Keys.Shift) == Keys.Shift) {
 							// with shift

@@ -113,9 +113,9 @@ namespace RenneBex.LinuxShell
 
 		public int CreateViewObject(IntPtr hwndOwner, ref Guid riid, out object ppv)
 		{
-			// There is no shell view to host here.
-			ppv = null;
-			return E_FAIL;
+			// There is no shell view to host here; the folder's background menu is the verb menu without items.
+			ppv = riid == ShellApi.IID_IContextMenu || riid == IID_IContextMenu2 ? new ShellVerbMenu(Pidl.ToPath(Items), null) : null;
+			return ppv == null ? E_FAIL : S_OK;
 		}
 
 		public int GetAttributesOf(uint cidl, IntPtr[] apidl, ref SFGAOF rgfInOut)

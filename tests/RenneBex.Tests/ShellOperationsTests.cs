@@ -232,6 +232,38 @@ namespace RenneBex.Tests
             }
         }
 
+        [Fact]
+        public void TheBackgroundMenuIsTheShownFoldersOwn()
+        {
+            string root = Ui.NewFolder("shown/a.txt");
+            string shown = Path.Combine(root, "shown");
+            Clipboard.Clear();
+            ShellListView list = List(new ShellListView(), shown);
+            using (Ui.Show(list))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "a.txt") != null));
+                // The menu the right-click on the list's background shows: its entries are read and it is closed.
+                string[] texts = null;
+                var read = new Timer { Interval = 50 };
+                read.Tick += (s, e) =>
+                {
+                    var strips = (System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager)
+                        .GetField("toolstrips", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+                    ContextMenuStrip menu = strips.Select(r => r.Target).OfType<ContextMenuStrip>().FirstOrDefault(m => m.Visible);
+                    if (menu == null)
+                        return;
+                    read.Stop();
+                    texts = menu.Items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
+                    menu.Close();
+                };
+                read.Start();
+                list.DisplayBackgroundContextMenu(new Point(10, list.Height - 10));
+                Assert.True(Ui.Pump(() => texts != null));
+                Assert.Equal(new[] { "New &folder" }, texts);
+                Assert.True(Directory.Exists(shown));
+            }
+        }
+
         // The list with its drag events open to the test, which raises them as WinForms does during a drag.
         private sealed class DropList : ShellListView
         {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace RenneBex
 {
 	/// <summary>
-	/// Background menu of a ShellListView: instead of itself it shows the shell's context menu of
+	/// Background menu of a ShellListView: instead of itself it shows the shell's background menu of
 	/// the folder the list displays, with the items of this strip added to it.
 	/// </summary>
 	[ToolboxItem(false)]
@@ -38,7 +38,7 @@ namespace RenneBex
 				using (ShellBrowser browser = new ShellBrowser(m_ListView.ShellBrowser))
 				{
 					browser.AbsoluteItemIdList = m_ListView.ShellBrowser.FolderIdList;
-					browser.ShowContextMenuCore(position, this, m_ListView);
+					browser.ShowContextMenuCore(position, this, m_ListView, ShellContextMenuOptions.Background);
 				}
 			}));
 		}

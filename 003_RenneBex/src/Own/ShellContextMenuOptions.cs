@@ -14,6 +14,8 @@ namespace RenneBex
         /// <summary>The extended verbs are shown too (as with Shift held).</summary>
         Extended = 0x2,
         /// <summary>Commands that change the items (rename, delete, cut, paste) are left out.</summary>
-        ReadOnly = 0x4
+        ReadOnly = 0x4,
+        /// <summary>The menu is the background menu of the one folder given (its view object), not its item menu.</summary>
+        Background = 0x8
     }
 }

@@ -182,7 +182,16 @@ namespace RenneBex
 			ItemIdList[] relativeItems = new ItemIdList[m_Items.Length];
 			for (int i = 0; i < m_Items.Length; i++)
 				relativeItems[i] = m_Items[i].LastPart();
-			m_ContextMenu = m_Browser.GetUIObject(ShellApi.IID_IContextMenu, relativeItems) as IContextMenu;
+			if ((m_Options & ShellContextMenuOptions.Background) != 0)
+			{
+				// A folder's background menu is its view object.
+				Guid iid = ShellApi.IID_IContextMenu;
+				object view;
+				m_Browser.FolderIdList = m_Items[0];
+				m_ContextMenu = ShellApi.Succeeded(m_Browser.ShellFolder1.CreateViewObject(IntPtr.Zero, ref iid, out view)) ? view as IContextMenu : null;
+			}
+			else
+				m_ContextMenu = m_Browser.GetUIObject(ShellApi.IID_IContextMenu, relativeItems) as IContextMenu;
 			if (m_ContextMenu == null)
 				throw new Win32Exception(unchecked((int)0x80004002), "The items have no context menu.");
 
