@@ -116,7 +116,13 @@ namespace RenneBex
                 // The collection type must have a public constructor taking this control as its
                 // only argument, because Activator.CreateInstance is called with exactly that
                 // argument list.
-                field.SetValue(this, Activator.CreateInstance(this.GetItemCollectionType(), new object[] { this }));
+                object items = Activator.CreateInstance(this.GetItemCollectionType(), new object[] { this });
+                // Mono's selected and checked index lists follow the collection's Changed event
+                // (.NET has no such field): they are told the new collection's changes too.
+                FieldInfo changed = field.FieldType.GetField("Changed", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (changed != null)
+                    changed.SetValue(items, changed.GetValue(field.GetValue(this)));
+                field.SetValue(this, items);
             }
             // Same replacement for the selected-items collection; the type from
             // GetSelectedItemCollectionType needs a constructor taking this control.

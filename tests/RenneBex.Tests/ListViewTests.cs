@@ -98,6 +98,25 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void GoUpFromAnEmptyFolderAfterFoldersAppearedBeforeTheSelectedFile()
+        {
+            string root = Ui.NewFolder("f.txt");
+            var list = new ShellListView { Dock = DockStyle.Fill, Path = root };
+            using (Ui.Show(list))
+            {
+                Assert.True(Ui.Pump(() => Names(list).Length == 1));
+                Item(list, "f.txt").Selected = true;
+                Assert.Equal(1, list.SelectedItems.Count);
+                Directory.CreateDirectory(Path.Combine(root, "a"));
+                Directory.CreateDirectory(Path.Combine(root, "b"));
+                Assert.True(Ui.Pump(() => Names(list).Length == 3));
+                list.Path = Path.Combine(root, "b");
+                Assert.True(list.GoUp());
+                Assert.Equal(new[] { "b" }, list.SelectedItems.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
         public void NewFolderIsNamedByEditingItsLabel()
         {
             string root = Ui.NewFolder("a.txt");
