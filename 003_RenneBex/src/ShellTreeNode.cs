@@ -70,10 +70,13 @@ namespace RenneBex {
 			TreeNode[] children = new TreeNode[Nodes.Count];
 			Nodes.CopyTo(children, 0);
 			Array.Sort(children, TreeView);
+			// Removing the selected node selects another one: the selection is set back.
+			ShellTreeNode selected = TreeView.SelectedNode;
 			TreeView.BeginUpdate();
 			try {
 				Nodes.Clear();
 				Nodes.AddRange(children);
+				TreeView.SelectedNode = selected;
 			} finally {
 				TreeView.EndUpdate();
 			}

@@ -58,6 +58,28 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void TreeRenameKeepsTheRenamedFolderSelectedAndTheListOnIt()
+        {
+            string root = Ui.NewFolder("Alpha/", "Beta/", "Gamma/g.txt");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            tree.SelectedPath = Path.Combine(root, "Gamma");
+            using (Ui.Show(list, tree))
+            {
+                Assert.True(Ui.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "g.txt")));
+                ShellTreeNode folder = (ShellTreeNode)tree.SelectedNode.Parent;
+                Assert.True(tree.SelectedNode.Rename("Aardvark"));
+                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "Aardvark", "Alpha", "Beta" })), string.Join(",", Texts(folder)));
+                // The tree tells the others its selection after a delay.
+                Ui.Pump(() => false, 1000);
+                Assert.Equal(Path.Combine(root, "Aardvark"), tree.SelectedPath);
+                Assert.Equal(Path.Combine(root, "Aardvark"), Trim(list.Path));
+                Assert.Contains("g.txt", list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
         public void ComboShowsTheFolderWithItsAncestorsAndTheDrivesAndNavigatesTheList()
         {
             string root = Ui.NewFolder("a/x/");
