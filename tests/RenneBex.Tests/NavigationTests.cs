@@ -42,22 +42,6 @@ namespace RenneBex.Tests
         }
 
         [Fact]
-        public void TreeKeepsSubfoldersSortedWhenOneIsRenamed()
-        {
-            string root = Ui.NewFolder("a/", "b/", "c/", "d/");
-            var tree = new ShellTreeView { Dock = DockStyle.Fill, SelectedPath = root };
-            using (Ui.Show(tree))
-            {
-                ShellTreeNode folder = tree.SelectedNode;
-                folder.Expand();
-                Directory.Move(Path.Combine(root, "a"), Path.Combine(root, "e"));
-                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "b", "c", "d", "e" })), string.Join(",", Texts(folder)));
-                Directory.Move(Path.Combine(root, "d"), Path.Combine(root, "a"));
-                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "a", "b", "c", "e" })), string.Join(",", Texts(folder)));
-            }
-        }
-
-        [Fact]
         public void TreeRenameKeepsTheRenamedFolderSelectedAndTheListOnIt()
         {
             string root = Ui.NewFolder("Alpha/", "Beta/", "Gamma/g.txt");
@@ -76,6 +60,22 @@ namespace RenneBex.Tests
                 Assert.Equal(Path.Combine(root, "Aardvark"), tree.SelectedPath);
                 Assert.Equal(Path.Combine(root, "Aardvark"), Trim(list.Path));
                 Assert.Contains("g.txt", list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
+        public void TreeKeepsSubfoldersSortedWhenOneIsRenamed()
+        {
+            string root = Ui.NewFolder("a/", "b/", "c/", "d/");
+            var tree = new ShellTreeView { Dock = DockStyle.Fill, SelectedPath = root };
+            using (Ui.Show(tree))
+            {
+                ShellTreeNode folder = tree.SelectedNode;
+                folder.Expand();
+                Directory.Move(Path.Combine(root, "a"), Path.Combine(root, "e"));
+                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "b", "c", "d", "e" })), string.Join(",", Texts(folder)));
+                Directory.Move(Path.Combine(root, "d"), Path.Combine(root, "a"));
+                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "a", "b", "c", "e" })), string.Join(",", Texts(folder)));
             }
         }
 
@@ -113,6 +113,23 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void DriveListShowsTheMountRootsWithCapacityAndFreeSpace()
+        {
+            var drives = new DriveList { Dock = DockStyle.Fill };
+            using (Ui.Show(drives))
+            {
+                Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                DriveListItem rootDrive = null;
+                Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
+                var info = new DriveInfo("/");
+                Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
+                Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
+                Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
+                Assert.NotEqual("", rootDrive.SubItems[1].Text);
+            }
+        }
+
+        [Fact]
         public void ComboFollowsTheTreeAndLeadsTreeAndList()
         {
             string root = Ui.NewFolder("a/x/", "b/");
@@ -137,23 +154,6 @@ namespace RenneBex.Tests
                 Assert.True(Ui.Pump(() => Trim(list.Path) == root));
                 Assert.Equal(root, tree.SelectedPath);
                 Assert.Equal(root, combo.SelectedPath);
-            }
-        }
-
-        [Fact]
-        public void DriveListShowsTheMountRootsWithCapacityAndFreeSpace()
-        {
-            var drives = new DriveList { Dock = DockStyle.Fill };
-            using (Ui.Show(drives))
-            {
-                Assert.Equal(new[] { "Name", "Total Size", "Free Space", "% Free Space" }, drives.Columns.Cast<ColumnHeader>().Select(c => c.Text));
-                DriveListItem rootDrive = null;
-                Assert.True(Ui.Pump(() => (rootDrive = drives.Items.Cast<DriveListItem>().FirstOrDefault(i => i.Text == "/")) != null && rootDrive.TotalBytes > 0));
-                var info = new DriveInfo("/");
-                Assert.Equal(info.TotalSize, rootDrive.TotalBytes);
-                Assert.InRange(rootDrive.AvailableBytes, 1, info.TotalSize);
-                Assert.Equal(string.Format("{0:0.0}%", rootDrive.AvailablePercent), rootDrive.SubItems[3].Text);
-                Assert.NotEqual("", rootDrive.SubItems[1].Text);
             }
         }
 
