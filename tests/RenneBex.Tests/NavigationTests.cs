@@ -45,6 +45,28 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void TreeRenameKeepsTheRenamedFolderSelectedAndTheListOnIt()
+        {
+            string root = Ui.NewFolder("Alpha/", "Beta/", "Gamma/g.txt");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            tree.SelectedPath = Path.Combine(root, "Gamma");
+            using (Ui.Show(list, tree))
+            {
+                Assert.True(Ui.Pump(() => list.Items.Cast<ListViewItem>().Any(i => i.Text == "g.txt")));
+                ShellTreeNode folder = (ShellTreeNode)tree.SelectedNode.Parent;
+                Assert.True(tree.SelectedNode.Rename("Aardvark"));
+                Assert.True(Ui.Pump(() => Texts(folder).SequenceEqual(new[] { "Aardvark", "Alpha", "Beta" })), string.Join(",", Texts(folder)));
+                // The tree tells the others its selection after a delay.
+                Ui.Pump(() => false, 1000);
+                Assert.Equal(Path.Combine(root, "Aardvark"), tree.SelectedPath);
+                Assert.Equal(Path.Combine(root, "Aardvark"), Trim(list.Path));
+                Assert.Contains("g.txt", list.Items.Cast<ListViewItem>().Select(i => i.Text));
+            }
+        }
+
+        [Fact]
         public void TreeKeepsSubfoldersSortedWhenOneIsRenamed()
         {
             string root = Ui.NewFolder("a/", "b/", "c/", "d/");
@@ -180,6 +202,34 @@ namespace RenneBex.Tests
             finally
             {
                 Process.Start("umount", second).WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void ComboFollowsTheTreeAndLeadsTreeAndList()
+        {
+            string root = Ui.NewFolder("a/x/", "b/");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector };
+            var combo = new ShellComboBox { Dock = DockStyle.Top, ShellControlConnector = connector };
+            var list = new ShellListView { Dock = DockStyle.Fill, ShellControlConnector = connector };
+            tree.SelectedPath = root;
+            using (Ui.Show(list, combo, tree))
+            {
+                // A click in the tree.
+                tree.SelectedNode.Expand();
+                tree.SelectedNode = (ShellTreeNode)tree.SelectedNode.Nodes[0];
+                string a = Path.Combine(root, "a");
+                Assert.True(Ui.Pump(() => Trim(list.Path) == a));
+                Assert.Equal(a, combo.SelectedPath);
+
+                // The drop-down opens and the parent is chosen.
+                combo.DroppedDown = true;
+                combo.DroppedDown = false;
+                combo.SelectedItem = combo.Items.Cast<ShellComboItem>().Single(i => i.PIDL.Path == root);
+                Assert.True(Ui.Pump(() => Trim(list.Path) == root));
+                Assert.Equal(root, tree.SelectedPath);
+                Assert.Equal(root, combo.SelectedPath);
             }
         }
 
