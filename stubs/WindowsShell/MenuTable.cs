@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -135,6 +136,8 @@ namespace RenneBex.LinuxShell
 		/// (0 for none) is returned, otherwise the choice is sent to hwnd as WM_COMMAND and the result tells
 		/// whether an entry was chosen.
 		/// </summary>
+		private static readonly PropertyInfo s_KeyboardActive = typeof(ToolStrip).GetProperty("KeyboardActive", BindingFlags.NonPublic | BindingFlags.Instance);
+
 		public static int Track(IntPtr hMenu, uint fuFlags, int x, int y, IntPtr hwnd)
 		{
 			if (GetItemCount(hMenu) < 0)
@@ -149,7 +152,9 @@ namespace RenneBex.LinuxShell
 						chosen = (int)e.ClickedItem.Tag;
 				};
 				Fill(strip, strip, hMenu, clicked);
-				strip.Closed += delegate { closed = true; };
+				// Closing a menu does not end Mono's keyboard capture by it (the end of TrackPopupMenu does on
+				// Windows): the next keys would go to the disposed menu.
+				strip.Closed += delegate { closed = true; s_KeyboardActive.SetValue(strip, false); };
 				// The menu holds the mouse while no submenu is open, so a click away from it closes it.
 				strip.MouseDown += delegate
 				{
