@@ -750,11 +750,10 @@ namespace RenneBex
 
       if (CheckBoxes && p_Checked)
       {
-        // Without a connector, the check mark is shown by setting the state image directly, with 1
-        // meaning checked.
+        // Without a connector, the check mark is shown by setting the state image directly.
         if (ShellControlConnector == null)
           // .. in this case we "invent" that item checks
-          ((System.Windows.Forms.ListViewItem)item).StateImageIndex = (p_Checked ? 1 : 0);
+          ((System.Windows.Forms.ListViewItem)item).StateImageIndex = (int)CheckState.Checked;
         else
           // ask teammate
           CheckBoxHit(p_Path);

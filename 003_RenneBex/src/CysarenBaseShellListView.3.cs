@@ -304,6 +304,12 @@ namespace RenneBex
 				case RefreshLevel.Smart:
 					SmartRefresh();
 					return;
+
+				case RefreshLevel.Checkboxes:
+					foreach (ListViewItem item in Items)
+						if (item is ShellListBaseItem)
+							((ShellListBaseItem)item).RefreshCheckState();
+					return;
 			}
 		}
 

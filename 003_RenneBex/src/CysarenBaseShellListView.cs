@@ -139,6 +139,64 @@ namespace RenneBex
             {
                 info3.SetValue(this, Activator.CreateInstance(this.GetColumnHeaderCollectionType(), new object[] { this }));
             }
+            // Mono's item area (a child control that .NET does not have) draws the state images.
+            this.monoItemArea = typeof(System.Windows.Forms.ListView).GetField("item_control", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(this) as Control;
+            if (this.monoItemArea != null)
+            {
+                this.monoItemArea.Paint += this.DrawStateImages;
+            }
+        }
+
+        private Control monoItemArea;
+
+        /// <summary>
+        /// Mono's list does not repaint an item whose StateImageIndex changed, as Windows does.
+        /// </summary>
+        internal void RepaintStateImages()
+        {
+            if (this.monoItemArea != null)
+            {
+                this.monoItemArea.Invalidate();
+            }
+        }
+
+        private static readonly PropertyInfo monoCheckRect = typeof(ListViewItem).GetProperty("CheckRectReal", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        /// <summary>
+        /// Mono draws beside each item the state image 0 or 1 after the item's own Checked flag; the
+        /// image at the item's StateImageIndex is drawn in its place, as Windows shows it.
+        /// </summary>
+        private void DrawStateImages(object sender, PaintEventArgs e)
+        {
+            if (!base.CheckBoxes || this.StateImageList == null)
+            {
+                return;
+            }
+            foreach (ListViewItem item in this.Items)
+            {
+                if (item.StateImageIndex < 0 || item.StateImageIndex >= this.StateImageList.Images.Count || !item.Bounds.IntersectsWith(e.ClipRectangle))
+                {
+                    continue;
+                }
+                Rectangle box = (Rectangle)monoCheckRect.GetValue(item, null);
+                using (Brush back = new SolidBrush(this.BackColor))
+                {
+                    e.Graphics.FillRectangle(back, box);
+                }
+                this.StateImageList.Draw(e.Graphics, box.Location, item.StateImageIndex);
+            }
+        }
+
+        /// <summary>
+        /// Mono lays out a check box beside each item, and hit-tests it, only with its own CheckBoxes on,
+        /// which it refuses in Tile view. Windows draws the state images without it.
+        /// </summary>
+        private void ShowMonoCheckBoxes()
+        {
+            if (!OSVersion.IsWindows)
+            {
+                base.CheckBoxes = (this.m_CheckBoxMode != CheckBoxMode.Off) && (base.View != System.Windows.Forms.View.Tile);
+            }
         }
 
         internal bool GetSuppressSelectionSync()
@@ -261,7 +319,9 @@ namespace RenneBex
                 // out in the new view with the old image list.
                 this.SaveState();
                 this.Items.Clear();
+                base.CheckBoxes = false;
                 base.View = cViewForViewState[value];
+                this.ShowMonoCheckBoxes();
                 // Before initialization only the state and View are recorded; image lists, tile
                 // size and refresh are set up later.
                 if (!this.IsInitialized)
@@ -516,6 +576,7 @@ namespace RenneBex
                     }
                     this.StateImageList = SystemImageListHelper.GetCheckboxImageList();
                 }
+                this.ShowMonoCheckBoxes();
                 this.FullRefresh();
             }
         }

@@ -333,6 +333,7 @@ namespace RenneBex
 				if((int)value == this.StateImageIndex) return;
 
 				StateImageIndex = (int)value;
+				(this.ListView as CysarenBaseShellListView)?.RepaintStateImages();
 				
 				if(this.ShellListView == null || this.ShellListView.CheckBoxMode != CheckBoxMode.Select)
 				{
@@ -857,6 +858,7 @@ namespace RenneBex
 						CheckState cs = (CheckState)StateImageIndex;
 
 						StateImageIndex = (int)p_CheckState;
+						((CysarenBaseShellListView)this.ListView).RepaintStateImages();
 
 						// The change event is not raised when the previous state was Disabled.
 						if(cs != CheckState.Disabled)

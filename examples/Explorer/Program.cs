@@ -56,7 +56,7 @@ namespace Explorer
             searchBar.Controls.Add(pattern);
             searchBar.Controls.Add(search);
             pathBox.PropertyChanged += (s, e) => { if (e.PropertyName == "Path" && pathBox.Path != list.Path && Directory.Exists(pathBox.Path)) list.Path = pathBox.Path; };
-            connector.FolderChanged += (s, e) => pathBox.Path = list.Path;
+            list.PathChanged += (s, e) => pathBox.Path = list.Path;
 
             var left = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             left.Panel1.Controls.Add(tree);

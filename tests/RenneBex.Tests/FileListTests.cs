@@ -63,6 +63,19 @@ namespace RenneBex.Tests
         }
 
         [Fact]
+        public void AddStringsCheckedWithoutAConnector()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt");
+            var list = new FileList { Dock = DockStyle.Fill, CheckBoxes = true };
+            using (Ui.Show(list))
+            {
+                list.AddStrings(new[] { Path.Combine(root, "a.txt"), Path.Combine(root, "b.txt") }, true);
+                Ui.Pump(() => false, 300);
+                Assert.All(list.Items.Cast<FileListItem>(), i => Assert.Equal(CheckState.Checked, i.CheckState));
+            }
+        }
+
+        [Fact]
         public void Duplicates()
         {
             string root = Ui.NewFolder("a.txt", "b.txt");

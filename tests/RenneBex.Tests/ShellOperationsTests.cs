@@ -79,6 +79,88 @@ namespace RenneBex.Tests
                 run(command.Replace("WINDOW", window));
         }
 
+        // Whether the screen shows the picture, on the control's background, somewhere in the part of the control.
+        private static bool Shows(Control control, Rectangle part, Image picture)
+        {
+            using (var screen = new Bitmap(part.Width, part.Height))
+            using (var wanted = new Bitmap(picture.Width, picture.Height))
+            {
+                using (Graphics g = Graphics.FromImage(screen))
+                    g.CopyFromScreen(control.PointToScreen(part.Location), Point.Empty, part.Size);
+                using (Graphics g = Graphics.FromImage(wanted))
+                {
+                    g.Clear(control.BackColor);
+                    g.DrawImage(picture, new Rectangle(Point.Empty, picture.Size));
+                }
+                Func<int, int, bool> at = (x, y) => Enumerable.Range(0, wanted.Width * wanted.Height).All(i =>
+                    screen.GetPixel(x + i % wanted.Width, y + i / wanted.Width).ToArgb() == wanted.GetPixel(i % wanted.Width, i / wanted.Width).ToArgb());
+                return Enumerable.Range(0, part.Width - wanted.Width + 1).Any(x => Enumerable.Range(0, part.Height - wanted.Height + 1).Any(y => at(x, y)));
+            }
+        }
+
+        [Fact]
+        public void CheckBoxesAreSharedByTheTreeAndTheList()
+        {
+            string root = Ui.NewFolder("d/alpha.txt", "d/beta.txt", "d/gamma.txt", "e/");
+            string d = Path.Combine(root, "d"), beta = Path.Combine(d, "beta.txt"), gamma = Path.Combine(d, "gamma.txt");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector, CheckBoxes = true, SelectedPath = d };
+            ShellListView list = List(new ShellListView { CheckBoxes = true }, d, connector);
+            using (Form form = Ui.Show(list, tree))
+            {
+                Assert.True(Ui.Pump(() => Item(list, "gamma.txt")?.CheckState == CheckState.UnChecked));
+                // Space checks the focused item; the tree shows the folder that holds it grayed.
+                Select(list, "beta.txt");
+                list.FocusedItem = Item(list, "beta.txt");
+                list.Focus();
+                Keys(form, "key --window WINDOW space");
+                Assert.True(Ui.Pump(() => Item(list, "beta.txt").CheckState == CheckState.Checked));
+                Assert.Equal(CheckState.Checked, connector.SelectionList.IsPathSelected(beta));
+                Assert.True(Ui.Pump(() => tree.SelectedNode.CheckState == CheckState.Grayed));
+
+                // A path checked elsewhere is shown checked in the list.
+                connector.SelectionList.AddPathToSelection(gamma);
+                Assert.True(Ui.Pump(() => Item(list, "gamma.txt").CheckState == CheckState.Checked));
+                Assert.Equal(new[] { beta, gamma }, connector.SelectionList.GetFileEnumerator().OrderBy(p => p, StringComparer.Ordinal));
+            }
+        }
+
+        [Fact]
+        public void ListAndTreeShowTheCheckBoxOfEachState()
+        {
+            string root = Ui.NewFolder("d/sub1/", "d/sub2/x.txt", "d/sub2/y.txt", "d/alpha.txt", "e/");
+            string d = Path.Combine(root, "d");
+            var connector = new ShellControlConnector();
+            var tree = new ShellTreeView { Dock = DockStyle.Left, Width = 300, ShellControlConnector = connector, CheckBoxes = true, RootedAtFileSystemFolder = root, SelectedPath = d };
+            ShellListView list = List(new ShellListView { CheckBoxes = true }, d, connector);
+            connector.SelectionList.AddPathToSelection(Path.Combine(d, "sub1"));
+            connector.SelectionList.AddPathToSelection(Path.Combine(d, "sub2", "x.txt"));
+            using (Ui.Show(list, tree))
+            {
+                // The check box images: 2 checked, 3 unchecked, 4 checked and dimmed for a folder holding checked items.
+                ImageList boxes = list.StateImageList;
+                Assert.True(Ui.Pump(() => Item(list, "alpha.txt") != null));
+                foreach (var shown in new[] { Tuple.Create("sub1", 2), Tuple.Create("sub2", 4), Tuple.Create("alpha.txt", 3) })
+                {
+                    ListViewItem item = Item(list, shown.Item1);
+                    var left = new Rectangle(0, item.Bounds.Y, item.GetBounds(ItemBoundsPortion.Icon).X, item.Bounds.Height);
+                    Assert.True(Ui.Pump(() => Shows(list, left, boxes.Images[shown.Item2])), shown.Item1);
+                }
+
+                // The tree, rooted at the folder made here: d (holding checked items) with sub1 (checked), and e.
+                Func<TreeNode, string, TreeNode> node = (parent, name) => parent.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+                TreeNode folder = node(tree.Nodes[0], "d");
+                foreach (var shown in new[] { Tuple.Create("sub1", 2), Tuple.Create("d", 4), Tuple.Create("e", 3) })
+                    Assert.True(Ui.Pump(() =>
+                    {
+                        folder.Expand();
+                        Rectangle text = (shown.Item1 == "sub1" ? node(folder, "sub1") : node(tree.Nodes[0], shown.Item1)).Bounds;
+                        int icon = text.X - tree.ImageList.ImageSize.Width - 3;
+                        return Shows(tree, new Rectangle(icon - 24, text.Y, 24, text.Height), boxes.Images[shown.Item2]);
+                    }), shown.Item1 + " in the tree");
+            }
+        }
+
         [Fact]
         public void PreviewShowsSelectedPicture()
         {

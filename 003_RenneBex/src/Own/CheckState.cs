@@ -6,9 +6,9 @@ namespace RenneBex
     public enum CheckState
     {
         None = 0,
-        UnChecked = 1,
+        Disabled = 1,
         Checked = 2,
-        Grayed = 3,
-        Disabled = 4
+        UnChecked = 3,
+        Grayed = 4
     }
 }
