@@ -108,13 +108,13 @@ namespace RenneBex
                 string oldTip = string.Empty;
 
                 var workItem = new GUIWaitCallbackWorkItem(
-                    obj.AbsoluteItemIdList,
+                    obj,
                     this.EnsureWorkItemTag(),
                     SynchronizationContext.Current,
                     delegate(object state) {
                         // Runs on a worker thread. The closure writes oldTip, which both the code
                         // after the sleep and the completion callback read.
-                        oldTip = ((ShellFileInfoBase2)state).DisplayText;
+                        oldTip = new ShellFileInfoBase2(((ShellListBaseItem)state).AbsoluteItemIdList).DisplayText;
                     },
                     delegate(object sender, GUIWorkItemCompletedEventArgs e) {
                         // The completion callback receives the item through e.State. It clears

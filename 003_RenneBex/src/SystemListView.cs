@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.ComponentModel;
@@ -25,6 +26,10 @@ namespace RenneBex
 			// Without EnableNotifyMessage, OnNotifyMessage is never called, and neither tooltips
 			// nor header right-clicks would be raised.
 			this.SetStyle(ControlStyles.EnableNotifyMessage, true);
+			// Mono's header is a managed child control that sends no NM_RCLICK: its right-click is taken
+			// from its own MouseUp.
+			if (!OSVersion.IsWindows)
+				((Control)typeof(ListView).GetField("header_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this)).MouseUp += (sender, e) => { if (e.Button == MouseButtons.Right) this.OnHeaderRightClick(); };
 		}
 
 		static SystemListView()
@@ -123,6 +128,22 @@ namespace RenneBex
 		#endregion
 
 		#region ListviewMessageHandling
+		// Mono's list shows its own item tooltip and sends no TTN_GETDISPINFOW: the event is raised when the
+		// mouse enters an item or sub-item, before Mono reads the item's ToolTipText.
+		protected override void OnMouseMove(MouseEventArgs e)
+		{
+			if (!OSVersion.IsWindows && this.ShowItemToolTips)
+			{
+				ListViewItem item = this.GetItemAt(e.X, e.Y);
+				int subItemIndex = item == null ? 0 : Math.Max(0, item.SubItems.IndexOf(this.HitTest(e.Location).SubItem));
+				if (item != null && (item != m_ToolTipItem || subItemIndex != m_ToolTipSubItemIndex))
+					this.OnItemShowToolTip(new ShowToolTipEventArgs(item, subItemIndex));
+				m_ToolTipItem = item;
+				m_ToolTipSubItemIndex = subItemIndex;
+			}
+			base.OnMouseMove(e);
+		}
+
 		protected override void OnNotifyMessage(Message m)
 		{
 			if (m.Msg == 0x4e)
@@ -195,6 +216,9 @@ namespace RenneBex
 		private bool m_UseSystemFont;
 		
 		private Rectangle m_HeaderRectangle = Rectangle.Empty;
+
+		private ListViewItem m_ToolTipItem;
+		private int m_ToolTipSubItemIndex;
 
 		private ContextMenuStrip m_BackgroundContextMenu;
 

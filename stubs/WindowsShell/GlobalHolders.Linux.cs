@@ -5,6 +5,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using RenneBex;
@@ -17,6 +18,10 @@ namespace WindowNative
         private const uint SWP_NOMOVE = 0x0002;
 
         private static IntPtr s_LockedWindow;
+
+        // Mono keeps a control's own inner children (a list view's header, item area and scroll bars) out of
+        // the public Controls; these are its child windows too.
+        private static readonly MethodInfo s_GetAllControls = typeof(Control.ControlCollection).GetMethod("GetAllControls", BindingFlags.Instance | BindingFlags.NonPublic);
 
         // Messages to native controls: Mono's managed controls have no native window procedure to answer them.
         public static IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
@@ -134,7 +139,7 @@ namespace WindowNative
             return true;
         }
 
-        /// <summary>Calls lpEnumFunc for every descendant control, depth first, until it returns false.</summary>
+        /// <summary>Calls lpEnumFunc for every descendant control (Mono's inner ones first), depth first, until it returns false.</summary>
         public static int EnumChildWindows(IntPtr hWndParent, EnumWindowsProc lpEnumFunc, IntPtr lParam)
         {
             Control parent = Control.FromHandle(hWndParent);
@@ -143,7 +148,7 @@ namespace WindowNative
 
         private static bool EnumChildren(Control parent, EnumWindowsProc lpEnumFunc, IntPtr lParam)
         {
-            foreach (Control child in parent.Controls)
+            foreach (Control child in (Control[])s_GetAllControls.Invoke(parent.Controls, null))
             {
                 if (!lpEnumFunc(child.Handle, lParam) || !EnumChildren(child, lpEnumFunc, lParam))
                     return false;

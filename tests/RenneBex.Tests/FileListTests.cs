@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -172,6 +173,36 @@ namespace RenneBex.Tests
                 FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
                 Assert.True(Ui.Pump(() => c.SubItems.Count > 3 && c.SubItems[1].Text != ""));
                 Assert.Equal(new[] { "c.txt", Path.Combine(root, "sub") + "/", "1 KB", "Text Document" }, c.SubItems.Cast<ListViewItem.ListViewSubItem>().Take(4).Select(s => s.Text));
+            }
+        }
+
+        [Fact]
+        public void HeaderMenuHidesAndShowsTheInFolderColumn()
+        {
+            string root = Ui.NewFolder("a.txt", "sub/c.txt");
+            var list = new FileList { Dock = DockStyle.Fill };
+            Point pointer = Cursor.Position;
+            using (Ui.Show(list))
+            try
+            {
+                Search(list, root);
+                foreach (bool shown in new[] { false, true })
+                {
+                    // A right-click on the header opens the column chooser; a click on "In Folder" flips that column.
+                    Point header = list.PointToScreen(new Point(list.Columns[0].Width / 2, 5));
+                    Ui.Xdotool($"mousemove {header.X} {header.Y} click 3");
+                    Assert.True(Ui.Pump(() => list.HeaderMenuStrip.Visible));
+                    var inFolder = list.HeaderMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "In Folder");
+                    Assert.Equal(!shown, inFolder.Checked);
+                    Point entry = list.HeaderMenuStrip.PointToScreen(new Point(inFolder.Bounds.X + 20, inFolder.Bounds.Y + inFolder.Bounds.Height / 2));
+                    Ui.Xdotool($"mousemove {entry.X} {entry.Y} click 1");
+                    Assert.True(Ui.Pump(() => list.IsColumnVisible(SHCOLUMNID.ShellColumnParentFolder) == shown && !list.HeaderMenuStrip.Visible));
+                }
+            }
+            finally
+            {
+                // With no window manager, keys go to the window under the pointer: later tests type into their forms.
+                Cursor.Position = pointer;
             }
         }
 

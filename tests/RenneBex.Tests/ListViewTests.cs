@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -63,6 +65,32 @@ namespace RenneBex.Tests
                 // By "Type" the folder stays before the files whatever its type name.
                 list.SortColumn = 2;
                 Assert.Equal(new[] { "d", "mid.bmp", "big.txt", "small.txt" }, Names(list));
+            }
+        }
+
+        [Fact]
+        public void HoveringAnItemAsksForItsToolTip()
+        {
+            string root = Ui.NewFolder("a.txt", "b.txt");
+            var list = new ShellListView { Dock = DockStyle.Fill, Path = root, ShowItemToolTips = true };
+            var asked = new List<SystemListView.ShowToolTipEventArgs>();
+            list.ItemShowToolTip += (s, e) => asked.Add(e);
+            Point pointer = Cursor.Position;
+            using (Ui.Show(list))
+            try
+            {
+                Assert.True(Ui.Pump(() => Names(list).Length == 2));
+                // The mouse comes to rest on b.txt's size.
+                ListViewItem b = Item(list, "b.txt");
+                Rectangle size = b.SubItems[1].Bounds;
+                Point point = list.PointToScreen(new Point(size.X + size.Width / 2, size.Y + size.Height / 2));
+                Ui.Xdotool($"mousemove {point.X} {point.Y}");
+                Assert.True(Ui.Pump(() => asked.Any(e => e.Item == b && e.SubItemIndex == 1)));
+            }
+            finally
+            {
+                // With no window manager, keys go to the window under the pointer: later tests type into their forms.
+                Cursor.Position = pointer;
             }
         }
 

@@ -43,6 +43,13 @@ namespace RenneBex.Tests
             return form;
         }
 
+        // Runs xdotool (a user's mouse or keys) and keeps the message loop going until it is done.
+        public static void Xdotool(string arguments)
+        {
+            using (Process process = Process.Start("xdotool", arguments))
+                Pump(() => process.HasExited);
+        }
+
         // Runs the message loop until the condition holds or the time is up; returns the condition.
         public static bool Pump(Func<bool> until, int milliseconds = 5000)
         {
