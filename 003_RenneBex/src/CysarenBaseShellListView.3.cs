@@ -88,8 +88,14 @@ namespace RenneBex
 			try
 			{
 				// Returns the new column's index when shown. Otherwise it returns a negative code:
-				// -1 for no columns or a completed hide, -2 when Name is protected.
-				return visible ? ShowColumn(p_ColID) : HideColumn(p_ColID);
+				// -1 for no columns or a completed hide, -2 when Name is protected. A column that
+				// comes into view gets its cells in every item.
+				if (!visible || Columns == null || Columns[p_ColID] != null)
+					return visible ? ShowColumn(p_ColID) : HideColumn(p_ColID);
+				int index = ShowColumn(p_ColID);
+				if (index >= 0)
+					UpdateSubitemsAfterColumnGetsVisible(p_ColID, index);
+				return index;
 			}
 			finally
 			{

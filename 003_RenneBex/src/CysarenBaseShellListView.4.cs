@@ -287,6 +287,9 @@ namespace RenneBex
 
         protected override void OnColumnClick(ColumnClickEventArgs e)
         {
+            // A right-click on the header only opens the column chooser.
+            if (HeaderRightButton)
+                return;
             int iColumnNumber = e.Column;
             SortColumn = iColumnNumber;
             base.OnColumnClick(e);

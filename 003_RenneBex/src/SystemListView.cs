@@ -27,10 +27,19 @@ namespace RenneBex
 			// nor header right-clicks would be raised.
 			this.SetStyle(ControlStyles.EnableNotifyMessage, true);
 			// Mono's header is a managed child control that sends no NM_RCLICK: its right-click is taken
-			// from its own MouseUp.
+			// from its own MouseUp. It also reports a right-click as a column click, which Windows does not.
 			if (!OSVersion.IsWindows)
-				((Control)typeof(ListView).GetField("header_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this)).MouseUp += (sender, e) => { if (e.Button == MouseButtons.Right) this.OnHeaderRightClick(); };
+			{
+				Control header = (Control)typeof(ListView).GetField("header_control", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
+				header.MouseDown += (sender, e) => this.HeaderRightButton = e.Button == MouseButtons.Right;
+				header.MouseUp += (sender, e) => { if (e.Button == MouseButtons.Right) this.OnHeaderRightClick(); };
+			}
 		}
+
+		/// <summary>
+		/// True while Mono's header handles a right-click.
+		/// </summary>
+		protected bool HeaderRightButton { get; private set; }
 
 		static SystemListView()
 		{

@@ -199,18 +199,24 @@ namespace RenneBex.Tests
             try
             {
                 Search(list, root);
+                var sorted = Tuple.Create(list.SortColumn, list.Sorting);
                 foreach (bool shown in new[] { false, true })
                 {
                     // A right-click on the header opens the column chooser; a click on "In Folder" flips that column.
                     Point header = list.PointToScreen(new Point(list.Columns[0].Width / 2, 5));
                     Ui.Xdotool($"mousemove {header.X} {header.Y} click 3");
                     Assert.True(Ui.Pump(() => list.HeaderMenuStrip.Visible));
+                    Assert.Equal(sorted, Tuple.Create(list.SortColumn, list.Sorting));
                     var inFolder = list.HeaderMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "In Folder");
                     Assert.Equal(!shown, inFolder.Checked);
                     Point entry = list.HeaderMenuStrip.PointToScreen(new Point(inFolder.Bounds.X + 20, inFolder.Bounds.Y + inFolder.Bounds.Height / 2));
                     Ui.Xdotool($"mousemove {entry.X} {entry.Y} click 1");
                     Assert.True(Ui.Pump(() => list.IsColumnVisible(SHCOLUMNID.ShellColumnParentFolder) == shown && !list.HeaderMenuStrip.Visible));
                 }
+                // Shown again, the column holds each file's folder, and the cells after it stay under their columns.
+                FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
+                Assert.Equal(Path.Combine(root, "sub"), c.SubItems[1].Text.TrimEnd('/'));
+                Assert.Equal("1 KB", c.SubItems[2].Text);
             }
             finally
             {
