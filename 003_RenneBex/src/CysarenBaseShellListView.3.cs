@@ -90,10 +90,11 @@ namespace RenneBex
 				// Returns the new column's index when shown. Otherwise it returns a negative code:
 				// -1 for no columns or a completed hide, -2 when Name is protected. A column that
 				// comes into view gets its cells in every item.
-				if (!visible || Columns == null || Columns[p_ColID] != null)
-					return visible ? ShowColumn(p_ColID) : HideColumn(p_ColID);
+				if (!visible)
+					return HideColumn(p_ColID);
+				bool wasShown = Columns == null || Columns[p_ColID] != null;
 				int index = ShowColumn(p_ColID);
-				if (index >= 0)
+				if (!wasShown && index >= 0)
 					UpdateSubitemsAfterColumnGetsVisible(p_ColID, index);
 				return index;
 			}
@@ -312,9 +313,8 @@ namespace RenneBex
 					return;
 
 				case RefreshLevel.Checkboxes:
-					foreach (ListViewItem item in Items)
-						if (item is ShellListBaseItem)
-							((ShellListBaseItem)item).RefreshCheckState();
+					foreach (ShellListBaseItem item in Items)
+						item.RefreshCheckState();
 					return;
 			}
 		}

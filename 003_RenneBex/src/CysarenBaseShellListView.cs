@@ -172,18 +172,18 @@ namespace RenneBex
             {
                 return;
             }
-            foreach (ListViewItem item in this.Items)
+            using (Brush back = new SolidBrush(this.BackColor))
             {
-                if (item.StateImageIndex < 0 || item.StateImageIndex >= this.StateImageList.Images.Count || !item.Bounds.IntersectsWith(e.ClipRectangle))
+                foreach (ListViewItem item in this.Items)
                 {
-                    continue;
-                }
-                Rectangle box = (Rectangle)monoCheckRect.GetValue(item, null);
-                using (Brush back = new SolidBrush(this.BackColor))
-                {
+                    if (item.StateImageIndex < 0 || item.StateImageIndex >= this.StateImageList.Images.Count || !item.Bounds.IntersectsWith(e.ClipRectangle))
+                    {
+                        continue;
+                    }
+                    Rectangle box = (Rectangle)monoCheckRect.GetValue(item, null);
                     e.Graphics.FillRectangle(back, box);
+                    this.StateImageList.Draw(e.Graphics, box.Location, item.StateImageIndex);
                 }
-                this.StateImageList.Draw(e.Graphics, box.Location, item.StateImageIndex);
             }
         }
 
