@@ -131,6 +131,7 @@ namespace RenneBex
                 return;
 
             RenneBexColumnHeader col = this[pIndex];
+            _owner.BeginUpdate();
             try
             {
                 // The remembered width is stored under ShellIndex for the current folder, so
@@ -143,7 +144,7 @@ namespace RenneBex
                 }
 
                 // The column leaves the list before the sub-items at the same position are removed
-                // from each item, so both stay aligned.
+                // from each item; the items are laid out at EndUpdate, once both are gone.
                 base.RemoveAt(pIndex);
 
                 foreach (ShellListBaseItem item in _owner.Items)
@@ -153,6 +154,7 @@ namespace RenneBex
             }
             finally
             {
+                _owner.EndUpdate();
                 _owner.FinalizeColumnVisibilityChange();
                 _owner.UpdateHeaderContextMenuChecks(col.ShellColumnId);
             }

@@ -212,6 +212,10 @@ namespace RenneBex.Tests
                     Point entry = list.HeaderMenuStrip.PointToScreen(new Point(inFolder.Bounds.X + 20, inFolder.Bounds.Y + inFolder.Bounds.Height / 2));
                     Ui.Xdotool($"mousemove {entry.X} {entry.Y} click 1");
                     Assert.True(Ui.Pump(() => list.IsColumnVisible(SHCOLUMNID.ShellColumnParentFolder) == shown && !list.HeaderMenuStrip.Visible));
+                    // Each cell stands under its column at once, without a click or a resize.
+                    foreach (ListViewItem item in list.Items)
+                        for (int i = 0; i < list.Columns.Count; i++)
+                            Assert.Equal(item.Bounds.X + list.Columns.Cast<ColumnHeader>().Take(i).Sum(h => h.Width), item.SubItems[i].Bounds.X);
                 }
                 // Shown again, the column holds each file's folder, and the cells after it stay under their columns.
                 FileListItem c = list.ReturnItemInList(Path.Combine(root, "sub", "c.txt"));
