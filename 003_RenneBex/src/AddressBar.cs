@@ -156,7 +156,7 @@ namespace RenneBex
                     if ((Buttons[x] as SearchFolderButton).GetItemIdList().Equals(args.Pidl1))
                     {
                         // Update address pidl
-                        var y = GetAddress().Equals(args.Pidl1) ? args.Pidl2 : args.Pidl2.Concat(GetAddress().GetPart(x, GetAddress().Count - x));
+                        var y = GetAddress().Equals(args.Pidl1) ? args.Pidl2 : args.Pidl2.Concat(GetAddress().GetPart(_rootPidl.Count + x, GetAddress().Count - _rootPidl.Count - x));
 
                         // Correct the address pidl for a folder renamed in the desktop directory
                         var desktopDirectory = ItemIdList.GetForSpecialFolder(ShellFolder.DesktopDirectory);
