@@ -74,17 +74,17 @@ namespace RenneBex
         #region VisualStylesEnabled
 
         /// <summary>
-        /// Returns the alternative flag itself, so true means the fallback is forced, not that
-        /// styles are on.
+        /// Returns the inverse of the alternative flag, so true means styles are on and false
+        /// means the fallback is forced.
         /// </summary>
         public bool GetVisualStylesEnabled ()
         {
-            return _alternative;
+            return !_alternative;
         }
 
         public void SetVisualStylesEnabled (bool value)
         {
-            _alternative = value;
+            _alternative = !value;
         }
 
         #endregion
