@@ -271,6 +271,11 @@ namespace RenneBex
             {
                 lock ( m_LockObject )
                 {
+                    if ( m_PreviewHandlerCom == null )
+                    {
+                        return;
+                    }
+
                     m_PreviewHandlerCom.Unload();
                     // The field is nulled right after release so Resize and a later Unload skip
                     // the dead object.
