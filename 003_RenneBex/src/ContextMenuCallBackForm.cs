@@ -32,7 +32,7 @@ namespace RenneBex
                         // Extensions that implement only IContextMenu get no forwarding, and the
                         // messages fall through to the default handling.
                         if (m_ShellContextMenu != null)
-                            m_ShellContextMenu.HandleMenuMsg(message.Msg, message.WParam.ToInt32(), message.LParam.ToInt32());
+                            m_ShellContextMenu.HandleMenuMsg(message.Msg, message.WParam, message.LParam);
                         break;
                     default:
                         break;

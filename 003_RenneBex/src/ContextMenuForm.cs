@@ -21,8 +21,7 @@ namespace RenneBex {
                     case ShellApi.WM.MEASUREITEM:
                     case ShellApi.WM.DRAWITEM:
                     case ShellApi.WM.MENUCHAR:
-                        // ToInt32 assumes both parameters fit in 32 bits.
-                        if (contextMenu != null) contextMenu.HandleMenuMsg(m.Msg, m.WParam.ToInt32(), m.LParam.ToInt32());
+                        if (contextMenu != null) contextMenu.HandleMenuMsg(m.Msg, m.WParam, m.LParam);
                         break;
                 }
             }

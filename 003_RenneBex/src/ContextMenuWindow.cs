@@ -34,7 +34,7 @@ namespace RenneBex
 					IContextMenu2 menu = this.contextMenu;
 					if (menu != null)
 					{
-						menu.HandleMenuMsg(e.Msg, e.WParam.ToInt32(), e.LParam.ToInt32());
+						menu.HandleMenuMsg(e.Msg, e.WParam, e.LParam);
 					}
 				}
 			}

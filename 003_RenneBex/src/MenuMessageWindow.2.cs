@@ -46,7 +46,7 @@ namespace RenneBex
                 // Only these four menu messages go to the handler; all others skip it.
                 if (msg == WM_DRAWITEM || msg == WM_MEASUREITEM || msg == WM_INITMENUPOPUP || msg == WM_MENUCHAR) {
                     if (menuHandler != null)
-                        menuHandler.HandleMenuMsg(message.Msg, message.WParam.ToInt32(), message.LParam.ToInt32());
+                        menuHandler.HandleMenuMsg(message.Msg, message.WParam, message.LParam);
                 }
             } finally {
                 // In the finally block, so even when the handler throws, every message other than

@@ -45,7 +45,7 @@ namespace RenneBex
 							if ( menuHandler == null )
 								break;
 
-							menuHandler.HandleMenuMsg( m.Msg, m.WParam.ToInt32(), m.LParam.ToInt32() );
+							menuHandler.HandleMenuMsg( m.Msg, m.WParam, m.LParam );
 							return;
 						}
 				}

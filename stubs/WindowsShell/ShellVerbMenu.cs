@@ -133,7 +133,7 @@ namespace RenneBex.LinuxShell
 		}
 
 		/// <summary>The menu has no owner-drawn entries, so there is nothing to do.</summary>
-		public int HandleMenuMsg(int uMsg, int wParam, int lParam)
+		public int HandleMenuMsg(int uMsg, IntPtr wParam, IntPtr lParam)
 		{
 			return S_OK;
 		}

@@ -264,7 +264,7 @@ namespace RenneBex
         int GetCommandString(int idcmd, GCS uflags, int reserved, [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder commandstring, int cch);
         // IContextMenu2
         [PreserveSig]
-        int HandleMenuMsg(int uMsg, int wParam, int lParam);
+        int HandleMenuMsg(int uMsg, IntPtr wParam, IntPtr lParam);
     }
 
     [ComImport, Guid("BB2E617C-0920-11D1-9A0B-00C04FC2D6C1"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
