@@ -347,7 +347,7 @@ namespace RenneBex
 						long.TryParse(tFreeSize.ToString(), out this.Item.availableBytes);
 					}
 
-					if(this.ShellListView.CheckBoxes)
+					if(this.ShellListView.CheckBoxes && this.ShellListView.IsHandleCreated)
 					{
 						this.ShellListView.BeginInvoke(new MethodInvoker(RefreshCheckStateCallback));
 					}
