@@ -144,7 +144,7 @@ namespace RenneBex
 
       }
       //Activate the ShellAutoCompleteMode
-      this.ShellAutoCompletionMode = mAutoComplete;
+      EnableTextEditing();
     }
 
 
