@@ -1199,11 +1199,11 @@ namespace RenneBex
 			{
 				case Keys.Delete:
 					// In read-only mode Delete only takes the selected items out of the view;
-					// nothing is deleted on disk. The dictionary is not updated here.
+					// nothing is deleted on disk. The dictionary is updated and remove events fire.
 					if ( ReadOnly )
 					{
 						foreach ( T fileListItem in SelectedItems )
-							Items.Remove( fileListItem );
+							Remove( fileListItem );
 						return;
 					}
 					// display shell delete user interface
