@@ -535,6 +535,10 @@ namespace RenneBex
 						( (ListViewItem) ( item ) ).StateImageIndex = p_Checked == true ? 1 : 0;
 					}
 				}
+				else if ( AllowDuplicates == false )
+				{
+					ItemsDictionary.Remove ( item.Path );
+				}
 			}
 			return ( item );
       }
@@ -660,6 +664,10 @@ namespace RenneBex
 				Items.Add ( item );
 				item.FillSubitems ( );
 				OnItemListChanged ( );
+			}
+			else if ( pathAlreadyExisted == false && AllowDuplicates == false )
+			{
+				ItemsDictionary.Remove ( item.Path );
 			}
 			if ( CheckIfExists == true )
 			{
@@ -1044,13 +1052,17 @@ namespace RenneBex
       {
         case Keys.Delete:
           // In read-only mode, Delete only takes the items out of the view. Nothing on disk is
-          // deleted, and the path index and the RemoveItem event are bypassed.
+          // deleted, and the RemoveItem event is bypassed.
           if (ReadOnly)
           {
             foreach (T file in SelectedItems)
             {
               // This removes items while iterating over SelectedItems, which changes the selection
               // as the loop runs.
+              if (!AllowDuplicates)
+              {
+                ItemsDictionary.Remove(file.Path);
+              }
               Items.Remove(file);
             }
           }
