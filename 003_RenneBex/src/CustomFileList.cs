@@ -741,10 +741,14 @@ namespace RenneBex
       AddFileItemEventArgs e = new AddFileItemEventArgs(item);
       OnAddItem(e);
 
-      // A handler that clears CanAdd keeps the item out of the list, but with AllowDuplicates
-      // false its path is already in the index from CreateListItem.
+      // A handler that clears CanAdd keeps the item out of the list; with AllowDuplicates
+      // false its path, put in the index by CreateListItem, is taken out again.
       if (!e.CanAdd)
+      {
+        if (!AllowDuplicates)
+          ItemsDictionary.Remove(item.Path);
         return item;
+      }
 
       itemsToBeAdded.Add(item);
 
@@ -983,6 +987,9 @@ namespace RenneBex
         // the item list
         OnItemListChanged();
       }
+      // A refused path is taken out of the index again, as in AddPathToTempList.
+      else if (!pathAlreadyExisted && !AllowDuplicates)
+        ItemsDictionary.Remove(item.Path);
 
       // check the existence of the path within a worker thread
       if (CheckIfExists)
