@@ -231,7 +231,7 @@ namespace RenneBex
                     {
                         m_DetectRightClick = false;
                         if (!ShowContextMenu)
-                            return;
+                            break;
                         // A right click on empty space shows the background menu. Placeholder
                         // items never get the shell menu.
                         ShellListBaseItem item = GetItemAt(e.X, e.Y) as ShellListBaseItem;
@@ -252,7 +252,7 @@ namespace RenneBex
                         m_DetectLeftClick = false;
                         ShellListBaseItem item = (ShellListBaseItem)GetItemAt(e.X, e.Y);
                         if (item == null)
-                            return;
+                            break;
                         int IconOffset = 0;
                         Rectangle rect = item.GetBounds(ItemBoundsPortion.Icon);
                         if (ViewState != ViewState.Details && ViewState != ViewState.List && ViewState != ViewState.SmallIcons)
