@@ -117,10 +117,10 @@ namespace RenneBex
                         oldTip = new ShellFileInfoBase2(((ShellListBaseItem)state).AbsoluteItemIdList).DisplayText;
                     },
                     delegate(object sender, GUIWorkItemCompletedEventArgs e) {
-                        // The completion callback receives the item through e.State. It clears
-                        // TooltipWorkItem so that a later hover with an empty tip can queue a
-                        // fresh request.
-                        var localObj = (ShellListBaseItem)e.State;
+                        // The completion callback uses the hovered item captured from the
+                        // enclosing method. It clears TooltipWorkItem so that a later hover with an
+                        // empty tip can queue a fresh request.
+                        var localObj = obj;
                         localObj.TooltipWorkItem = null;
 
                         // An empty result keeps the display path set earlier, so the tooltip is
@@ -364,9 +364,8 @@ namespace RenneBex
 
             if (m_DropTargetHelper != null)
             {
-                // DragOver converts the point to client coordinates, while DragEnter passes screen
-                // coordinates as received.
-                var point = PointToClient(new Point(e.X, e.Y));
+                // DragOver passes screen coordinates as received, like DragEnter.
+                var point = new Point(e.X, e.Y);
                 ExceptionHandler.HandleHResult(m_DropTargetHelper.DragOver(ref point, e.Effect), ExceptionHandlingType.FrameworkMessageBox);
             }
         }

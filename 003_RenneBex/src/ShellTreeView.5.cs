@@ -481,10 +481,11 @@ namespace RenneBex
             finally
             {
                 // The drag image helper gets DragOver even after an early return, with the effect
-                // still None in that case.
+                // still None in that case, and the screen coordinates, like DragEnter.
                 if (this.dragDropHelper != null)
                 {
-                    this.dragDropHelper.DragOver(ref point, drgevent.Effect);
+                    Point screenPoint = new Point(drgevent.X, drgevent.Y);
+                    this.dragDropHelper.DragOver(ref screenPoint, drgevent.Effect);
                 }
             }
         }
