@@ -14,7 +14,7 @@ namespace RenneBex
     {
         private ViewState m_ViewState;
         private int m_AutoSizeColumn = -1;
-        private bool m_AutomaticRefresh;
+        private bool m_AutomaticRefresh = true;
         private bool m_CollectSelectedPaths;
         private CheckBoxMode m_CheckBoxMode;
         private List<ItemIdList> m_CheckedIdLists;
