@@ -162,7 +162,14 @@ namespace RenneBex
 
                         if (workItem != null)
                         {
-                            workItem.HandleWorkItem();
+                            try
+                            {
+                                workItem.HandleWorkItem();
+                            }
+                            catch (Exception)
+                            {
+                                // A failing item must not end the pooled thread.
+                            }
                         }
 
                         this.busyTimeStamp = -1L;
