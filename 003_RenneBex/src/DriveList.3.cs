@@ -390,17 +390,17 @@ namespace RenneBex
 
 			// size column
 			case 1:
-				result = koeff * (item1.TotalBytes > item2.TotalBytes ? 1 : -1);
+				result = koeff * (item1.TotalBytes > item2.TotalBytes ? 1 : (item1.TotalBytes < item2.TotalBytes ? -1 : 0));
 				break;
 
 			// free column
 			case 2:
-				result = koeff * (item1.AvailableBytes > item2.AvailableBytes ? 1 : -1);
+				result = koeff * (item1.AvailableBytes > item2.AvailableBytes ? 1 : (item1.AvailableBytes < item2.AvailableBytes ? -1 : 0));
 				break;
 
 			// percentage column
 			case 3:
-				result = koeff * (item1.AvailablePercent > item2.AvailablePercent ? 1 : -1);
+				result = koeff * (item1.AvailablePercent > item2.AvailablePercent ? 1 : (item1.AvailablePercent < item2.AvailablePercent ? -1 : 0));
 				break;
 			}
 		}
