@@ -127,13 +127,6 @@ namespace RenneBex
 		{
 			if (IsInitializing)
 				return;
-			// A list that already holds items is not rebuilt; only the detail values of the
-			// existing items are reset.
-			if (Items.Count > 0)
-			{
-				this.SmartRefresh();
-				return;
-			}
 			InitColumns();
 			// Set before filling so HandleShellChange drops shell notifications raised while the
 			// drives are enumerated. The finally block clears it again, so a failed fill never
@@ -281,15 +274,15 @@ namespace RenneBex
 			{
 				case 1:
 					//total KBytes
-					iResult = iUpDownFactor * (oLI0.TotalBytes > oLI1.TotalBytes ? 1 : -1);
+					iResult = iUpDownFactor * (oLI0.TotalBytes > oLI1.TotalBytes ? 1 : (oLI0.TotalBytes < oLI1.TotalBytes ? -1 : 0));
 					break;
 				case 2:
 					//Available KBytes
-					iResult = iUpDownFactor * (oLI0.AvailableBytes > oLI1.AvailableBytes ? 1 : -1);
+					iResult = iUpDownFactor * (oLI0.AvailableBytes > oLI1.AvailableBytes ? 1 : (oLI0.AvailableBytes < oLI1.AvailableBytes ? -1 : 0));
 					break;
 				case 3:
 					//Available KBytes %
-					iResult = iUpDownFactor * (oLI0.AvailablePercent > oLI1.AvailablePercent ? 1 : -1);
+					iResult = iUpDownFactor * (oLI0.AvailablePercent > oLI1.AvailablePercent ? 1 : (oLI0.AvailablePercent < oLI1.AvailablePercent ? -1 : 0));
 					break;
 				default:
 					// In either direction, an item with a missing or empty sub-item sorts first
