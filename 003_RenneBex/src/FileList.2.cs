@@ -18,6 +18,7 @@ namespace RenneBex
   {
     private SearchOptions searchOptions;
     private BackgroundManager activeSearch;
+    private BackgroundWorker activeWorker;
     private int inFolderColumnIndex;
 
     /// <summary>
@@ -415,6 +416,9 @@ namespace RenneBex
 
       // pEstimate selects RootPathEstimation, which counts files in advance, instead of
       // RootPathFill.
+      if (activeSearch != null)
+        activeSearch.CancelWorker();
+      activeWorker = bw;
       activeSearch = new BackgroundManager(searchOptions, pPaths,
           bw, this,
           pEstimate == true ? WorkingMode.RootPathEstimation : WorkingMode.RootPathFill);
@@ -523,6 +527,9 @@ namespace RenneBex
 
     internal void HandleSearchProgress(object sender, ProgressChangedEventArgs e)
     {
+      if (sender != activeWorker)
+        return;
+
       // MatchCount above zero means the worker has buffered new matches; they are moved into the
       // list inside BeginUpdate/EndUpdate so the control redraws once per batch.
       SearchProgressChangedEventArgs searchArgs = e.UserState as SearchProgressChangedEventArgs;
@@ -539,6 +546,9 @@ namespace RenneBex
 
     internal void HandleSearchWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+      if (sender != activeWorker)
+        return;
+
       SearchCompletedEventArgs args = null;
 
       // An error takes precedence over cancellation. Cancelled searches discard buffered matches,
