@@ -756,27 +756,26 @@ namespace RenneBex
                         l_FileCriterionMatchesSearch = p_SearchOptions.IncludeHidden || !l_HiddenFileAttributePresent;
                     }
 
-                    // The intervals are tested through m_SearchOptions, not p_SearchOptions, so
-                    // null checks on one set of options guard calls on the other. Passing options
-                    // other than the control's own mixes both sets.
+                    // The intervals are tested through p_SearchOptions, the same options whose
+                    // null checks guard each call.
                     if (l_FileCriterionMatchesSearch && (p_SearchOptions.CreationInterval != null))
                     {
                         DateTime l_CreationTime = DataObjectIds.FileTimeToDateTime(((FileSnapshot)l_FileAttributeData).ftCreationTime);
 
-                        l_FileCriterionMatchesSearch = this.m_SearchOptions.CreationInterval.IsInInterval(l_CreationTime);
+                        l_FileCriterionMatchesSearch = p_SearchOptions.CreationInterval.IsInInterval(l_CreationTime);
                     }
 
                     if (l_FileCriterionMatchesSearch && (p_SearchOptions.AccessInterval != null))
                     {
                         DateTime l_LastAccessTime = DataObjectIds.FileTimeToDateTime(((FileSnapshot)l_FileAttributeData).ftLastAccessTime);
 
-                        l_FileCriterionMatchesSearch = this.m_SearchOptions.AccessInterval.IsInInterval(l_LastAccessTime);
+                        l_FileCriterionMatchesSearch = p_SearchOptions.AccessInterval.IsInInterval(l_LastAccessTime);
                     }
 
                     if (l_FileCriterionMatchesSearch && (p_SearchOptions.LastWriteInterval != null))
                     {
                         DateTime l_LastWriteTime = DataObjectIds.FileTimeToDateTime(((FileSnapshot)l_FileAttributeData).ftLastWriteTime);
-                        l_FileCriterionMatchesSearch = this.m_SearchOptions.LastWriteInterval.IsInInterval(l_LastWriteTime);
+                        l_FileCriterionMatchesSearch = p_SearchOptions.LastWriteInterval.IsInInterval(l_LastWriteTime);
                     }
                 }
                 else
@@ -784,17 +783,17 @@ namespace RenneBex
                     // Without attribute data the file times are read from the file system
                     if (p_SearchOptions.CreationInterval != null)
                     {
-                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && this.m_SearchOptions.CreationInterval.IsInInterval(FileInfoHelper.GetCreationTime(filename));
+                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && p_SearchOptions.CreationInterval.IsInInterval(FileInfoHelper.GetCreationTime(filename));
                     }
 
                     if (p_SearchOptions.AccessInterval != null)
                     {
-                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && this.m_SearchOptions.AccessInterval.IsInInterval(FileInfoHelper.GetLastAccessTime(filename));
+                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && p_SearchOptions.AccessInterval.IsInInterval(FileInfoHelper.GetLastAccessTime(filename));
                     }
 
                     if (p_SearchOptions.LastWriteInterval != null)
                     {
-                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && this.m_SearchOptions.LastWriteInterval.IsInInterval(FileInfoHelper.GetLastWriteTime(filename));
+                        l_FileCriterionMatchesSearch = l_FileCriterionMatchesSearch && p_SearchOptions.LastWriteInterval.IsInInterval(FileInfoHelper.GetLastWriteTime(filename));
                     }
                 }
             }
@@ -1050,12 +1049,11 @@ namespace RenneBex
         /// </param>
         protected void OnSearchProgressChanged(SearchProgressChangedEventArgs p_EventArgs)
         {
-            // SearchProgressChanged is raised only when a SearchCompleted handler is also
-            // attached; with no completion handler, progress listeners get nothing even when they
-            // are subscribed.
+            // Nothing is raised when neither a SearchCompleted nor a SearchProgressChanged
+            // handler is attached.
             var l_SearchCompletedEventHandler = this.SearchCompleted;
 
-            if (l_SearchCompletedEventHandler == null)
+            if (l_SearchCompletedEventHandler == null && this.SearchProgressChanged == null)
             {
                 return;
             }
