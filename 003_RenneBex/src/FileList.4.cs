@@ -412,9 +412,9 @@ namespace RenneBex
         }
       }
       this.ShellChangeNotifier.Recursive = this.SearchOptions.RecursiveSearch;
-      // This handler was already attached in the constructor, and every Search call attaches it
-      // once more. Each change is then handled once per attachment, so after two searches a rename
-      // runs Remove and Add three times.
+      // This handler was already attached in the constructor. It is detached before being attached
+      // again, so each change is handled once however often Search is called.
+      this.ShellChangeNotifier.Change -= new EventHandler<ChangeNotificationEventArgs>(this.OnShellChangeNotified);
       this.ShellChangeNotifier.Change += new EventHandler<ChangeNotificationEventArgs>(this.OnShellChangeNotified);
       this.ShellChangeNotifier.EndUpdate();
 
