@@ -30,6 +30,8 @@ namespace RenneBex
         private SearchOptions m_SearchOptions;
         //the searcher. This searcher searches for files and folders, then calls an IFileMatcher handler to decide if result is a match. Finally it raises its own results.
         private SearchWorker m_Searcher;
+        //The BackgroundWorker of the current search; reports of earlier workers are ignored.
+        private BackgroundWorker m_SearcherWorker;
         //Flag that tells whether the "In Folder" item has already been added to the header context menu:
         private bool m_ColumnsCleared = false;
 
@@ -384,8 +386,9 @@ namespace RenneBex
                 this.ShellChangeNotifier.Directories.Add(dir);
             }
             this.ShellChangeNotifier.Recursive = this.SearchOptions.RecursiveSearch;
-            // The constructor already subscribes this handler, and each search adds it once more,
-            // so after n searches a single notification is handled n + 1 times.
+            // The constructor already subscribes this handler. It is detached before being attached
+            // again, so each notification is handled once however often Search is called.
+            this.ShellChangeNotifier.Change -= new EventHandler<ChangeNotificationEventArgs>(OnShellChangeNotified);
             this.ShellChangeNotifier.Change += new EventHandler<ChangeNotificationEventArgs>(OnShellChangeNotified);
             this.ShellChangeNotifier.EndUpdate();
 
@@ -403,7 +406,12 @@ namespace RenneBex
             {
                 sectionsToExtract = 2;
             }
-            // The previous searcher reference is replaced without being cancelled here.
+            // The previous searcher is cancelled before its reference is replaced.
+            if (m_Searcher != null)
+            {
+                m_Searcher.Cancel();
+            }
+            m_SearcherWorker = bgw;
             m_Searcher = new SearchWorker(m_SearchOptions, pPaths, bgw, this, sectionsToExtract);
             m_Searcher.AddExceptionHandler(new EventHandler<SearchExceptionEventArgs>(OnSearcherExceptionOccurred));
             m_Searcher.Start();
@@ -517,6 +525,10 @@ namespace RenneBex
         /// </summary>
         internal void OnWorkerProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
+            if (sender != m_SearcherWorker)
+            {
+                return;
+            }
             SearchProgressChangedEventArgs args = e.UserState as SearchProgressChangedEventArgs;
             // Results are moved into the list only when the report has matches; BeginUpdate and
             // EndUpdate keep the list from redrawing for each added item.
@@ -534,6 +546,10 @@ namespace RenneBex
         /// </summary>
         internal void OnWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (sender != m_SearcherWorker)
+            {
+                return;
+            }
             SearchCompletedEventArgs args = null;
             if (e.Error != null)
             {
