@@ -159,8 +159,9 @@ namespace RenneBex
                         }
 
                         this.ColumnInfoAvailable = true;
-                        // Clearing sb here stops the finally block from disposing it; it is
-                        // disposed only when the loop ended early with an exception.
+                        // sb is disposed and cleared here so the finally block does not dispose it
+                        // again; there it is disposed only when the loop ended early with an exception.
+                        sb.Dispose();
                         sb = null;
                     }
                     finally
@@ -215,7 +216,7 @@ namespace RenneBex
         
         /// <summary>
         /// With extensions hidden, the typed name carries no extension, so files and zip folders
-        /// are moved directly to the name as typed; everything else uses the base rename.
+        /// are moved to the name as typed, plus the original extension when it has none; everything else uses the base rename.
         /// </summary>
         public override bool Rename(string p_NewName)
         {
@@ -232,7 +233,7 @@ namespace RenneBex
                     {
                         try
                         {
-                            string newName = IO.PathHelpers.Combine(IO.PathHelpers.GetDirectoryName(oldName), p_NewName);
+                            string newName = IO.PathHelpers.Combine(IO.PathHelpers.GetDirectoryName(oldName), System.IO.Path.HasExtension(p_NewName) ? p_NewName : p_NewName + IO.PathHelpers.GetExtension(oldName));
                             
                             // Any failure of the move or the follow-up steps reports false instead
                             // of throwing.
