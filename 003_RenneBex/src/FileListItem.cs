@@ -163,8 +163,9 @@ namespace RenneBex
                 }
 
                 ColumnInfoAvailable = true;
-                // Clearing the reference hands the browser past the finally block so it is not
-                // disposed after a successful fill; it is disposed only when the loop throws.
+                // After a successful fill the browser is disposed here and the reference cleared;
+                // the finally block disposes it when the loop throws.
+                newShellBrowser.Dispose();
                 newShellBrowser = null;
             }
             finally
@@ -202,7 +203,7 @@ namespace RenneBex
         public override bool Rename(string p_NewName)
         {
             // With extensions shown, the base rename is used. With them hidden, files and zip
-            // archives are moved by path so the typed name is the full file name.
+            // archives are moved by path, and a typed name without an extension keeps the old one.
             if (!ExplorerSettings.ShellHideExtensions())
             {
                 return base.Rename(p_NewName);
@@ -217,7 +218,8 @@ namespace RenneBex
                     {
                         // The new name is placed in the old folder, so renaming never changes the
                         // containing directory.
-                        string newPath = RenneBex.IO.Path.Combine(RenneBex.IO.Path.GetDirectoryName(oldPath), p_NewName);
+                        string newName = System.IO.Path.HasExtension(p_NewName) ? p_NewName : p_NewName + RenneBex.IO.Path.GetExtension(oldPath);
+                        string newPath = RenneBex.IO.Path.Combine(RenneBex.IO.Path.GetDirectoryName(oldPath), newName);
                         RenneBex.IO.File.Move(oldPath, newPath);
                         shellBrowser.ObjectName = newPath;
                         // Setting Path also resets the cached size to -1.
