@@ -180,8 +180,8 @@ namespace RenneBex
         public override bool Rename(string p_NewName)
         {
             bool success = false;
-            // When extensions are hidden, the new name typed by the user is used as given for the
-            // file name on disk. Folders other than .zip archives go through the base rename.
+            // When extensions are hidden, the original extension is appended to a new name typed
+            // without one for the file name on disk. Folders other than .zip archives go through the base rename.
             if (ShellBrowser.FileExtensionsHidden)
             {
                 string oldFullPath = this.AbsoluteItemIdList.Path;
@@ -194,7 +194,7 @@ namespace RenneBex
                         try
                         {
                             // use file system directly
-                            string newFileName = ShellPathHelper.Combine(ShellPathHelper.GetFolder(oldFullPath), p_NewName);
+                            string newFileName = ShellPathHelper.Combine(ShellPathHelper.GetFolder(oldFullPath), System.IO.Path.HasExtension(p_NewName) ? p_NewName : p_NewName + System.IO.Path.GetExtension(oldFullPath));
                             FileOperations.MoveFile(oldFullPath, newFileName);
                             // The browser, the item path and AfterRename are updated only after
                             // the move succeeds; if the move throws, the item keeps its old path.
