@@ -166,9 +166,12 @@ namespace RenneBex
         /// <remarks>Vorgang nicht bestätigungspflichtig!</remarks>
         public void Delete(int index)
         {
-            // This removes by key, so with duplicates it can remove an earlier entry than the one
-            // at the index.
-            Remove(this.BaseGetKey(index));
+            // Only the entry at the index is removed, even when duplicates are present.
+            OnChanging();
+
+            BaseRemoveAt(index);
+
+            OnChanged();
         }
 
         /// <summary>
@@ -181,13 +184,14 @@ namespace RenneBex
         /// <exception cref="NotSupportedException"><see cref="PathCollection"/> is read-only.</exception>
         public bool Remove(string item)
         {
-            // The lookup uses SamePath, but BaseRemove removes by exact key, so found can be true
-            // while nothing is removed.
-            bool found = Contains(item);
+            // The lookup uses SamePath, and the entry found at that index is removed.
+            int index = IndexOf(item);
+            bool found = index >= 0;
 
             OnChanging();
 
-            BaseRemove(item);
+            if (found)
+                BaseRemoveAt(index);
 
             OnChanged();
 
@@ -388,8 +392,17 @@ namespace RenneBex
         /// <returns> Generierte Kopie dieser Auflistung.</returns>
         public PathCollection Clone()
         {
-            // This is a memberwise copy, so the handlers of both events carry over to the copy.
-            return (PathCollection)MemberwiseClone();
+            // The copy gets its own storage; the handlers of both events carry over to the copy.
+            var copy = new PathCollection();
+            copy.m_CheckIfExists = m_CheckIfExists;
+            copy.m_UpdateCounter = m_UpdateCounter;
+            copy.m_AllowDuplicates = m_AllowDuplicates;
+            for (var i = 0; i < Count; i++)
+                copy.BaseAdd(BaseGetKey(i), BaseGet(i));
+            copy.IsReadOnly = IsReadOnly;
+            copy.Change = Change;
+            copy.Changing = Changing;
+            return copy;
         }
         #endregion
         #region Wrapper for removed operations
@@ -966,7 +979,10 @@ namespace RenneBex
             // separator. The recursive call below passes value plus a separator for that reason.
             IntPtr findHandle = FindFirstFile(path + searchPattern, out findData);
             if (findHandle == new IntPtr(-1))
+            {
+                SearchSubfolders(list, path, searchPattern, searchOption);
                 return;
+            }
             try
             {
                 do
@@ -983,7 +999,7 @@ namespace RenneBex
                                 var value = path + findData.cFileName;
                                 if (0 != ((int)findData.dwFileAttributes & 16))
                                 {
-                                    if (searchOption == SearchOption.AllDirectories)
+                                    if (searchOption == SearchOption.AllDirectories && searchPattern == "*")
                                     {
                                         GetFilesInternal(list, value + Path.DirectorySeparatorChar, searchPattern, searchOption);
                                         continue;
@@ -994,6 +1010,31 @@ namespace RenneBex
                             }
                         }
                     }
+                } while (ShellApi.NativeMethods.FindNextFileW(findHandle, out findData));
+            }
+            finally
+            {
+                ShellApi.NativeMethods.FindClose(findHandle);
+            }
+            SearchSubfolders(list, path, searchPattern, searchOption);
+        }
+
+        private static void SearchSubfolders(List<string> list, string path, string searchPattern, SearchOption searchOption)
+        {
+            if (searchOption != SearchOption.AllDirectories || searchPattern == "*")
+                return;
+            WIN32_FIND_DATA findData;
+            IntPtr findHandle = FindFirstFile(path + "*", out findData);
+            if (findHandle == new IntPtr(-1))
+                return;
+            try
+            {
+                do
+                {
+                    var attributes = (int)findData.dwFileAttributes;
+                    if (0 != (attributes & 16) && 0 == (attributes & 1024) &&
+                        0 != String.CompareOrdinal(findData.cFileName, ".") && 0 != String.CompareOrdinal(findData.cFileName, ".."))
+                        GetFilesInternal(list, path + findData.cFileName + Path.DirectorySeparatorChar, searchPattern, searchOption);
                 } while (ShellApi.NativeMethods.FindNextFileW(findHandle, out findData));
             }
             finally
@@ -1020,7 +1061,7 @@ namespace RenneBex
             // A trailing separator is added first, because "*" and the child names are appended to
             // the path directly.
             p_Path = IncludeTrailingPathDelimiter(p_Path);
-            var h = ShellApi.NativeMethods.FindFirstFileW(p_Path + "*", out findData);
+            var h = FindFirstFile(p_Path + "*", out findData);
             // If the first find fails (path missing, no access or empty pattern result), the
             // method returns 0, and the out values stay at 0 files and 1 folder.
             if (h == new IntPtr(-1))
