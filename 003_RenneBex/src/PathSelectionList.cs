@@ -455,6 +455,8 @@ namespace RenneBex {
 			  if (!pDoNotResetUpdatingFlag)
 			    m_CurrentlyUpdating = false;
 				EndUpdate();
+				if (!pDoNotResetUpdatingFlag)
+					OnCompletedSizeCalculation();
 			}
 		}
 		
@@ -553,7 +555,10 @@ namespace RenneBex {
 				EndUpdate();
 				// Unlike the add path, the flag is cleared after EndUpdate here.
 				if (!pDoNotResetUpdatingFlag)
+				{
 				  m_CurrentlyUpdating = false;
+				  OnCompletedSizeCalculation();
+				}
 			}
 		}
 		
