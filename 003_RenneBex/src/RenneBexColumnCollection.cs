@@ -212,7 +212,9 @@ namespace RenneBex
             RenneBexColumnHeader retVal = new RenneBexColumnHeader();
             try
             {
-                // Calls the base Insert directly, so no custom id is given on this path.
+                // Calls the base Insert directly, so the custom id is given here as in Add.
+                if (retVal.ShellColumnId.IsInvalid())
+                    retVal.ShellColumnId = SHCOLUMNID.CreateCustomColumnID(_nextCustomShellIndex++);
                 base.Insert(index, retVal);
             }
             catch
