@@ -201,12 +201,15 @@ namespace RenneBex
 			get { return myFilterIgnoreCase; }
 			set
 			{
-				// The regex is rebuilt only when the flag actually changes. Reassigning Filter
-				// applies the new case option.
+				// The regex is rebuilt only when the flag actually changes. Reassigning Filter, or
+				// RegexPattern when the regex was set directly, applies the new case option.
 				if (this.myFilterIgnoreCase != value)
 				{
 					this.myFilterIgnoreCase = value;
-					this.Filter = this.Filter;
+					if (string.IsNullOrEmpty(this._Filter) && this._FilterRegex != null)
+						this.RegexPattern = this.RegexPattern;
+					else
+						this.Filter = this.Filter;
 				}
 			}
 		}
@@ -244,12 +247,16 @@ namespace RenneBex
 		}
 
 		/// <summary>
-		/// Copies the filter text, hidden, recursion and files-only flags, and the intervals. The
-		/// intervals are shared references, while the filter list becomes a new list.
+		/// Copies the filter text and regex, the size limits, hidden, recursion and files-only flags,
+		/// and the intervals. The intervals are shared references, while the filter list becomes a
+		/// new list.
 		/// </summary>
 		public void Assign(SearchOptions other)
 		{
 			this._Filter = other._Filter;
+			this._FilterRegex = other._FilterRegex;
+			this._MaxFileSize = other._MaxFileSize;
+			this._MinFileSize = other._MinFileSize;
 			this._FilterList = new List<string>(other._FilterList);
 			this._IncludeHidden = other._IncludeHidden;
 			this._LastWriteTimeInterval = other._LastWriteTimeInterval;
