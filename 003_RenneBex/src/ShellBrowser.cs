@@ -247,7 +247,7 @@ namespace RenneBex
 			// only match path with extension
 			if (pattern.Contains("*.*"))
 				return ShellApi.NativeMethods.PathMatchSpec(element,
-					pattern.Replace("*.*", "*.*.*"));
+					pattern.Replace("*.*", "*.?*"));
 			return ShellApi.NativeMethods.PathMatchSpec(element, pattern);
 		}
 
