@@ -79,7 +79,9 @@ namespace RenneBex
                     // The field is assigned only after the shell browser accepted the folder, so
                     // the field and the browser never disagree after a failed set.
                     m_CurrentFolderIdList = value;
-                    SelectedIndex = AddIdListToCombo( m_CurrentFolderIdList );
+                    int selected = AddIdListToCombo( m_CurrentFolderIdList );
+                    m_ShellBrowser.FolderIdList = value;
+                    SelectedIndex = selected;
                     UpdateOverlayTextBox();
                 }
                 else
