@@ -137,10 +137,7 @@ namespace RenneBex
 		public void Dispose()
 		{
 			Cursor.Current = this.m_OldCursor;
-			if (m_OldCursor != null)
-			{
-				this.m_OldCursor.Dispose();
-			}
+			this.m_OldCursor = null;
 		}
 	}
 }
