@@ -69,7 +69,7 @@ namespace RenneBex
             // The current size must be read here, before the old list is disposed below.
             if (!imageSize.HasValue)
             {
-                imageSize = imageList.ImageSize;
+                imageSize = GetOrCreateImageList().ImageSize;
             }
             if (imageList != null)
             {
@@ -210,7 +210,7 @@ namespace RenneBex
             // new index.
             if (GetThumbnailsEnabled())
             {
-                Size iconSize = imageSize.Value;
+                Size iconSize = GetOrCreateImageList().ImageSize;
                 Color background = forOverlay ? Color.Transparent : GetBackColor2();
                 Bitmap bitmap = GetIconAsBitmap(iconIndex, iconSize, background, false);
                 if (forOverlay)
@@ -344,7 +344,7 @@ namespace RenneBex
             // icon cache is never used in that mode, so it is left alone.
             if (!thumbnailsEnabled)
                 return;
-            imageList.Images.Clear();
+            GetOrCreateImageList().Images.Clear();
             overlayIndexCache.Clear();
             // Refilling puts the source images and the blank icon back at the start of the list.
             CreateImageList();
