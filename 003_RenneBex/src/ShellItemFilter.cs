@@ -316,11 +316,11 @@ namespace RenneBex
                     return false;                
             }
             
-            // These two are excluded regardless of ShowNethood.
-            if (Browser.SpecialObject == ShellFolder.Nethood)
+            // These two are excluded only when ShowNethood is false.
+            if (!ShowNethood && Browser.SpecialObject == ShellFolder.Nethood)
                 return false;
             
-            if (Browser.SpecialFolder == ShellFolder.Network) 
+            if (!ShowNethood && Browser.SpecialFolder == ShellFolder.Network) 
                 return false;
             
 			//we have to check the object name, since Regex-classes throws an exception if an object name is null..
