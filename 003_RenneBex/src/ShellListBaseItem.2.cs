@@ -158,12 +158,14 @@ namespace RenneBex
 			}
 			set
 			{
-				// The owner is notified before CheckState changes, so OnItemChecked still sees the
-				// old state on this item.
-				if (Checked != value && ShellListView != null)
-					ShellListView.OnItemChecked(this);
+				// The owner is notified after CheckState changes, so OnItemChecked sees the
+				// new state on this item.
+				bool changed = Checked != value;
 
                 CheckState = (CheckState)((value) ? (int)(CheckState.Checked) : (int)(CheckState.UnChecked));
+
+				if (changed && ShellListView != null)
+					ShellListView.OnItemChecked(this);
 			}
 		}
 
