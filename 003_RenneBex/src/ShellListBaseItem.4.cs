@@ -889,7 +889,8 @@ namespace RenneBex
         /// <param name="imageIndex"></param>
         protected void InvokeSetOverlayIndex(int imageIndex)
         {
-            ShellControlHelper.InvokeIfRequired(base.ListView, new DelegateMiscParameter(this.SetOverlay), imageIndex);
+            if (ShellControlHelper.InvokeIfRequired(base.ListView, new DelegateMiscParameter(this.SetOverlay), imageIndex) == ThumbnailResult.MethodCalled)
+                this.SetOverlay(imageIndex);
         }
 
         /// <summary>
