@@ -567,10 +567,11 @@ namespace RenneBex
 
 			Object[] variantColumns = VariantColumnTexts;
 
-			// The array grows by one slot. Entries from position onward move up one place, keeping
+			// The array grows by one slot, or to position + 1 when it is shorter than position.
+			// Entries from position onward move up one place, keeping
 			// it aligned with SubItems. For example, with length 3 and position 1, it becomes
 			// length 4 with old [1] and [2] moved to [2] and [3].
-			Array.Resize<Object>(ref variantColumns, variantColumns.Length + 1);
+			Array.Resize<Object>(ref variantColumns, Math.Max(variantColumns.Length, position) + 1);
 
 			if(position >= this.SubItems.Count)
 			{
