@@ -1296,6 +1296,7 @@ namespace RenneBex
 									new DragEventArgs(drgevent.Data, drgevent.KeyState,-1,-1, drgevent.AllowedEffect, drgevent.Effect);
 
 								OnDragOver(newDragEvent);
+								drgevent.Effect = newDragEvent.Effect;
 								return;
 							}
 						}
