@@ -584,7 +584,7 @@ namespace RenneBex
 					return;
 				m_pShellView.SelectItem(
 					value != null ? value.Win32Ptr : IntPtr.Zero,
-					SVSI.DESELECTOTHERS );
+					value != null ? SVSI.Select | SVSI.DESELECTOTHERS : SVSI.DESELECTOTHERS );
 			}
 		}
 
@@ -1347,8 +1347,8 @@ namespace RenneBex
 			// Before the handle exists, no view window can be created. OnHandleCreated sets
 			// m_bInitialized and performs the first refresh.
 			if ( !IsInitialized && !DesignMode ) return;
-			// This guard blocks re-entrant refreshes. Handlers of BeforeFullRefresh, PathChanged
-			// and the error path (SelectParent) can call FullRefresh again.
+			// This guard blocks re-entrant refreshes. Handlers of BeforeFullRefresh and PathChanged
+			// can call FullRefresh again; the error path clears it before going up.
 			if ( m_bRefreshing ) return;
 
 			m_bRefreshing = true;
@@ -1388,7 +1388,8 @@ namespace RenneBex
 						String errorTextOrNull = NativeResources.GetShell32ResourceString( NativeResources.RES_ID_SHELL32.IDS_FOLDER_EMPTY_GENERIC );
 						MessageBox.Show( ex.Message, errorTextOrNull != null ? errorTextOrNull : Resources.GetLocationUnavailable(), MessageBoxButtons.OK, MessageBoxIcon.Error );
 					}
-					SelectParent();
+					m_bRefreshing = false;
+					GoUp();
 					return;
 				}
 
