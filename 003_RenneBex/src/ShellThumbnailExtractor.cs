@@ -112,8 +112,11 @@ namespace RenneBex
 			finally
 			{
 				if (bmpInvalidAlpha != null)
+				{
 					if (bmpDataSourceInvalidAlpha != null)
 						bmpInvalidAlpha.UnlockBits(bmpDataSourceInvalidAlpha);
+					bmpInvalidAlpha.Dispose();
+				}
 
 				if (bmpValidAlpha != null)
 					if (bmpDataDestValidAlpha != null)
@@ -193,7 +196,10 @@ namespace RenneBex
 				Bitmap lRetval;
 
 				if (lHBITMAP != IntPtr.Zero)
-					lRetval = new Bitmap(FromHbitmap(lHBITMAP, lSize));
+				{
+					using (Image lImage = FromHbitmap(lHBITMAP, lSize))
+						lRetval = new Bitmap(lImage);
+				}
 				else
 				{
 					if (pArgs.OnThumbnailUnavailable == null)
@@ -214,7 +220,10 @@ namespace RenneBex
 							lHBITMAP = GetThumbnailExtractor().GetHBitmap(pItemIdList, lSize, pArgs.IconInstead);
 
 							if (lHBITMAP != IntPtr.Zero)
-								lRetval = new Bitmap(FromHbitmap(lHBITMAP, lSize));
+							{
+								using (Image lImage = FromHbitmap(lHBITMAP, lSize))
+									lRetval = new Bitmap(lImage);
+							}
 							else
 								lRetval = null;
 						}
