@@ -274,9 +274,9 @@ namespace RenneBex {
 		/// <returns>Child node</returns>
 		public ShellTreeNode GetChildNode(string p_ChildNodeCaption) {
 			foreach(var node in Nodes) {
-				// Every child is assumed to be a ShellTreeNode. A placeholder child makes this
-				// cast throw.
-				var stn = (ShellTreeNode)node;
+				// A child that is not a ShellTreeNode, such as a placeholder, is skipped.
+				var stn = node as ShellTreeNode;
+				if(stn == null) continue;
 				if(string.Equals(stn.Text, p_ChildNodeCaption, StringComparison.OrdinalIgnoreCase)) return stn;
 			}
 			return null;
