@@ -56,8 +56,10 @@ namespace RenneBex
                     //Try to get the IColumnManger
                     IntPtr manager = IntPtr.Zero;
                     Marshal.QueryInterface(unknown, ref ShellApi.IID_IColumnManager, out manager);
+                    Marshal.Release(unknown);
                     if (manager != IntPtr.Zero) {
                         m_iColumnManager = (IColumnManager)Marshal.GetObjectForIUnknown(manager);
+                        Marshal.Release(manager);
                     }
                 }
                 return m_iColumnManager;
