@@ -145,6 +145,8 @@ namespace RenneBex
 
 						// Asks the factory again with the adjusted size and keeps the earlier
 						// image if no bitmap comes back.
+						ShellApi.NativeMethods.DeleteObject( hbmp );
+						hbmp = IntPtr.Zero;
 						result = pThumbFactory.GetImage( sz, options, out hbmp );
 						if ( hbmp != IntPtr.Zero )
 							tempImage = ShellControlHelper.FromHbitmap( hbmp, new Size( sz.cx, sz.cy ), out pBitmapSource );
