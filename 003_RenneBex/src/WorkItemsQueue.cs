@@ -241,7 +241,10 @@ namespace RenneBex
         public IEnumerator<T> GetEnumerator()
             //--------------------
         {
-            return m_List.GetEnumerator();
+            lock (m_List)
+            {
+                return new List<T>(m_List).GetEnumerator();
+            }
         }
 
         //------------------
@@ -249,7 +252,7 @@ namespace RenneBex
             //------------------
         GetEnumerator()
         {
-            return m_List.GetEnumerator();
+            return GetEnumerator();
         }
 
 
