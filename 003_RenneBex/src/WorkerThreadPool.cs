@@ -771,7 +771,12 @@ namespace RenneBex {
 			m_WorkItemTypeToTerminate = type;
 
 			try {
-				m_BusyQueue.RemoveItems(RemoveWorkItemOfType, null);
+				lock (m_Threads) {
+					int removeCount = m_BusyQueue.RemoveItems(RemoveWorkItemOfType, null);
+					if (removeCount > 0) {
+						m_NumberOfWorkerThreads -= removeCount;
+					}
+				}
 			} finally {
 				m_WorkItemTypeToTerminate = null;
 			}
