@@ -22,7 +22,7 @@ namespace RenneBex
             /// </summary>
             Unknown = 0,
             Icon = 1,
-            SmallIcon = 3,
+            SmallIcon = 2,
             List = 3,
             Details = 4,
             Thumbnail = 5,
