@@ -83,7 +83,7 @@ namespace Rennovel.Gescom.Evledor.Views.Extensions
         {
             // Preferences are applied each time the tab is selected, so the file manager picks up
             // values saved from another view.
-            if (e.Page.Name == "CFM")
+            if (e.Page.Name == "CFM" && customerFileManagerTab is not null)
             {
                 customerFileManagerTab.InitPreferences();
             }
