@@ -48,7 +48,8 @@ namespace FileCopyDialogs
         {
             isInitializing = false;
             // Overwrite is disabled when the two names differ only in letter case.
-            BtnOverwrite.IsEnabled = !IsSameName(Path.GetFileName(Path1.Text), Path.GetFileName(Path2.Text));
+            BtnOverwrite.IsEnabled = !IsSameName(Path.GetFileName(Path1.Text), Path.GetFileName(Path2.Text))
+                || string.Equals(Path.GetFileName(Path1.Text), Path.GetFileName(Path2.Text));
 
             base.OnContentRendered(e);
         }
