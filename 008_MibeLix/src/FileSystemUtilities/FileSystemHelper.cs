@@ -67,6 +67,7 @@ namespace FileSystemUtilities
             if (f.ern == FileEntries.Wrm.Invalid)
             {
                 var n = "-1?";
+                var r = d.Contains("\\\\?\\") ? "\\\\?\\".Length + 3 : 3;
 
                 // The first three characters, such as "C:\", are the lookup key. The \\?\
                 // long-path prefix is skipped first. Shorter paths use the key "-1?".
@@ -75,8 +76,8 @@ namespace FileSystemUtilities
 
                 if (LibTaskmaster.UncleanDirectoryManager.s2.ContainsKey(n))
                 {
-                    LibTaskmaster.Ytt.aw("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.TkC.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(3));
-                    f = LibTaskmaster.XwX.tr(LibTaskmaster.UncleanDirectoryManager.s2[n] + d.Substring(3));
+                    LibTaskmaster.Ytt.aw("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.TkC.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(r));
+                    f = LibTaskmaster.XwX.tr(LibTaskmaster.UncleanDirectoryManager.s2[n] + d.Substring(r));
                 }
 
                 // The message is shown whether or not the path was rerouted.
