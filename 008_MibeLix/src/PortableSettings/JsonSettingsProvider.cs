@@ -65,6 +65,8 @@ namespace PortableSettings
                 return new Newtonsoft.Json.Linq.JObject();
 
             var d = SettingsFilePath; var f = new Newtonsoft.Json.Linq.JObject();
+            if (!File.Exists(d))
+                return f;
             try
             {
                 f = JObject.Parse(File.ReadAllText(d));
@@ -143,9 +145,9 @@ namespace PortableSettings
                 if (o[n.Name] != null)
                     return o[n.Name].ToObject(System.Type.GetType(n.PropertyType.AssemblyQualifiedName));
                 else
-                    return n.DefaultValue;
+                    return new SettingsPropertyValue(n).PropertyValue;
             }
-            else return n.DefaultValue;
+            else return new SettingsPropertyValue(n).PropertyValue;
         }
         private void WritePropertyValue(Newtonsoft.Json.Linq.JObject d, string f, System.Configuration.SettingsPropertyValue n)
         {
