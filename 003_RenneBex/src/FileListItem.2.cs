@@ -191,14 +191,14 @@ namespace RenneBex
 				try
 				{
 					// With extensions hidden, files and .zip folders are moved directly. p_NewName
-					// is joined to the current directory as given, and other folders go through
-					// the base rename.
+					// is joined to the current directory, with the old extension when it has none,
+					// and other folders go through the base rename.
 					if (!shellBrowser.IsFolder || AbsoluteItemIdList.Path.EndsWith(".zip", StringComparison.CurrentCultureIgnoreCase))
 					{
 						try
 						{
 							string tmp = RenneBex.IO.Path.GetDirectoryName(origFullPath);
-							fullPath = RenneBex.IO.Path.Combine(tmp, p_NewName);
+							fullPath = RenneBex.IO.Path.Combine(tmp, System.IO.Path.HasExtension(p_NewName) ? p_NewName : p_NewName + RenneBex.IO.Path.GetExtension(origFullPath));
 							RenneBex.IO.File.Move(origFullPath, fullPath);
 							shellBrowser.ObjectName = fullPath;
 							Path = fullPath;
