@@ -293,13 +293,13 @@ namespace RenneBex
 				case 1: // Total Capacity
 					// Equal values never compare as 0. A tie gives -1 when ascending and 1 when
 					// descending.
-					nRes = nSortOrder * (dliItemX.TotalBytes > dliItemY.TotalBytes ? 1 : -1);
+					nRes = nSortOrder * (dliItemX.TotalBytes > dliItemY.TotalBytes ? 1 : (dliItemX.TotalBytes < dliItemY.TotalBytes ? -1 : 0));
 					break;
 				case 2: // Free disk space
-					nRes = nSortOrder * (dliItemX.AvailableBytes > dliItemY.AvailableBytes ? 1 : -1);
+					nRes = nSortOrder * (dliItemX.AvailableBytes > dliItemY.AvailableBytes ? 1 : (dliItemX.AvailableBytes < dliItemY.AvailableBytes ? -1 : 0));
 					break;
 				case 3: // Percent free disk space
-					nRes = nSortOrder * (dliItemX.AvailablePercent > dliItemY.AvailablePercent ? 1 : -1);
+					nRes = nSortOrder * (dliItemX.AvailablePercent > dliItemY.AvailablePercent ? 1 : (dliItemX.AvailablePercent < dliItemY.AvailablePercent ? -1 : 0));
 					break;
 				}
 				return nRes;

@@ -240,15 +240,15 @@ namespace RenneBex
 			switch (SortColumn)
 			{
 				case 1:
-					lResult = lFactor * ((lPat.TotalBytes > lArt.TotalBytes) ? 1 : -1);
+					lResult = lFactor * ((lPat.TotalBytes > lArt.TotalBytes) ? 1 : ((lPat.TotalBytes < lArt.TotalBytes) ? -1 : 0));
 					break;
 
 				case 2:
-					lResult = lFactor * ((lPat.AvailableBytes > lArt.AvailableBytes) ? 1 : -1);
+					lResult = lFactor * ((lPat.AvailableBytes > lArt.AvailableBytes) ? 1 : ((lPat.AvailableBytes < lArt.AvailableBytes) ? -1 : 0));
 					break;
 
 				case 3:
-					lResult = lFactor * ((lPat.AvailablePercent > lArt.AvailablePercent) ? 1 : -1);
+					lResult = lFactor * ((lPat.AvailablePercent > lArt.AvailablePercent) ? 1 : ((lPat.AvailablePercent < lArt.AvailablePercent) ? -1 : 0));
 					break;
 
 				default:

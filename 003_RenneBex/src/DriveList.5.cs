@@ -307,13 +307,13 @@ namespace RenneBex
                 case 1:
                     // The size, free space and percentage columns compare the raw numbers, not the
                     // displayed text.
-                    xToYCompareResult = num * ((driveListItem1).TotalBytes > driveListItem2.TotalBytes ? 1 : -1);
+                    xToYCompareResult = num * ((driveListItem1).TotalBytes > driveListItem2.TotalBytes ? 1 : ((driveListItem1).TotalBytes < driveListItem2.TotalBytes ? -1 : 0));
                     break;
                 case 2:
-                    xToYCompareResult = num * (driveListItem1.AvailableBytes > driveListItem2.AvailableBytes ? 1 : -1);
+                    xToYCompareResult = num * (driveListItem1.AvailableBytes > driveListItem2.AvailableBytes ? 1 : (driveListItem1.AvailableBytes < driveListItem2.AvailableBytes ? -1 : 0));
                     break;
                 case 3:
-                    xToYCompareResult = num * (driveListItem1.AvailablePercent > driveListItem2.AvailablePercent ? 1 : -1);
+                    xToYCompareResult = num * (driveListItem1.AvailablePercent > driveListItem2.AvailablePercent ? 1 : (driveListItem1.AvailablePercent < driveListItem2.AvailablePercent ? -1 : 0));
                     break;
                 default:
                     // This result is not multiplied by num, so an item with a missing or empty
