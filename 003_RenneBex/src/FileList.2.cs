@@ -403,6 +403,7 @@ namespace RenneBex
       // when the search also descends into them.
       this.ShellChangeNotifier.Recursive = this.SearchOptions.RecursiveSearch;
 
+      this.ShellChangeNotifier.Change -= new EventHandler<ChangeNotificationEventArgs>(OnShellChanged);
       this.ShellChangeNotifier.Change += new EventHandler<ChangeNotificationEventArgs>(OnShellChanged);
 
       this.ShellChangeNotifier.EndUpdate();

@@ -524,9 +524,9 @@ namespace RenneBex
 
             this.ShellChangeNotifier.Recursive = this.SearchOptions.RecursiveSearch;
             this.ShellChangeNotifier.EndUpdate();
-            // The constructor already subscribes this handler, so each call of Search adds one
-            // more subscription. Each extra subscription makes the handler run once more per
-            // notification.
+            // The constructor already subscribes this handler. It is detached before being attached
+            // again, so each notification is handled once however often Search is called.
+            this.ShellChangeNotifier.Change -= this.OnShellChangeNotification;
             this.ShellChangeNotifier.Change += this.OnShellChangeNotification;
 
             BackgroundWorker l_BackgroundWorker;

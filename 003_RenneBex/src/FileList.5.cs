@@ -583,8 +583,9 @@ namespace RenneBex
             // the search starts to keep the list current below the searched folders.
             this.ShellChangeNotifier.Recursive = this.SearchOptions.RecursiveSearch;
 
-			// The constructor already subscribed OnNotificationReceived, and each Search call adds
-			// it once more, so a change notification reaches the handler once per subscription.
+			// The constructor already subscribed OnNotificationReceived. It is detached before being
+			// attached again, so a change notification reaches the handler once however often Search runs.
+			this.ShellChangeNotifier.Change -= new EventHandler<ChangeNotificationEventArgs>( this.OnNotificationReceived );
 			this.ShellChangeNotifier.Change += new EventHandler<ChangeNotificationEventArgs>( this.OnNotificationReceived );
 
 			BackgroundWorker _backgroundWorker = new BackgroundWorker();
