@@ -60,6 +60,10 @@ namespace RenneBex.Tests
                 Assert.Same(list.ReturnItemInList(b), list.Remove(b));
                 Assert.Null(list.Remove(b));
                 Assert.Equal(new[] { a, c }, Paths(list));
+
+                // Extensions are hidden here (no Explorer setting): a name typed without one keeps the file's.
+                Assert.True(list.ReturnItemInList(a).Rename("renamed"));
+                Assert.True(File.Exists(Path.Combine(root, "renamed.txt")));
             }
         }
 
@@ -94,6 +98,17 @@ namespace RenneBex.Tests
                 Assert.Equal(new[] { a, b }, Paths(list));
                 FileListItem first = list.ReturnItemInList(a);
                 Assert.Same(first, list.Add(a));
+                Assert.Equal(new[] { a, b }, Paths(list));
+
+                // A path that an AddItem handler refuses is not remembered: once allowed, it is added.
+                list.Remove(b);
+                EventHandler<AddFileItemEventArgs> refuse = (s, e) => e.CanAdd = false;
+                list.AddItem += refuse;
+                list.Add(b);
+                list.AddStrings(new[] { b });
+                list.AddItem -= refuse;
+                Assert.False(list.IsItemInList(b));
+                list.Add(b);
                 Assert.Equal(new[] { a, b }, Paths(list));
             }
         }
@@ -168,6 +183,17 @@ namespace RenneBex.Tests
                 list.SearchOptions.Filter = "*.txt";
                 SearchCompletedEventArgs done = Search(list, root);
                 Assert.False(done.Cancelled);
+                Assert.Equal(new[] { "a.txt", "sub/D.TXT", "sub/c.txt" }, Paths(list).Select(p => p.Substring(root.Length + 1)));
+
+                // A search started while one runs takes its place: one completion, each file once.
+                list.Clear();
+                int completions = 0;
+                list.SearchCompleted += (s, e) => completions++;
+                list.Search(root);
+                list.Search(root);
+                Assert.True(Ui.Pump(() => completions > 0, 10000));
+                Ui.Pump(() => false, 300);
+                Assert.Equal(1, completions);
                 Assert.Equal(new[] { "a.txt", "sub/D.TXT", "sub/c.txt" }, Paths(list).Select(p => p.Substring(root.Length + 1)));
             }
         }
