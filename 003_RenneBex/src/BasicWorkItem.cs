@@ -12,7 +12,7 @@ namespace RenneBex
         private int tag;
         private string name;
         private object result;
-        private ImageFactoryThumbnailExtractorImpl.Ⴃ pointer;
+        private BasicWorkItemState state;
 
         public abstract void DoWork();
 
@@ -21,9 +21,9 @@ namespace RenneBex
             this.DoWork();
 
             // WorkDone is raised only when DoWork returns normally; an exception skips it.
-            if (this.pointer.Ⴓ != null)
+            if (this.state.WorkDone != null)
             {
-                this.pointer.Ⴓ(this, new EventArgs());
+                this.state.WorkDone(this, new EventArgs());
             }
         }
 
@@ -33,9 +33,9 @@ namespace RenneBex
             // runs on the caller's thread.
             this.IsTerminated = true;
 
-            if (this.pointer.Ⴐ != null)
+            if (this.state.Terminated != null)
             {
-                this.pointer.Ⴐ(this, new EventArgs());
+                this.state.Terminated(this, new EventArgs());
             }
         }
 
@@ -60,10 +60,10 @@ namespace RenneBex
 
         protected BasicWorkItem(bool allowAbortUponExceedingTimeLimit)
         {
-            this.pointer = new ImageFactoryThumbnailExtractorImpl.Ⴃ();
+            this.state = new BasicWorkItemState();
             // -1 means no time limit.
-            this.pointer.Ⴈ = -1;
-            this.pointer.Ⴄ = allowAbortUponExceedingTimeLimit;
+            this.state.MaxBusyTime = -1;
+            this.state.AllowAbort = allowAbortUponExceedingTimeLimit;
         }
 
         public event EventHandler WorkDone
@@ -71,12 +71,12 @@ namespace RenneBex
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                this.pointer.Ⴓ = ((EventHandler) Delegate.Combine(this.pointer.Ⴓ, value));
+                this.state.WorkDone = ((EventHandler) Delegate.Combine(this.state.WorkDone, value));
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                this.pointer.Ⴓ = ((EventHandler) Delegate.Remove(this.pointer.Ⴓ, value));
+                this.state.WorkDone = ((EventHandler) Delegate.Remove(this.state.WorkDone, value));
             }
         }
 
@@ -85,12 +85,12 @@ namespace RenneBex
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             add
             {
-                this.pointer.Ⴐ = ((EventHandler) Delegate.Combine(this.pointer.Ⴐ, value));
+                this.state.Terminated = ((EventHandler) Delegate.Combine(this.state.Terminated, value));
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             remove
             {
-                this.pointer.Ⴐ = ((EventHandler) Delegate.Remove(this.pointer.Ⴐ, value));
+                this.state.Terminated = ((EventHandler) Delegate.Remove(this.state.Terminated, value));
             }
         }
 
@@ -110,11 +110,11 @@ namespace RenneBex
         {
             get
             {
-                return this.pointer.Ⴗ;
+                return this.state.IsTerminated;
             }
             protected set
             {
-                this.pointer.Ⴗ = value;
+                this.state.IsTerminated = value;
             }
         }
 
@@ -122,15 +122,15 @@ namespace RenneBex
         {
             get
             {
-                return this.pointer.Ⴈ;
+                return this.state.MaxBusyTime;
             }
             set
             {
-                this.pointer.Ⴈ = value;
+                this.state.MaxBusyTime = value;
 
                 // Any positive limit also enables aborting, but a later zero or negative value
                 // does not switch it back off.
-                if (this.pointer.Ⴈ > 0)
+                if (this.state.MaxBusyTime > 0)
                 {
                     this.AllowAbortUponExceedingTimeLimit = true;
                 }
@@ -141,11 +141,11 @@ namespace RenneBex
         {
             get
             {
-                return this.pointer.Ⴄ;
+                return this.state.AllowAbort;
             }
             protected set
             {
-                this.pointer.Ⴄ = value;
+                this.state.AllowAbort = value;
             }
         }
 

@@ -18,7 +18,7 @@ namespace RenneBex
         /// atomic.
         /// </summary>
         private static int counter;
-        private NativeMethods.Ⴐ nativeMethod;
+        private CysarenThreadState state;
 
         public CysarenThread(WorkerThreadPool threadPool)
             : this(threadPool, false)
@@ -28,10 +28,8 @@ namespace RenneBex
         public CysarenThread(WorkerThreadPool threadPool, bool initializeCOM)
         {
             this.syncRoot = new object();
-            object obj2 = new object();
-            this.nativeMethod.Ⴍ = obj2;
-            object obj1 = new AutoResetEvent(false);
-            this.nativeMethod.ae = obj1 as AutoResetEvent;
+            this.state.SyncRoot = new object();
+            this.state.WakeEvent = new AutoResetEvent(false);
             // -1 means "not running a work item"; BusyTime returns -1 in that state.
             this.busyTimeStamp = -1L;
             if (threadPool == null)
@@ -39,14 +37,13 @@ namespace RenneBex
                 throw new ArgumentNullException("threadPool");
             }
             this.threadPool = threadPool;
-            Thread obj3 = new Thread(new ThreadStart(this.Run));
-            this.nativeMethod.Ⴓ = obj3;
+            this.state.Thread = new Thread(new ThreadStart(this.Run));
             // STA is needed only when the work items use COM objects that require a
             // single-threaded apartment, and it must be set before Start.
-            this.nativeMethod.Ⴓ.SetApartmentState(initializeCOM ? ApartmentState.STA : ApartmentState.MTA);
-            this.nativeMethod.Ⴓ.Name = "CysarenThread (pooled, #" + counter++ + ")";
-            this.nativeMethod.Ⴄ = Environment.TickCount;
-            this.nativeMethod.Ⴓ.Start();
+            this.state.Thread.SetApartmentState(initializeCOM ? ApartmentState.STA : ApartmentState.MTA);
+            this.state.Thread.Name = "CysarenThread (pooled, #" + counter++ + ")";
+            this.state.LastActiveTick = Environment.TickCount;
+            this.state.Thread.Start();
         }
 
         public IWorkItem WorkItem
@@ -57,7 +54,7 @@ namespace RenneBex
                 Monitor.Enter(syncRoot = this.syncRoot);
                 try
                 {
-                    return (IWorkItem) this.nativeMethod.Ⴈ;
+                    return this.state.WorkItem;
                 }
                 finally
                 {
@@ -72,14 +69,14 @@ namespace RenneBex
                 Monitor.Enter(syncRoot = this.syncRoot);
                 try
                 {
-                    if ((value == this.nativeMethod.Ⴈ))
+                    if ((value == this.state.WorkItem))
                     {
                         return;
                     }
-                    this.nativeMethod.Ⴈ = (IWorkItem) value;
+                    this.state.WorkItem = value;
                     if (value != null)
                     {
-                        this.nativeMethod.ae.Set();
+                        this.state.WakeEvent.Set();
                     }
                 }
                 finally
@@ -95,7 +92,7 @@ namespace RenneBex
             {
                 // TickCount wraps after about 24.9 days, so the difference can become negative
                 // across the wrap.
-                return (Environment.TickCount - this.nativeMethod.Ⴄ);
+                return (Environment.TickCount - this.state.LastActiveTick);
             }
         }
 
@@ -126,18 +123,18 @@ namespace RenneBex
 
         public bool Join(int millis)
         {
-            return this.nativeMethod.Ⴓ.Join(millis);
+            return this.state.Thread.Join(millis);
         }
 
         public void Abort()
         {
-            this.nativeMethod.Ⴓ.Abort();
+            this.state.Thread.Abort();
         }
 
         private void Run()
         {
             IWorkItem workItem = null;
-            this.nativeMethod.Ⴄ = Environment.TickCount;
+            this.state.LastActiveTick = Environment.TickCount;
 
             try
             {
@@ -145,7 +142,7 @@ namespace RenneBex
                 {
                     // Also woken by IsFinished being set, so stopping takes effect only after the
                     // current item returns.
-                    this.nativeMethod.ae.WaitOne();
+                    this.state.WakeEvent.WaitOne();
 
                     if (this.IsFinished)
                     {
@@ -174,18 +171,18 @@ namespace RenneBex
 
                         this.busyTimeStamp = -1L;
 
-                        this.nativeMethod.Ⴄ = Environment.TickCount;
+                        this.state.LastActiveTick = Environment.TickCount;
                         // Handing the thread back to the pool after the idle stamp is set means
                         // the pool sees an accurate idle time.
-                        this.threadPool.Ⴓ(this);
+                        this.threadPool.ReInsert(this);
                     }
                     finally
                     {
                         // Runs even if the work item throws, so the pool's running count stays
                         // balanced. The pool callback fires only when the count reaches zero.
-                        if (Interlocked.Decrement(ref this.threadPool.au) == 0)
+                        if (Interlocked.Decrement(ref this.threadPool.m_WorkItemsCount) == 0)
                         {
-                            this.threadPool.Ⴗ();
+                            this.threadPool.AllDone();
                         }
                     }
                 }
@@ -200,7 +197,7 @@ namespace RenneBex
             get
             {
                 object syncRoot;
-                Monitor.Enter(syncRoot = this.nativeMethod.Ⴍ);
+                Monitor.Enter(syncRoot = this.state.SyncRoot);
                 try
                 {
                     return this.isFinished;
@@ -213,12 +210,12 @@ namespace RenneBex
             private set
             {
                 object syncRoot;
-                Monitor.Enter(syncRoot = this.nativeMethod.Ⴍ);
+                Monitor.Enter(syncRoot = this.state.SyncRoot);
                 try
                 {
                     this.isFinished = value;
                     // Wakes the waiting thread so it sees the flag and leaves the loop.
-                    this.nativeMethod.ae.Set();
+                    this.state.WakeEvent.Set();
                 }
                 finally
                 {
@@ -233,7 +230,7 @@ namespace RenneBex
             {
                 // Only the event is closed; the thread is not stopped, so call Stop before Dispose
                 // or a later Set will throw.
-                this.nativeMethod.ae.Close();
+                this.state.WakeEvent.Close();
             }
         }
 

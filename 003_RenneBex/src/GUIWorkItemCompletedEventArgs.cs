@@ -11,9 +11,9 @@ namespace RenneBex
         {
             get
             {
-                return this.am.Ⴃ; ;
+                return this.result.Value;
             }
-            set { this.am.Ⴃ = value; }
+            set { this.result.Value = value; }
         }
         
         /// <summary>
@@ -28,7 +28,7 @@ namespace RenneBex
         /// Initialised before the constructor body so that assigning Result never hits a null
         /// holder.
         /// </summary>
-        private Resources.Ⴈ am = new Resources.Ⴈ();
+        private WorkItemResult result = new WorkItemResult();
 
         internal GUIWorkItemCompletedEventArgs(object a)
         {
