@@ -1191,10 +1191,6 @@ namespace RenneBex
         internal void AddBackgroundClickHandler(EventHandler value) { AddAddressBarClicked(value); }
         internal void AddIconClickHandler(EventHandler value) { AddBreadcrumbClicked(value); }
 
-        // The folder being browsed, and the smallest breadcrumb width
-        internal ItemIdList wm() { return GetAddress(); }
-        internal int wu() { return GetButtonWidth(); }
-
         // Returns the list of hidden breadcrumbs
         internal List<ItemIdList> GetHiddenBreadcrumbs()
         {

@@ -110,12 +110,12 @@ namespace RenneBex
 		{
 			// If the folder's stored settings name a column that is no longer in Columns, the
 			// setting is reset to ShellColumnInvalid so it does not point at a missing column.
-			var col_ID = m_ColumnPropertiesCache.GetSettings(m_ShellBrowser.FolderIdList).ng();
+			var col_ID = m_ColumnPropertiesCache.GetSettings(m_ShellBrowser.FolderIdList).GetSortColumn();
 			if (col_ID != SHCOLUMNID.ShellColumnInvalid)
 			{
 				if (Columns[col_ID] == null)
 				{
-					m_ColumnPropertiesCache.GetSettings(m_ShellBrowser.FolderIdList).nh(SHCOLUMNID.ShellColumnInvalid);
+					m_ColumnPropertiesCache.GetSettings(m_ShellBrowser.FolderIdList).SetSortColumn(SHCOLUMNID.ShellColumnInvalid);
 				}
 			}
 

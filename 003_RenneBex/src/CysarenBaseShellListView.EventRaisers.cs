@@ -369,10 +369,6 @@ namespace RenneBex {
 			return this.GetSettings(folder_id_list);
 		}
 
-		internal ColumnSettings my(ItemIdList folder_id_list) {
-			return this.GetSettings(folder_id_list);
-		}
-
 		internal ColumnSettings this[ItemIdList folder_id_list] {
 			get { return this.GetSettings(folder_id_list); }
 		}
@@ -454,9 +450,6 @@ namespace RenneBex {
 		public int[] ColumnWidths {
 			get { return GetWidths(); }
 		}
-		public int[] nm() {
-			return GetWidths();
-		}
 		public bool GetDefaultState() {
 			return IsChecked();
 		}
@@ -467,12 +460,6 @@ namespace RenneBex {
 			return GetColumnId();
 		}
 		public void SetSortColumn(SHCOLUMNID p_SortColumn) {
-			SetColumnId(p_SortColumn);
-		}
-		public SHCOLUMNID ng() {
-			return GetColumnId();
-		}
-		public void nh(SHCOLUMNID p_SortColumn) {
 			SetColumnId(p_SortColumn);
 		}
 

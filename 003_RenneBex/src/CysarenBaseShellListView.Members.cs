@@ -23,7 +23,7 @@ namespace RenneBex
 		/// The handler <see cref="SelectedFiles"/> calls on a change, for detaching it while the collection is
 		/// updated from the list itself.
 		/// </summary>
-		internal EventHandler lv {
+		internal EventHandler SelectedFilesChangedHandler {
 			get { return Selected_Changed; }
 		}
 

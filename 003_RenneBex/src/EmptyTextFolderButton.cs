@@ -16,7 +16,7 @@ namespace RenneBex
 			: base(e, m)
 		{
 			// The button for the folder currently being browsed shows no caption.
-			if(m.CompareTo(e.wm(), ItemIdListComparison.BrowsingFolder) == 0)
+			if(m.CompareTo(e.GetAddress(), ItemIdListComparison.BrowsingFolder) == 0)
 				this.Text = string.Empty;
 		}
 	}

@@ -60,7 +60,7 @@ namespace RenneBex {
 						if (PrivateListView != null && (object)PrivateListView.ShellBrowser != null) {
 							// With a browser present, the whole column state is loaded from the
 							// shell, using the cached width for this folder as the width.
-							LoadColumnState(PrivateListView.ShellBrowser, value, PrivateListView.GetColumnPropertiesCache().my(PrivateListView.ShellBrowser.FolderIdList).nm()[value]);
+							LoadColumnState(PrivateListView.ShellBrowser, value, PrivateListView.GetColumnPropertiesCache().GetSettings(PrivateListView.ShellBrowser.FolderIdList).ColumnWidths[value]);
 							return;
 						}
 						m_ShellIndex = value;
@@ -106,7 +106,7 @@ namespace RenneBex {
 				// Only indexes 0 to 289 load state from the shell; others keep the id with the
 				// previous index.
 				if (i >= 0 && i <= 289) {
-					LoadColumnState(PrivateListView.ShellBrowser, i, PrivateListView.GetColumnPropertiesCache().my(PrivateListView.ShellBrowser.FolderIdList).nm()[i]);
+					LoadColumnState(PrivateListView.ShellBrowser, i, PrivateListView.GetColumnPropertiesCache().GetSettings(PrivateListView.ShellBrowser.FolderIdList).ColumnWidths[i]);
 					return;
 				}
 				m_ShellColumnId = value;

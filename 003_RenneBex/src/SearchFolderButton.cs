@@ -112,7 +112,7 @@ namespace RenneBex
 		{
 			// Widths never go below the bar's minimum; a request of 20 with a minimum of 40 sets
 			// 40.
-			short w = (short)Math.Max(((AddressBar)this.GetToolBar()).wu(), e);
+			short w = (short)Math.Max(((AddressBar)this.GetToolBar()).GetButtonWidth(), e);
 			if(this.GetWidth2() == w)
 				return;
 			this.SetWidth(w);

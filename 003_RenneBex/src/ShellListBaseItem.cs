@@ -709,7 +709,7 @@ namespace RenneBex
 				// The list's own change handler is detached while the selection lists take over
 				// the new name, so the rename does not count as a selection change. The finally
 				// block reattaches it even if an update throws.
-				listView.SelectedFiles.Change -= listView.lv;
+				listView.SelectedFiles.Change -= listView.SelectedFilesChangedHandler;
 
 				try
 				{
@@ -726,7 +726,7 @@ namespace RenneBex
 				}
 				finally
 				{
-					listView.SelectedFiles.Change += listView.lv;
+					listView.SelectedFiles.Change += listView.SelectedFilesChangedHandler;
 				}
 			}
 		}
