@@ -659,12 +659,12 @@ namespace RenneBex
             }
             _dropDown.Font = Font;
 
-            _dropDown.un(GetDropDownFlag());
-            _dropDown.ul(GetDropDownShowTips());
-            _dropDown.uj(GetDropDownSize());
+            _dropDown.SetShowHidden(GetDropDownFlag());
+            _dropDown.SetShowTips(GetDropDownShowTips());
+            _dropDown.SetMaxVisibleItems(GetDropDownSize());
 
             // Associate breadcrumb with menu
-            _dropDown.ug(button);
+            _dropDown.ShowBelow(button);
 
             // Activate the breadcrumb
             button.SetPressed(true);

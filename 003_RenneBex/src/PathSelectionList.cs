@@ -292,10 +292,6 @@ namespace RenneBex {
 			return this.PathSelected(aPath, out IsSubItemOf);
 		}
 		
-		internal CheckState rn(ItemIdList pItemList) {
-			return GetItemCheckState(pItemList);
-		}
-
 		internal CheckState GetItemCheckState(ItemIdList pItemList) {
 			if(pItemList == null) return CheckState.None;
 			

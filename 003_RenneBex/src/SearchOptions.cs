@@ -53,11 +53,6 @@ namespace RenneBex
 			set { SetFindData(value); }
 		}
 
-		internal void ajt(WIN32_FIND_DATA value)
-		{
-			SetFindData(value);
-		}
-
 		public long MaxFileSize
 		{
 			get

@@ -187,7 +187,7 @@ namespace RenneBex
 
                             try
                             {
-                                this.searchOptions.ajt(fd);
+                                this.searchOptions.CurrentlySearchedItem = fd;
 
                                 if (true == this.searchOptions.FilterMatches(fileName) &&
                                     true == this.fileMatcher.FileMatches(this.searchOptions, path))

@@ -282,9 +282,9 @@ namespace RenneBex
                         {
                             ShellFolder l_RootedAt = l_TreeView.RootedAt;
                             bool l_IsWithinRoot;
-                            // When bar() is true, the RootedAt special folder is checked;
+                            // When IsRootedAtSpecialFolder() is true, the RootedAt special folder is checked;
                             // otherwise RootedAtFileSystemFolder is checked.
-                            if (l_TreeView.bar())
+                            if (l_TreeView.IsRootedAtSpecialFolder())
                             {
                                 l_IsWithinRoot = IsFolderWithinRoot(l_RootedAt, p_ItemIdList);
                             }

@@ -387,28 +387,6 @@ namespace RenneBex
             GetOverlayIndex(iconIndex, overlayIndex);
         }
 
-        // The list items' thumbnail helper calls: the image list, the cached icon index, the overlay index and
-        // the replacement of an icon by its thumbnail.
-        internal ImageList bek()
-        {
-            return GetOrCreateImageList();
-        }
-
-        internal int bet(int iconIndex, bool forOverlay, ItemIdList itemIdList)
-        {
-            return GetIconIndex(iconIndex, forOverlay, itemIdList);
-        }
-
-        internal int beu(int iconIndex, int overlayIndex)
-        {
-            return GetOverlayIndex(iconIndex, overlayIndex);
-        }
-
-        internal void bev(int index, Image image)
-        {
-            ReplaceImage(index, image);
-        }
-
         private static Size EmptySize = new Size(0, 0);
     }
 }

@@ -972,7 +972,7 @@ namespace RenneBex
 
 			listView.TryUpdateThumbnail(this, ref thumb);
 
-			listView.GetThumbnailHelper().bev(this.ImageIndex, thumb);
+			listView.GetThumbnailHelper().ReplaceImage(this.ImageIndex, thumb);
 
 			UpdateImageIndex();
 		}
@@ -1005,7 +1005,7 @@ namespace RenneBex
 			// Nothing happens unless the control is currently using the thumbnail helper's list.
 			// In that case the counter is not incremented, so the matching Finally call does not
 			// reattach the list either.
-			if(this.ShellListView.LargeImageList != this.ShellListView.GetThumbnailHelper().bek())
+			if(this.ShellListView.LargeImageList != this.ShellListView.GetThumbnailHelper().GetOrCreateImageList())
 			{
 				return;
 			}
@@ -1019,7 +1019,7 @@ namespace RenneBex
 				return;
 			}
 
-			if(this.ShellListView.LargeImageList == this.ShellListView.GetThumbnailHelper().bek())
+			if(this.ShellListView.LargeImageList == this.ShellListView.GetThumbnailHelper().GetOrCreateImageList())
 			{
 				// The list is detached only when the icon or a non-negative overlay really
 				// changes. An unchanged item causes no repaint.
@@ -1038,7 +1038,7 @@ namespace RenneBex
 
 				if(m_ImageListUpdateCounter == 0)
 				{
-					this.ShellListView.LargeImageList = this.ShellListView.GetThumbnailHelper().bek();
+					this.ShellListView.LargeImageList = this.ShellListView.GetThumbnailHelper().GetOrCreateImageList();
 				}
 			}
 		}
@@ -1075,7 +1075,7 @@ namespace RenneBex
 
 			// When bForceLoading is true, the helper also gets the pidl so it can load the icon
 			// itself. Otherwise only the system index is used.
-			Int32 imageIndex = this.ShellListView.GetThumbnailHelper().bet(nPidlIndex, false, bForceLoading ? AbsoluteItemIdList : null);
+			Int32 imageIndex = this.ShellListView.GetThumbnailHelper().GetIconIndex(nPidlIndex, false, bForceLoading ? AbsoluteItemIdList : null);
 
 			if(ImageIndex != imageIndex)
 			{
@@ -1102,7 +1102,7 @@ namespace RenneBex
 				return;
 			}
 
-			this.ShellListView.GetThumbnailHelper().beu(nPidlIndex, nOverlayIndex);
+			this.ShellListView.GetThumbnailHelper().GetOverlayIndex(nPidlIndex, nOverlayIndex);
 
 			if(OverlayImage != nOverlayIndex)
 			{
@@ -1303,7 +1303,7 @@ namespace RenneBex
 						{	// do thumbnails
 							ShellThumbnailExtractor.Instance.GetThumbnailAsync(	SynchronizationContext.Current, 
 																				this.AbsoluteItemIdList, 
-																				new GetThumbnailArgs(listView.GetThumbnailHelper().bek().ImageSize, true, null, !listView.FastFolderThumbnails && AbsoluteItemIdList.IsFolder, false), 
+																				new GetThumbnailArgs(listView.GetThumbnailHelper().GetOrCreateImageList().ImageSize, true, null, !listView.FastFolderThumbnails && AbsoluteItemIdList.IsFolder, false), 
 																				this.OnThumbnailLoaded, 
 																				workItemTag);
 						}
@@ -1335,7 +1335,7 @@ namespace RenneBex
 
 			// rn is called on a worker thread, and its result goes to the UI thread through
 			// SetCheckState.
-			CheckState cs = listView.ShellControlConnector.SelectionList.rn(AbsoluteItemIdList);
+			CheckState cs = listView.ShellControlConnector.SelectionList.GetItemCheckState(AbsoluteItemIdList);
 
 			SetCheckState(cs);
 		}

@@ -61,7 +61,7 @@ namespace RenneBex
 		/// <summary>
 		/// True if the tree is rooted at a special folder rather than at a file system folder.
 		/// </summary>
-		internal bool bar() {
+		internal bool IsRootedAtSpecialFolder() {
 			return string.IsNullOrEmpty(RootedAtFileSystemFolder);
 		}
 	}

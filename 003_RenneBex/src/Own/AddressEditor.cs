@@ -27,7 +27,7 @@ namespace RenneBex
 		/// <summary>
 		/// Fills the menu for the breadcrumb and shows it below the breadcrumb.
 		/// </summary>
-		internal void ug(SearchFolderButton button)
+		internal void ShowBelow(SearchFolderButton button)
 		{
 			m_Refilling = true;
 			try
@@ -68,7 +68,7 @@ namespace RenneBex
 		/// <summary>
 		/// Sets the number of items shown without scrolling.
 		/// </summary>
-		internal void uj(int count)
+		internal void SetMaxVisibleItems(int count)
 		{
 			m_MaxItemCount = Math.Max(1, count);
 		}
@@ -76,7 +76,7 @@ namespace RenneBex
 		/// <summary>
 		/// Sets whether the items show the full path as tooltip.
 		/// </summary>
-		internal void ul(bool showTips)
+		internal void SetShowTips(bool showTips)
 		{
 			ShowItemToolTips = showTips;
 		}
@@ -84,7 +84,7 @@ namespace RenneBex
 		/// <summary>
 		/// Sets whether hidden folders are listed.
 		/// </summary>
-		internal void un(bool showHidden)
+		internal void SetShowHidden(bool showHidden)
 		{
 			m_ShowHidden = showHidden;
 		}
