@@ -43,7 +43,7 @@ namespace RenneBex
                 // Runs even on an early return or an exception, so the item's flag is always
                 // cleared after the check.
                 if (m_Item is FileListItem)
-                    (m_Item as FileListItem).e_ = false;
+                    (m_Item as FileListItem).SetIsPathBeingChecked(false);
             }
         }
 

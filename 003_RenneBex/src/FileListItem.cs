@@ -15,14 +15,6 @@ namespace RenneBex
     public class FileListItem : CustomFileListItem
     {
         /// <summary>
-        /// Set when the background check whether the item's path still exists is done (false) or pending.
-        /// </summary>
-        internal bool e_
-        {
-            set { SetIsPathBeingChecked(value); }
-        }
-
-        /// <summary>
         /// Fills the columns only once: after a full or fallback fill sets ColumnInfoAvailable,
         /// later calls do nothing until that flag is cleared elsewhere.
         /// </summary>
