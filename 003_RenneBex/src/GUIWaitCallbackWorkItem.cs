@@ -9,7 +9,7 @@ namespace RenneBex
     internal class GUIWaitCallbackWorkItem : BasicWorkItem
     {
         private AsyncOperation m_Operation;
-        private EventHandler<GUIWorkItemCompletedEventArgs> an;
+        private EventHandler<GUIWorkItemCompletedEventArgs> m_Completed;
 
         private readonly WaitCallback m_WaitCallBack;
 
@@ -18,11 +18,11 @@ namespace RenneBex
         internal event EventHandler<GUIWorkItemCompletedEventArgs> Completed
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { an += value; }
+            add { m_Completed += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                an -= value;
+                m_Completed -= value;
             }
         }
 
@@ -78,25 +78,23 @@ namespace RenneBex
 
         private void PostCompleted(object pResult)
         {
-            // This instance is discarded; the args actually raised are created in the callback.
-            new GUIWorkItemCompletedEventArgs(pResult);
             // PostOperationCompleted also ends the operation, so it must be called only once per
             // item; it runs the callback on the captured context.
-            m_Operation.PostOperationCompleted(new SendOrPostCallback(ao), pResult);
+            m_Operation.PostOperationCompleted(new SendOrPostCallback(RaiseCompleted), pResult);
         }
 
         protected virtual void OnCompleted(GUIWorkItemCompletedEventArgs e)
         {
             // Copying the delegate first avoids a race with a handler being removed between the
             // null check and the call.
-            var eventHandler = an; 
+            var eventHandler = m_Completed; 
             if (eventHandler != null)
             {
                 eventHandler(this, e);
             }
         }
 
-        void ao(object state)
+        void RaiseCompleted(object state)
         {
             OnCompleted(new GUIWorkItemCompletedEventArgs(state));
         }
