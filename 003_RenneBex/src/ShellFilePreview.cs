@@ -1,139 +1,228 @@
 using System;
-using System.Drawing;
-using ComTypes = System.Runtime.InteropServices.ComTypes;
+using System.ComponentModel;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace RenneBex
 {
-    /// <summary>
-    /// Shows a thumbnail inside the hosting ShellFilePreview. The image stays hidden and disabled
-    /// until Show is called.
-    /// </summary>
-    internal class ThumbnailPreviewHandler : BasePreviewHandler
-    {
-        #region Fields (2) 
+	/// <summary>
+	/// Preview pane for a shell item. A file with a registered preview handler is shown by that
+	/// handler in a child window; PDF files without one by the PDF control; everything else, and
+	/// files whose handler fails, as a thumbnail.
+	/// </summary>
+	[ToolboxItem(true), Description("Shows a preview of the selected file.")]
+	public class ShellFilePreview : Control, ICommonPreviewHandlerHost, IShellControlConnectorTarget
+	{
+		private readonly SynchronizationContext m_UiContext;
+		private IShellPreviewHandler m_Handler;
+		private ItemIdList m_ItemIdList;
+		private ShellControlConnector m_ShellControlConnector;
 
-        private ThumbnailImage cysarenThumbnailImage;
-        private ShellFilePreview myShellPanel;
+		public ShellFilePreview()
+		{
+			m_UiContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+		}
 
-        #endregion Fields 
-        #region Methods (8) 
+		/// <summary>Occurs when a preview has been loaded.</summary>
+		[Category("ShellBrowser"), Description("Occurs when a preview has been loaded.")]
+		public event EventHandler AfterPreviewLoaded;
 
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && cysarenThumbnailImage != null)
-            {
-                this.cysarenThumbnailImage.Dispose();
-                this.cysarenThumbnailImage = null;
-            }
-            base.Dispose(disposing);
-        }
+		/// <summary>
+		/// The previewed item; setting it loads its preview, null clears the pane.
+		/// </summary>
+		[Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		public ItemIdList ItemIdList
+		{
+			get { return m_ItemIdList; }
+			set { LoadPreview(value); }
+		}
 
-        public override bool Load(ICommonPreviewHandlerHost hostModel, string path, ItemIdList item)
-        {
-            base.Load(hostModel, path, item);
-            // The host must be a ShellFilePreview; any other host leaves myShellPanel null and the
-            // lines below throw.
-            this.myShellPanel = hostModel as ShellFilePreview;
+		/// <summary>Connects the pane to the selection of the other connected controls.</summary>
+		[Category("ShellBrowser"), DefaultValue(null)]
+		public ShellControlConnector ShellControlConnector
+		{
+			get { return m_ShellControlConnector; }
+			set
+			{
+				if (m_ShellControlConnector != null)
+					m_ShellControlConnector.DeregisterShellControl(this);
+				m_ShellControlConnector = value;
+				if (m_ShellControlConnector != null)
+					m_ShellControlConnector.RegisterShellControl(this);
+			}
+		}
 
-            cysarenThumbnailImage = new ThumbnailImage();
-            cysarenThumbnailImage.Dock = DockStyle.Fill;
-            cysarenThumbnailImage.Parent = this.myShellPanel;
-            cysarenThumbnailImage.Enabled = false;
-            cysarenThumbnailImage.Visible = false;
-            cysarenThumbnailImage.IconsAsThumnbnails = false;
-            cysarenThumbnailImage.DoubleClick += new EventHandler(cysarenThumbnailImage_DoubleClick);
-            cysarenThumbnailImage.Click += new EventHandler(cysarenThumbnailImage_Click);
-            cysarenThumbnailImage.ThumbnailLoaded += new EventHandler(cysarenThumbnailImage_ThumbnailLoaded);
-            this.myShellPanel.Controls.Add(cysarenThumbnailImage);
-            cysarenThumbnailImage.EndInit();
-            return true;
-        }
+		public void FolderChanged(ItemIdList p_ItemIdList)
+		{
+			LoadPreview(null);
+		}
 
-        public override void Show()
-        {
-            if (cysarenThumbnailImage != null)
-            {
-                // Loads the thumbnail for the current item. ThumbnailLoaded hides and disables it
-                // again when no image results.
-                this.cysarenThumbnailImage.SelectedFileChange(this.ItemIdList);
-                this.cysarenThumbnailImage.Show();
-                this.cysarenThumbnailImage.Enabled = true;
-            }
-        }
+		public void SelectedFileChange(ItemIdList p_ItemIdList)
+		{
+			LoadPreview(p_ItemIdList);
+		}
 
-        /// <summary>
-        /// Assumes Load has run, because cysarenThumbnailImage is not checked for null here.
-        /// </summary>
-        public override void Resize()
-        {
-            this.cysarenThumbnailImage.Refresh();
-        }
+		private void LoadPreview(ItemIdList item)
+		{
+			UnloadPreview();
+			m_ItemIdList = item;
+			if (ItemIdList.IsNullOrInvalid(item))
+				return;
 
-        public override void Unload()
-        {
-            this.cysarenThumbnailImage.ClearImage();
-            this.Dispose();
-        }
+			string path = item.Path;
+			string extension = item.IsFolder || string.IsNullOrEmpty(path) ? string.Empty : RenneBex.IO.Path.GetExtension(path);
+			Guid handlerId = extension.Length > 0 ? CommonPreviewHandler.PreviewHandlerGuidForType(extension) : Guid.Empty;
+			if (handlerId != Guid.Empty)
+			{
+				PreviewHostControl host = null;
+				try
+				{
+					host = new PreviewHostControl(this, handlerId, WorkerThreadPool.Instance);
+					host.Dock = DockStyle.Fill;
+					Controls.Add(host);
+					m_Handler = host;
+					// The outcome arrives in OnCommonPreviewHandlerLoaded.
+					host.Load(this, path, item);
+					return;
+				}
+				catch (Exception e)
+				{
+					Log.LogException("Creating the preview handler failed", e);
+					m_Handler = null;
+					if (host != null)
+						host.Dispose();
+				}
+			}
 
-        private void cysarenThumbnailImage_ThumbnailLoaded(object sender, EventArgs e)
-        {
-            Image image = cysarenThumbnailImage.Image;
-            if (image == null)
-            {
-                cysarenThumbnailImage.Visible = false;
-                cysarenThumbnailImage.Enabled = false;
-            }
-            // The flag passed on is true when an image was loaded.
-            this.myShellPanel.OnAfterPreviewLoaded(new AfterLoadedPreviewEventArgs(this.ItemIdList.DisplayPath, cysarenThumbnailImage.Image != null));
-        }
+			BasePreviewHandler handler = null;
+			if (string.Equals(extension, ".pdf", StringComparison.OrdinalIgnoreCase))
+			{
+				handler = new PdfPreviewHandler();
+				if (!handler.Load(this, path, item))
+				{
+					handler.Dispose();
+					handler = null;
+				}
+			}
+			if (handler == null)
+			{
+				handler = new ThumbnailPreviewHandler();
+				handler.Load(this, path, item);
+			}
+			m_Handler = handler;
+			handler.Show();
+		}
 
-        private void cysarenThumbnailImage_Click(object sender, EventArgs e)
-        {
-            myShellPanel.RaiseClick(e);
-        }
+		private void UnloadPreview()
+		{
+			IShellPreviewHandler handler = m_Handler;
+			m_Handler = null;
+			m_ItemIdList = null;
+			if (handler == null)
+				return;
+			handler.Unload();
+			BasePreviewHandler basePreviewHandler = handler as BasePreviewHandler;
+			if (basePreviewHandler != null)
+				basePreviewHandler.Dispose();
+		}
 
-        private void cysarenThumbnailImage_DoubleClick(object sender, EventArgs e)
-        {
-            // Double-clicks are ignored while the panel or the image is disabled, which covers the
-            // time before Show and after an empty load.
-            if (!myShellPanel.Enabled || !cysarenThumbnailImage.Enabled)
-                return;
-            if (this.ItemIdList == null)
-                return;
-            ShellBrowser sb = new ShellBrowser();
-            try
-            {
-                sb.AbsoluteItemIdList = this.ItemIdList;
-                // Runs the context menu command with an empty verb on the shown item. The browser
-                // is disposed even if the command throws.
-                sb.InvokeContextMenuCommand(string.Empty);
-            }
-            finally
-            {
-                if(sb != null) sb.Dispose();
-            }
-            this.myShellPanel.RaiseDoubleClick(e);
-        }
+		#region ICommonPreviewHandlerHost Members
 
-        #endregion Methods 
-    }
+		public SynchronizationContext GetSynchronizationContext()
+		{
+			return m_UiContext;
+		}
 
-    /// <summary>
-    /// Hosts the ActiveX control identified by this class id.
-    /// </summary>
-    internal class PdfViewerHost : AxHost
-    {
-        private const string _ActiveXId = "ca8a9780-280d-11cf-a24d-444553540000";
-        internal PdfViewerHost() : base(_ActiveXId) { }
-        public global::RenneBex.Com.IAcroAXDocShim  GetDocument()
-        {
-            // AxHost creates the control together with the window handle, so the handle must exist
-            // before GetOcx.
-            if (!this.IsHandleCreated)
-                this.CreateHandle();
-            // Returns null if the control does not expose IAcroAXDocShim.
-            return this.GetOcx() as  global::RenneBex.Com.IAcroAXDocShim ;
-        }
-    }
+		public RECT GetDisplayRect()
+		{
+			return new RECT(ClientRectangle);
+		}
+
+		public IntPtr GetWindowHandle()
+		{
+			return Handle;
+		}
+
+		/// <summary>
+		/// Shows the loaded preview; when the handler failed, the item is shown as a thumbnail
+		/// instead. Results of a preview that was replaced meanwhile are ignored.
+		/// </summary>
+		public void OnCommonPreviewHandlerLoaded(IShellPreviewHandler sender, ItemIdList pItemIdList, bool succeeded, Exception loadException)
+		{
+			if (sender == null || !ReferenceEquals(sender, m_Handler))
+				return;
+			if (succeeded)
+			{
+				sender.Show();
+				OnAfterPreviewLoaded(new AfterLoadedPreviewEventArgs(pItemIdList.Path, true));
+				return;
+			}
+
+			if (loadException != null)
+				Log.LogException("Loading the preview failed", loadException);
+			ItemIdList item = m_ItemIdList;
+			UnloadPreview();
+			m_ItemIdList = item;
+			ImagePreviewHandler handler = new ImagePreviewHandler();
+			handler.Load(this, item.Path, item);
+			m_Handler = handler;
+			handler.Show();
+		}
+
+		#endregion
+
+		/// <summary>
+		/// The synchronization context of the UI thread the pane was created on.
+		/// </summary>
+		public SynchronizationContext GetUiSynchronizationContext()
+		{
+			return m_UiContext;
+		}
+
+		protected internal virtual void OnAfterPreviewLoaded(EventArgs e)
+		{
+			EventHandler handler = AfterPreviewLoaded;
+			if (handler != null)
+				handler(this, e);
+		}
+
+		/// <summary>Raises Click for a click on the preview.</summary>
+		internal new void OnClick(EventArgs e)
+		{
+			base.OnClick(e);
+		}
+
+		/// <summary>Raises DoubleClick for a double-click on the preview.</summary>
+		internal new void OnDoubleClick(EventArgs e)
+		{
+			base.OnDoubleClick(e);
+		}
+
+		internal void RaiseClick(EventArgs e)
+		{
+			base.OnClick(e);
+		}
+
+		internal void RaiseDoubleClick(EventArgs e)
+		{
+			base.OnDoubleClick(e);
+		}
+
+		protected override void OnResize(EventArgs e)
+		{
+			base.OnResize(e);
+			if (m_Handler != null)
+				m_Handler.Resize();
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				ShellControlConnector = null;
+				UnloadPreview();
+			}
+			base.Dispose(disposing);
+		}
+	}
 }
