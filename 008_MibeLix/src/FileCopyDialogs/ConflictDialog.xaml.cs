@@ -24,9 +24,9 @@ namespace FileCopyDialogs
             B = new FileInfo(pathB);
 
             Path1.Text = A.FullName;
-            Date1.Text = LibTaskmaster.XwX.CsJ(A.LastWriteTimeUtc.ToLocalTime());
+            Date1.Text = LibTaskmaster.FileSystem.FormatDate(A.LastWriteTimeUtc.ToLocalTime());
             Path2.Text = B.FullName;
-            Date2.Text = LibTaskmaster.XwX.CsJ(B.LastWriteTimeUtc.ToLocalTime());
+            Date2.Text = LibTaskmaster.FileSystem.FormatDate(B.LastWriteTimeUtc.ToLocalTime());
 
             // Only pathA is checked. If pathA is a folder, both sides are shown as "Directory",
             // and the file sizes are never read.
@@ -37,8 +37,8 @@ namespace FileCopyDialogs
             }
             else
             {
-                Size1.Text = $"Size: ({(A as FileInfo).Length}) ({LibTaskmaster.XwX.bl2((A as FileInfo).Length)})";
-                Size2.Text = $"Size: ({(B as FileInfo).Length}) ({LibTaskmaster.XwX.bl2((B as FileInfo).Length)})";
+                Size1.Text = $"Size: ({(A as FileInfo).Length}) ({LibTaskmaster.FileSystem.FormatSize((A as FileInfo).Length)})";
+                Size2.Text = $"Size: ({(B as FileInfo).Length}) ({LibTaskmaster.FileSystem.FormatSize((B as FileInfo).Length)})";
             }
         }
 
@@ -76,7 +76,7 @@ namespace FileCopyDialogs
             if (!pathB.Contains(".")) return true;
             return (
                 string.Equals(pathA.Substring(pathA.LastIndexOf(".")), pathB.Substring(pathB.LastIndexOf(".")))
-             && LibTaskmaster.IANA.XgV(pathA, pathB));
+             && LibTaskmaster.IANA.SameMediaType(pathA, pathB));
         }
         public void ApplyResolution()
         {

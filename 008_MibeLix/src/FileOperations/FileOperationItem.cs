@@ -21,7 +21,7 @@ namespace FileOperations
         private string fileName;
         public string ParentPath { get => parentPath; }
         private string parentPath;
-        protected mfJ.ProgressReporter itemType;
+        protected ProgressReporting.ProgressReporter itemType;
         public long BytesProcessed;
         private long bytesTotal;
         private Jobs.TaskResult status;
@@ -48,7 +48,7 @@ namespace FileOperations
         /// </summary>
         public string SourcePath { get => destinationDir; }
         public string TargetPath { get => fileName; set => fileName = value; }
-        public mfJ.ProgressReporter ItemType { get => itemType; }
+        public ProgressReporting.ProgressReporter ItemType { get => itemType; }
         public long BytesCopied { get => BytesProcessed; set => BytesProcessed = value; }
         public long BytesTotal { get => bytesTotal; set => bytesTotal = value; }
         /// <summary>

@@ -31,7 +31,7 @@ namespace FileSystemUtilities
             else
                 return new string(d.Where(a => !Path.GetInvalidPathChars().ToList().Contains(a)).ToArray());
         }
-        public static bool IsRooted(string d) => LibTaskmaster.vqq.Paths.cxY(d);
+        public static bool IsRooted(string d) => LibTaskmaster.PathTools.Paths.IsRooted(d);
         /// <summary>
         /// Returns false when the file already has every bit of the named attribute, for example
         /// "ReparsePoint". f must parse as a FileAttributes name, or Enum.Parse throws.
@@ -44,7 +44,7 @@ namespace FileSystemUtilities
             var o = (uint)(System.IO.FileAttributes)Enum.Parse(typeof(System.IO.FileAttributes), f);
             if ((n & o) == o)
             {
-                LibTaskmaster.Ytt.mY("[FILE]", "[FileSystemUtilities]", LibTaskmaster.TkC.Verbose, LibTaskmaster.wZX.vQ4($"FORBIDDEN [{f}] - Attribs -> {(System.IO.FileAttributes)n} == {(System.IO.FileAttributes)o} : {d}\n{Environment.StackTrace}"));
+                LibTaskmaster.Log.Error("[FILE]", "[FileSystemUtilities]", LibTaskmaster.LogLevel.Verbose, LibTaskmaster.LogText.Prepare($"FORBIDDEN [{f}] - Attribs -> {(System.IO.FileAttributes)n} == {(System.IO.FileAttributes)o} : {d}\n{Environment.StackTrace}"));
                 return false;
             }
             return true;
@@ -62,9 +62,9 @@ namespace FileSystemUtilities
         }
         public static FileEntries.FileEntry GetDirectoryInfo(string d)
         {
-            FileEntries.FileEntry f = LibTaskmaster.XwX.tr(d);
+            FileEntries.FileEntry f = LibTaskmaster.FileSystem.GetEntry(d);
 
-            if (f.ern == FileEntries.Wrm.Invalid)
+            if (f.Kind == FileEntries.EntryKind.Invalid)
             {
                 var n = "-1?";
                 var r = d.Contains("\\\\?\\") ? "\\\\?\\".Length + 3 : 3;
@@ -74,10 +74,10 @@ namespace FileSystemUtilities
                 if (d.Length >= 3)
                     n = d.Contains("\\\\?\\") ? d.Substring("\\\\?\\".Length, 3) : d.Substring(0, 3);
 
-                if (LibTaskmaster.UncleanDirectoryManager.s2.ContainsKey(n))
+                if (LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots.ContainsKey(n))
                 {
-                    LibTaskmaster.Ytt.aw("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.TkC.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(r));
-                    f = LibTaskmaster.XwX.tr(LibTaskmaster.UncleanDirectoryManager.s2[n] + d.Substring(r));
+                    LibTaskmaster.Log.Trace("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.LogLevel.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(r));
+                    f = LibTaskmaster.FileSystem.GetEntry(LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots[n] + d.Substring(r));
                 }
 
                 // The message is shown whether or not the path was rerouted.
@@ -87,47 +87,47 @@ namespace FileSystemUtilities
         }
         public static FileEntries.FileEntry GetFileInfo(string d)
         {
-            FileEntries.FileEntry f = LibTaskmaster.XwX.tr(d);
+            FileEntries.FileEntry f = LibTaskmaster.FileSystem.GetEntry(d);
 
-            if (f.ern == FileEntries.Wrm.Invalid)
+            if (f.Kind == FileEntries.EntryKind.Invalid)
             {
                 var n = "-1?";
 
                 if (d.Length >= 3)
                     n = d.Contains("\\\\?\\") ? d.Substring("\\\\?\\".Length, 3) : d.Substring(0, 3);
 
-                if (LibTaskmaster.UncleanDirectoryManager.s2.ContainsKey(n))
+                if (LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots.ContainsKey(n))
                 {
-                    LibTaskmaster.Ytt.aw("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.TkC.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(3));
-                    f = LibTaskmaster.XwX.tr(LibTaskmaster.UncleanDirectoryManager.s2[n] + d.Substring(3));
+                    LibTaskmaster.Log.Trace("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.LogLevel.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(3));
+                    f = LibTaskmaster.FileSystem.GetEntry(LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots[n] + d.Substring(3));
                 }
                 LibTaskmaster.TMStatic.HUD.Snack.Message($"PATH IS SYSTEM32 !! {Environment.NewLine}{d}");
             }
             return f;
         }
-        public static bool Exists(string d) => LibTaskmaster.IANA.w5(d);
+        public static bool Exists(string d) => LibTaskmaster.IANA.Exists(d);
         public static string ComposeBackupName(string d, string f, DateTime n, DateTime o, System.IO.FileAttributes s = System.IO.FileAttributes.Normal)
         {
-            // Paths of 260 characters or more are passed through XwX.en when HN is set, which
+            // Paths of 260 characters or more are passed through FileSystem.ToLongPath when HN is set, which
             // relates to the classic MAX_PATH limit.
-            var t = d.Length >= 260 && LibTaskmaster.E_JsonDefaultSettings.HN ? LibTaskmaster.XwX.en(d) : d;
+            var t = d.Length >= 260 && LibTaskmaster.E_JsonDefaultSettings.LongPaths ? LibTaskmaster.FileSystem.ToLongPath(d) : d;
             try
             {
                 void v(string x)
                 {
                     try
                     {
-                        var z = LibTaskmaster.E_JsonDefaultSettings.HN ? LibTaskmaster.XwX.en(x) : x;
+                        var z = LibTaskmaster.E_JsonDefaultSettings.LongPaths ? LibTaskmaster.FileSystem.ToLongPath(x) : x;
 
-                        if (LibTaskmaster.XwX.ecz(z))
+                        if (LibTaskmaster.FileSystem.FileExists(z))
                             Alphaleonis.Win32.Filesystem.File.Delete(z, true);
-                        else if (LibTaskmaster.XwX.Lel(z))
+                        else if (LibTaskmaster.FileSystem.DirectoryExists(z))
                             Alphaleonis.Win32.Filesystem.Directory.Delete(z, true);
                     }
                     catch (Exception exc_INNER)
                     {
                         if (!string.IsNullOrEmpty(x) && IsSamePath(x, $"{System.IO.FileAttributes.ReparsePoint}"))
-                            LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, "KERNEL ERROR!\t" + x, exc_INNER);
+                            LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, "KERNEL ERROR!\t" + x, exc_INNER);
                     }
                 }
 
@@ -152,7 +152,7 @@ namespace FileSystemUtilities
                     tryCount++;
                     s |= System.IO.FileAttributes.Normal;
                 }
-                LibTaskmaster.XwX.nbh(t, s, n, o);
+                LibTaskmaster.FileSystem.CreateDirectory(t, s, n, o);
                 int waitCount = 0;
                 // Waits up to 50 × 100 ms, about 5 s, for the folder to report empty.
                 while (Alphaleonis.Win32.Filesystem.Directory.GetFileSystemEntries(t).Length > 0 && waitCount++ < 50)
@@ -162,29 +162,29 @@ namespace FileSystemUtilities
                 {
                     try
                     {
-                        LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, $"CREATING DIRECTORY! {d}");
+                        LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, $"CREATING DIRECTORY! {d}");
                         Alphaleonis.Win32.Filesystem.Directory.Move(t, d);
                     }
-                    catch (Exception exc) { LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, "TrashTrueDir rename prep\t" + d + "\r\n" + exc); }
+                    catch (Exception exc) { LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, "TrashTrueDir rename prep\t" + d + "\r\n" + exc); }
                 }
 
                 return d;
             }
             catch
             {
-                if (!LibTaskmaster.XwX.Lel(t)) LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, "TrashTrueDir x1\t" + d);
-                else if (d != null) LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, "TrashTrueDir x4b?\t" + d, null);
+                if (!LibTaskmaster.FileSystem.DirectoryExists(t)) LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, "TrashTrueDir x1\t" + d);
+                else if (d != null) LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, "TrashTrueDir x4b?\t" + d, null);
                 return d;
             }
         }
         public static string ComposeUniqueName(string d, DateTime f, DateTime n, System.IO.FileAttributes o = System.IO.FileAttributes.Normal)
         {
-            var s = d.Length >= 260 && LibTaskmaster.E_JsonDefaultSettings.HN ? LibTaskmaster.XwX.en(d) : d;
+            var s = d.Length >= 260 && LibTaskmaster.E_JsonDefaultSettings.LongPaths ? LibTaskmaster.FileSystem.ToLongPath(d) : d;
             try
             {
                 // For an existing file, the attributes and times are reset in place. If that
                 // fails, the file is deleted and the folder path is taken instead.
-                if (LibTaskmaster.XwX.ecz(s))
+                if (LibTaskmaster.FileSystem.FileExists(s))
                     try
                     {
                         Alphaleonis.Win32.Filesystem.File.SetAttributes(s, System.IO.FileAttributes.Normal);
@@ -196,15 +196,15 @@ namespace FileSystemUtilities
                     {
                         Alphaleonis.Win32.Filesystem.File.Delete(s);
                     }
-                else if (LibTaskmaster.XwX.Lel(s))
+                else if (LibTaskmaster.FileSystem.DirectoryExists(s))
                     Alphaleonis.Win32.Filesystem.Directory.Move(s, $"{s}.subsequent");
 
                 return ComposeBackupName(d, null, f, n, o);
             }
             catch
             {
-                if (!LibTaskmaster.XwX.Lel(s)) LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Verbose, "TrashTrueFile x1\t" + d);
-                else if (d != null) LibTaskmaster.Ytt.aw("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.TkC.Warning, "TrashTrueFile x4b?\t" + d);
+                if (!LibTaskmaster.FileSystem.DirectoryExists(s)) LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Verbose, "TrashTrueFile x1\t" + d);
+                else if (d != null) LibTaskmaster.Log.Trace("KERNEL", "FileSystemUtilities.FileSystemHelper", LibTaskmaster.LogLevel.Warning, "TrashTrueFile x4b?\t" + d);
                 return d;
             }
         }

@@ -8,18 +8,18 @@ using Microsoft.Win32;
 
 namespace LibTaskmaster
 {
-    public static class XwX
+    public static class FileSystem
     {
         /// <summary> The kind of entry a path names; a malformed or absent path is Invalid. </summary>
-        public static FileEntries.FileEntry tr(string d)
-            => new FileEntries.FileEntry(ecz(d) ? FileEntries.Wrm.File : Lel(d) ? FileEntries.Wrm.Directory : FileEntries.Wrm.Invalid);
+        public static FileEntries.FileEntry GetEntry(string d)
+            => new FileEntries.FileEntry(FileExists(d) ? FileEntries.EntryKind.File : DirectoryExists(d) ? FileEntries.EntryKind.Directory : FileEntries.EntryKind.Invalid);
         /// <summary> The long-path form of a full path (\\?\C:\… or \\?\UNC\server\share\…); a path already in that form stays as it is. </summary>
-        public static string en(string d)
+        public static string ToLongPath(string d)
             => d.StartsWith(@"\\?\") ? d : d.StartsWith(@"\\") ? @"\\?\UNC\" + d.Substring(2) : @"\\?\" + d;
-        public static bool ecz(string d) => File.Exists(d);
-        public static bool Lel(string d) => Directory.Exists(d);
+        public static bool FileExists(string d) => File.Exists(d);
+        public static bool DirectoryExists(string d) => Directory.Exists(d);
         /// <summary> Creates the folder with the given attributes, creation time and last write time (UTC). </summary>
-        public static void nbh(string d, FileAttributes f, DateTime n, DateTime o)
+        public static void CreateDirectory(string d, FileAttributes f, DateTime n, DateTime o)
         {
             var x = Directory.CreateDirectory(d);
             x.CreationTimeUtc = n;
@@ -27,23 +27,23 @@ namespace LibTaskmaster
             x.Attributes = f;
         }
         /// <summary> Date text for the user, in the current culture. </summary>
-        public static string CsJ(DateTime d) => d.ToString("G");
+        public static string FormatDate(DateTime d) => d.ToString("G");
         /// <summary> Size text for the user, such as "1.5 kibytes". </summary>
-        public static string bl2(long d) => FileSystemUtilities.FileSystemHelper.FormatFileSize(d, false);
+        public static string FormatSize(long d) => FileSystemUtilities.FileSystemHelper.FormatFileSize(d, false);
     }
 
     public static class IANA
     {
-        public static bool w5(string d) => File.Exists(d) || Directory.Exists(d);
+        public static bool Exists(string d) => File.Exists(d) || Directory.Exists(d);
         /// <summary> True when both names map to the same media (MIME) type. </summary>
-        public static bool XgV(string d, string f) => MimeMapping.GetMimeMapping(d) == MimeMapping.GetMimeMapping(f);
+        public static bool SameMediaType(string d, string f) => MimeMapping.GetMimeMapping(d) == MimeMapping.GetMimeMapping(f);
     }
 
-    public static class vqq
+    public static class PathTools
     {
         public static class Paths
         {
-            public static bool cxY(string d) => Path.IsPathRooted(d);
+            public static bool IsRooted(string d) => Path.IsPathRooted(d);
         }
     }
 
@@ -53,7 +53,7 @@ namespace LibTaskmaster
     /// </summary>
     public static class UncleanDirectoryManager
     {
-        public static readonly Dictionary<string, string> s2 = ReadMappedDrives();
+        public static readonly Dictionary<string, string> MappedDriveRoots = ReadMappedDrives();
 
         static Dictionary<string, string> ReadMappedDrives()
         {
@@ -69,7 +69,7 @@ namespace LibTaskmaster
 
     public static class E_JsonDefaultSettings
     {
-        /// <summary> The long-path switch: long paths are passed in their \\?\ form (XwX.en). On by default where that form exists (Windows). </summary>
-        public static bool HN { get; set; } = Path.DirectorySeparatorChar == '\\';
+        /// <summary> The long-path switch: long paths are passed in their \\?\ form (FileSystem.ToLongPath). On by default where that form exists (Windows). </summary>
+        public static bool LongPaths { get; set; } = Path.DirectorySeparatorChar == '\\';
     }
 }

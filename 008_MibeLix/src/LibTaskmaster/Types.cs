@@ -2,12 +2,12 @@
 namespace FileEntries
 {
     /// <summary> What a path names on disk. </summary>
-    public enum Wrm { Invalid, File, Directory }
+    public enum EntryKind { Invalid, File, Directory }
 
     public class FileEntry
     {
-        public readonly Wrm ern;
-        public FileEntry(Wrm d) => ern = d;
+        public readonly EntryKind Kind;
+        public FileEntry(EntryKind d) => Kind = d;
     }
 }
 
@@ -28,7 +28,7 @@ namespace Jobs
 }
 
 // The next three are only the types of FileOperationItem's fields; no member of them is used.
-namespace mfJ
+namespace ProgressReporting
 {
     public class ProgressReporter { }
 }

@@ -46,7 +46,7 @@ namespace PortableSettings
             try { File.WriteAllText(n, JsonConvert.SerializeObject(f)); }
             catch (Exception exc)
             {
-                LibTaskmaster.Ytt.mY("[SETTINGS]", "[PortableSettings]", LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("SettingsInteractor: CATASTROPHIC FAILURE reseting settings to defaults. " + exc));
+                LibTaskmaster.Log.Error("[SETTINGS]", "[PortableSettings]", LibTaskmaster.LogLevel.Error, LibTaskmaster.LogText.Prepare("SettingsInteractor: CATASTROPHIC FAILURE reseting settings to defaults. " + exc));
                 var o = $"Taskmaster needs to close because it cannot reset the settings.\n\nError = {exc}";
                 System.Windows.MessageBox.Show(o, LibTaskmaster.OXo.VP6e_, MessageBoxButton.OK, MessageBoxImage.Warning);
                 // The settings cannot be restored, so the app is shut down and the exception is
@@ -72,7 +72,7 @@ namespace PortableSettings
                 f = JObject.Parse(File.ReadAllText(d));
                 if (f is null)
                 {
-                    LibTaskmaster.Ytt.mY("[SETTINGS]", "[PortableSettings]", LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("SettingsInteractor: File is null"));
+                    LibTaskmaster.Log.Error("[SETTINGS]", "[PortableSettings]", LibTaskmaster.LogLevel.Error, LibTaskmaster.LogText.Prepare("SettingsInteractor: File is null"));
                     // On a null parse, the file is reset to an empty object and read once more. A
                     // second null throws, which the outer catch turns into a shutdown.
                     Reset(new SettingsContext());
@@ -80,7 +80,7 @@ namespace PortableSettings
                     if (f is null)
                     {
                         var x = new ApplicationSettingsException($"Settings file can't be parsed! Read failed twice.");
-                        LibTaskmaster.Ytt.mY("[SETTINGS]", "[PortableSettings]", LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("SettingsInteractor: File is inaccessible. " + x), x);
+                        LibTaskmaster.Log.Error("[SETTINGS]", "[PortableSettings]", LibTaskmaster.LogLevel.Error, LibTaskmaster.LogText.Prepare("SettingsInteractor: File is inaccessible. " + x), x);
                         throw x;
                     }
                     else
@@ -91,7 +91,7 @@ namespace PortableSettings
             }
             catch (Exception exc)
             {
-                LibTaskmaster.Ytt.mY("[SETTINGS]", "[PortableSettings]", LibTaskmaster.TkC.Fatal, LibTaskmaster.wZX.vQ4("SettingsInteractor: File is inaccessible. " + exc), exc);
+                LibTaskmaster.Log.Error("[SETTINGS]", "[PortableSettings]", LibTaskmaster.LogLevel.Fatal, LibTaskmaster.LogText.Prepare("SettingsInteractor: File is inaccessible. " + exc), exc);
                 var o = $"Taskmaster needs to close because it cannot read from the settings file.\n\nError = {exc}";
                 System.Windows.MessageBox.Show(o, LibTaskmaster.OXo.VP6e_, MessageBoxButton.OK, MessageBoxImage.Hand);
                 Application.Current?.Shutdown();
@@ -125,7 +125,7 @@ namespace PortableSettings
                     // but the file keeps the old ones.
                     File.WriteAllText(s, JsonConvert.SerializeObject(n, Newtonsoft.Json.Formatting.Indented));
                 }
-                catch (Exception exc) { LibTaskmaster.Ytt.mY("[SETTINGS]", "[PortableSettings]", LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("SettingsInteractor: file write failed. " + exc), exc); }
+                catch (Exception exc) { LibTaskmaster.Log.Error("[SETTINGS]", "[PortableSettings]", LibTaskmaster.LogLevel.Error, LibTaskmaster.LogText.Prepare("SettingsInteractor: file write failed. " + exc), exc); }
             }
             catch
             {
@@ -133,7 +133,7 @@ namespace PortableSettings
         }
         private object ReadPropertyValue(Newtonsoft.Json.Linq.JObject d, string f, System.Configuration.SettingsProperty n)
         {
-            LibTaskmaster.Ytt.aw("CMDPROP", "[PortableSettings]", LibTaskmaster.TkC.Critical, LibTaskmaster.wZX.vQ4("Name: " + n.Name + "  |  val: " + n.DefaultValue + "  SerClass: " + n.SerializeAs));
+            LibTaskmaster.Log.Trace("CMDPROP", "[PortableSettings]", LibTaskmaster.LogLevel.Critical, LibTaskmaster.LogText.Prepare("Name: " + n.Name + "  |  val: " + n.DefaultValue + "  SerClass: " + n.SerializeAs));
 
             // A missing group, or a missing key inside the group, both fall back to the property's
             // DefaultValue.

@@ -41,7 +41,7 @@ namespace Taskmaster.Startup
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private bool HandleException(Exception exception, string memberName)
         {
-            LibTaskmaster.Ytt.mY("[APP]", memberName, LibTaskmaster.TkC.Error, LibTaskmaster.wZX.vQ4("Unhandled exception. " + exception), exception);
+            LibTaskmaster.Log.Error("[APP]", memberName, LibTaskmaster.LogLevel.Error, LibTaskmaster.LogText.Prepare("Unhandled exception. " + exception), exception);
             return true;
         }
 
