@@ -92,14 +92,15 @@ namespace FileSystemUtilities
             if (f.Kind == FileEntries.EntryKind.Invalid)
             {
                 var n = "-1?";
+                var r = d.Contains("\\\\?\\") ? "\\\\?\\".Length + 3 : 3;
 
                 if (d.Length >= 3)
                     n = d.Contains("\\\\?\\") ? d.Substring("\\\\?\\".Length, 3) : d.Substring(0, 3);
 
                 if (LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots.ContainsKey(n))
                 {
-                    LibTaskmaster.Log.Trace("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.LogLevel.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(3));
-                    f = LibTaskmaster.FileSystem.GetEntry(LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots[n] + d.Substring(3));
+                    LibTaskmaster.Log.Trace("[PATHS]", "SubSubComponentCompanion", LibTaskmaster.LogLevel.Event, "Rerouting ROOTED but INVALID path to Managed one ... " + d + "  -->  " + n + d.Substring(r));
+                    f = LibTaskmaster.FileSystem.GetEntry(LibTaskmaster.UncleanDirectoryManager.MappedDriveRoots[n] + d.Substring(r));
                 }
                 LibTaskmaster.TMStatic.HUD.Snack.Message($"PATH IS SYSTEM32 !! {Environment.NewLine}{d}");
             }
