@@ -211,7 +211,7 @@ namespace RenneBex
             {
                 // A non-zero window handle returned by this message is taken to mean an in-place
                 // edit box exists.
-                IntPtr hwndEdit = WindowNative.NativeMethods.SendMessage(new HandleRef(this, this.Handle), 0x1018, IntPtr.Zero, IntPtr.Zero);
+                IntPtr hwndEdit = WindowNative.NativeMethods.SendMessage(new HandleRef(this, this.Handle), LVM.GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
                 return hwndEdit != IntPtr.Zero;
             }
         }
@@ -248,7 +248,7 @@ namespace RenneBex
             base.OnBeforeLabelEdit(e);
             if (!e.CancelEdit)
             {
-                IntPtr editTextbox = WindowNative.NativeMethods.SendMessage(new HandleRef(this, this.Handle), 0x1018, IntPtr.Zero, IntPtr.Zero);
+                IntPtr editTextbox = WindowNative.NativeMethods.SendMessage(new HandleRef(this, this.Handle), LVM.GETEDITCONTROL, IntPtr.Zero, IntPtr.Zero);
                 string result = string.Empty;
 
                 if (editTextbox != IntPtr.Zero)

@@ -994,10 +994,10 @@ namespace RenneBex
                             // Entries with attribute bit 1024 are left out entirely. Bit 16
                             // directories are only descended into with AllDirectories and are
                             // never added to the list themselves.
-                            if (0 == ((int)findData.dwFileAttributes & 1024))
+                            if (0 == ((int)findData.dwFileAttributes & (int)FileAttributes.ReparsePoint))
                             {
                                 var value = path + findData.cFileName;
-                                if (0 != ((int)findData.dwFileAttributes & 16))
+                                if (0 != ((int)findData.dwFileAttributes & (int)FileAttributes.Directory))
                                 {
                                     if (searchOption == SearchOption.AllDirectories && searchPattern == "*")
                                     {
@@ -1032,7 +1032,7 @@ namespace RenneBex
                 do
                 {
                     var attributes = (int)findData.dwFileAttributes;
-                    if (0 != (attributes & 16) && 0 == (attributes & 1024) &&
+                    if (0 != (attributes & (int)FileAttributes.Directory) && 0 == (attributes & (int)FileAttributes.ReparsePoint) &&
                         0 != String.CompareOrdinal(findData.cFileName, ".") && 0 != String.CompareOrdinal(findData.cFileName, ".."))
                         GetFilesInternal(list, path + findData.cFileName + Path.DirectorySeparatorChar, searchPattern, searchOption);
                 } while (ShellApi.NativeMethods.FindNextFileW(findHandle, out findData));
@@ -1079,13 +1079,13 @@ namespace RenneBex
                             // Entries with attribute bit 1024 set are skipped. Subfolders reached
                             // through such entries are never followed and add nothing to the size
                             // or the counts.
-                            if (0 == ((int)findData.dwFileAttributes & 1024))
+                            if (0 == ((int)findData.dwFileAttributes & (int)FileAttributes.ReparsePoint))
                             {
                                 long subDirSize = 0;
                                 // Bit 16 marks a directory. Its size and counts come from a
                                 // recursive call on the child path, and the child counts itself as
                                 // one folder.
-                                if (0 != ((int)findData.dwFileAttributes & 16))
+                                if (0 != ((int)findData.dwFileAttributes & (int)FileAttributes.Directory))
                                 {
                                     int subFoldered;
                                     int subFolders;
