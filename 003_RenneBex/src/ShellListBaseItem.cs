@@ -1102,7 +1102,7 @@ namespace RenneBex
 				return;
 			}
 
-			this.ShellListView.GetThumbnailHelper().GetOverlayIndex(nPidlIndex, nOverlayIndex);
+			this.ShellListView.GetThumbnailHelper().SetOverlayIndex(nPidlIndex, nOverlayIndex);
 
 			if(OverlayImage != nOverlayIndex)
 			{
@@ -1333,7 +1333,7 @@ namespace RenneBex
 			}
 
 
-			// rn is called on a worker thread, and its result goes to the UI thread through
+			// GetItemCheckState is called on a worker thread, and its result goes to the UI thread through
 			// SetCheckState.
 			CheckState cs = listView.ShellControlConnector.SelectionList.GetItemCheckState(AbsoluteItemIdList);
 

@@ -109,7 +109,7 @@ namespace FileSystemUtilities
         public static bool Exists(string d) => LibTaskmaster.IANA.Exists(d);
         public static string ComposeBackupName(string d, string f, DateTime n, DateTime o, System.IO.FileAttributes s = System.IO.FileAttributes.Normal)
         {
-            // Paths of 260 characters or more are passed through FileSystem.ToLongPath when HN is set, which
+            // Paths of 260 characters or more are passed through FileSystem.ToLongPath when LongPaths is set, which
             // relates to the classic MAX_PATH limit.
             var t = d.Length >= 260 && LibTaskmaster.E_JsonDefaultSettings.LongPaths ? LibTaskmaster.FileSystem.ToLongPath(d) : d;
             try
