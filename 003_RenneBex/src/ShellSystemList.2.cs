@@ -1093,10 +1093,12 @@ namespace RenneBex
 			}
 			else
 			{
-				// With several items, only those that have a file-system path reach MultiObjects.
+				// With several items, only those that have a file-system path reach MultiObjects;
+				// with none of them no command runs, as it would act on the browser's earlier object.
 				// An empty selection allowed for paste also takes this branch, and
 				// SelectedToMultiObjects then leaves MultiObjects unchanged.
-				SelectedToMultiObjects();
+				if (!SelectedToMultiObjects() && idlist.Count > 0)
+					return false;
 				result = m_ShellBrowser.InvokeContextMenuCommand(command);
 			}
 
@@ -1433,8 +1435,8 @@ namespace RenneBex
 		{
 			if (!IsInitialized && !DesignMode)
 				return;
-			// This guards against re-entry while the view is being replaced. Callbacks and error
-			// handling inside this method, such as SelectParent, call FullRefresh again.
+			// This guards against re-entry while the view is being replaced. Callbacks inside this
+			// method can call FullRefresh again; the error path clears it before going up.
 			if (m_InRefresh)
 				return;
 
@@ -1475,7 +1477,8 @@ namespace RenneBex
 						string errtitle = NativeMethods.LoadResourceString(ShellResourceId.ErrorCaption);
 						MessageBox.Show(ex.Message, errtitle != null ? errtitle : Resources.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
-					SelectParent();
+					m_InRefresh = false;
+					GoUp();
 					return;
 				}
 
@@ -1549,7 +1552,8 @@ namespace RenneBex
 						string errtitle = NativeMethods.LoadResourceString(ShellResourceId.ErrorCaption);
 						MessageBox.Show(ex.Message, errtitle != null ? errtitle : Resources.ErrorCaption(), MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
-					SelectParent();
+					m_InRefresh = false;
+					GoUp();
 					return;
 				}
 

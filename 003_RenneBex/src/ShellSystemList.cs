@@ -1056,8 +1056,10 @@ namespace RenneBex
 			{
 				// Several selected items are copied into MultiObjects so the context-menu command
 				// applies to all of them. Non-filesystem items are left out because SelectedFiles
-				// skips them.
-				CreateItemColection();
+				// skips them; a selection with none of them runs no command, as it would otherwise
+				// act on the browser's earlier object.
+				if ( !CreateItemColection() && idLists.Count > 0 )
+					return false;
 				result = m_pShellBrowser.InvokeContextMenuCommand( ( ShellCommand )command );
 			}
 			// The Cut check runs after the command, so the cut marks always reflect the selection
@@ -1463,7 +1465,8 @@ namespace RenneBex
 						String errorTextOrNull = NativeResources.GetShell32ResourceString( NativeResources.RES_ID_SHELL32.IDS_FOLDER_EMPTY_GENERIC );
 						MessageBox.Show( ex.Message, errorTextOrNull != null ? errorTextOrNull : Resources.GetLocationUnavailable(), MessageBoxButtons.OK, MessageBoxIcon.Error );
 					}
-					SelectParent();
+					m_bRefreshing = false;
+					GoUp();
 					return;
 				}
 				// The view is UI-activated before its SysListView32 child is looked up.
